@@ -1,0 +1,7 @@
+namespace Galrevia.World.Data
+{
+    public enum PropLayer : byte
+    {
+        Flora, Decoration, Other
+    }
+}

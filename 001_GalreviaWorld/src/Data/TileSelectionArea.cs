@@ -1,0 +1,7 @@
+namespace Galrevia.World.Data
+{
+    public enum TileSelectionArea
+    {
+        Center, BottomLeft, BottomRight, TopLeft, TopRight
+    }
+}

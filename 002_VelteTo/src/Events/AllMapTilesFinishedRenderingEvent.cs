@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace VelteTo.Events
+{
+    public class AllMapTilesFinishedRenderingEvent : IGameEvent
+    {
+        public Texture2D FinalMapTexture { get; set; }
+    }
+}

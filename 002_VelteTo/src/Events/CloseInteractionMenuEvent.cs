@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace VelteTo.Events
+{
+    public class CloseInteractionMenuEvent : IGameEvent
+    {
+        // no fields
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace VelteTo.Events
+{
+    public class LocalPlayerSpawnedEvent : IGameEvent
+    {
+        public GameObject GameObject { get; set; }
+    }
+}

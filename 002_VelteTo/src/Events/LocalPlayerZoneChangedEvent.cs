@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace VelteTo.Events
+{
+    public class LocalPlayerZoneChangedEvent : IGameEvent
+    {
+        public ulong ZoneId { get; set; }
+    }
+}

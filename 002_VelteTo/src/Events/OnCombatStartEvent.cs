@@ -1,0 +1,10 @@
+using VelteTo.Components;
+using UnityEngine;
+
+namespace VelteTo.Events
+{
+    public class OnCombatStartEvent : IGameEvent
+    {
+        public NetworkEntityComponent TargetEnt { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using VelteTo.Components;
+using UnityEngine;
+
+namespace VelteTo.Events
+{
+    public class OnCombatStopEvent : IGameEvent
+    {
+        public NetworkEntityComponent TargetEnt { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace VelteTo.Events
+{
+    public class OnInteractionMenuClosedEvent : IGameEvent
+    {
+
+    }
+}

@@ -1,0 +1,10 @@
+using VelteTo.Components;
+using UnityEngine;
+
+namespace VelteTo.Events
+{
+    public class OnInteractionMenuEntityChangedEvent : IGameEvent
+    {
+        public NetworkEntityComponent FocusedEnt { get; set; }
+    }
+}

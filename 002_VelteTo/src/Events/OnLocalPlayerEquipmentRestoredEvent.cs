@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace VelteTo.Events
+{
+    public class OnLocalPlayerEquipmentRestoredEvent : IGameEvent
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace VelteTo.Events
+{
+    public class OnLocalPlayerSpellEffectsUpdatedEvent : IGameEvent
+    {
+        // new spell effects, we can just use a tuple for this we don't need to have a seperate struct for what is basically 
+        // just a dto
+        public List<(long spellEffectId, string spellEffectName, string spellEffectDescription, long spellId, uint duration, uint startMs, bool isPositive)> SpellEffects { get; set; }
+    }
+}

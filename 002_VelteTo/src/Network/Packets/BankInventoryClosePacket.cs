@@ -1,0 +1,9 @@
+namespace VelteTo.Network.Packets {
+    public class BankInventoryClosePacket : NetworkPacket {
+        public override byte PacketId => (byte)PacketType.BankInventoryClose;
+
+        public static BankInventoryClosePacket Deserialize(NetworkBufferReader reader) {
+            return new BankInventoryClosePacket();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace VelteTo.Network.Packets {
+    public class BarterClosePacket : NetworkPacket {
+        public override byte PacketId => (byte)PacketType.BarterClose;
+
+        public BarterCloseStatus Status { get; private set; }
+
+        public static BarterClosePacket Deserialize(NetworkBufferReader reader) {
+            return new BarterClosePacket {
+                Status = (BarterCloseStatus)reader.ReadUInt8(),
+            };
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace VelteTo.Network.Packets
+{
+    public class CharacterCreationResponsePacket : NetworkPacket
+    {
+        public override byte PacketId => 49;
+
+        public CharacterCreationResponseStatus Status { get; set; }
+
+        public new static CharacterCreationResponsePacket Deserialize(NetworkBufferReader reader)
+        {
+            return new CharacterCreationResponsePacket
+            {
+                Status = (CharacterCreationResponseStatus)reader.ReadUInt8()
+            };
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace VelteTo.Network.Packets
+{
+    public class CharacterCreationStatInfoResponsePacket : NetworkPacket
+    {
+        public override byte PacketId => 53;
+
+        public string StatBonuses { get; set; }
+
+        public new static CharacterCreationStatInfoResponsePacket Deserialize(NetworkBufferReader reader)
+        {
+            return new CharacterCreationStatInfoResponsePacket
+            {
+                StatBonuses = reader.ReadString(),
+            };
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace VelteTo.Network.Packets
+{
+    public class CombatStartPacket : NetworkPacket
+    {
+        public override byte PacketId => 56;
+
+        public ulong TgtEntNetId { get; set; }
+
+        public static CombatStartPacket Deserialize(NetworkBufferReader reader)
+        {
+            return new CombatStartPacket
+            {
+                TgtEntNetId = reader.ReadUInt64()
+            };
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace VelteTo.Network.Packets
+{
+    public class CombatStopPacket : NetworkPacket
+    {
+        public override byte PacketId => 57;
+
+        public ulong TgtEntNetId { get; set; }
+
+        public static CombatStopPacket Deserialize(NetworkBufferReader reader)
+        {
+            return new CombatStopPacket
+            {
+                TgtEntNetId = reader.ReadUInt64(),
+            };
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace VelteTo.Network.Packets
+{
+    public class CraftingClosePacket : NetworkPacket
+    {
+        public override byte PacketId => 75;
+
+        public static CraftingClosePacket Deserialize(NetworkBufferReader reader)
+        {
+            return new CraftingClosePacket();
+        }
+    }
+}

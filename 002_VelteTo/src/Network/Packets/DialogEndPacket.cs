@@ -1,0 +1,12 @@
+namespace VelteTo.Network.Packets
+{
+    public class DialogEndPacket : NetworkPacket
+    {
+        public override byte PacketId => 60;
+
+        public static DialogEndPacket Deserialize(NetworkBufferReader reader)
+        {
+            return new DialogEndPacket();
+        }
+    }
+}

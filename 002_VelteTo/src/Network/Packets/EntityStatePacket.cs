@@ -1,0 +1,19 @@
+namespace VelteTo.Network.Packets
+{
+    public class EntityStatePacket : NetworkPacket
+    {
+        public override byte PacketId => 27;
+
+        public ulong NetworkEntityId { get; set; }
+        public (uint stateId, EntityState state) State { get; private set; }
+
+        public static new EntityStatePacket Deserialize(NetworkBufferReader reader)
+        {
+            return new EntityStatePacket
+            {
+                NetworkEntityId = reader.ReadUInt64(),
+                State = EntityState.Deserialize(reader)
+            };
+        }
+    }
+}

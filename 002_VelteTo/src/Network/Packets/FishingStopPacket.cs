@@ -1,0 +1,17 @@
+namespace VelteTo.Network.Packets
+{
+    public class FishingStopPacket : NetworkPacket
+    {
+        public override byte PacketId => 55;
+
+        public ulong FisherEntNetId { get; set; }
+
+        public static FishingStopPacket Deserialize(NetworkBufferReader reader)
+        {
+            return new FishingStopPacket
+            {
+                FisherEntNetId = reader.ReadUInt64()
+            };
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace VelteTo.Network.Packets
+{
+    public class HaltPacket : NetworkPacket
+    {
+        public override byte PacketId => 13;
+
+        public ulong NetEntId { get; set; }
+
+        public static HaltPacket Deserialize(NetworkBufferReader reader)
+        {
+            return new HaltPacket { NetEntId = reader.ReadUInt64() };
+        }
+    }
+}

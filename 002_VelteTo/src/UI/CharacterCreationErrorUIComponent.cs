@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace VelteTo.UI
+{
+    public class CharacterCreationErrorUIComponent : MonoBehaviour
+    {
+        void Start()
+        {
+        }
+
+        void Update()
+        {
+        }
+    }
+}
