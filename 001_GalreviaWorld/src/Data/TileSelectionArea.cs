@@ -2,6 +2,6 @@ namespace Galrevia.World.Data
 {
     public enum TileSelectionArea
     {
-        Center, BottomLeft, BottomRight, TopLeft, TopRight
+        Full, BottomLeft, BottomRight, TopLeft, TopRight
     }
 }
