@@ -2,7 +2,6 @@
  * Maps each world interaction type to the label shown for it; several labels end in a preposition,
  * such as Cook on or Smelt at.
  */
-using InteractionType = Galrevia.World.InteractionType;
 
 namespace VelteTo
 {

@@ -2,7 +2,6 @@
  * Turns an ItemSlot value into its UI label, spelling MainHand and OffHand as "Main Hand" and "Off
  * Hand", keeping Head, Torso and Legs as they are, and returning "Unknown" for any other slot.
  */
-using Galrevia.World.Network.Messages;
 using UnityEngine;
 
 namespace VelteTo

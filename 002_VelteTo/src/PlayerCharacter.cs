@@ -7,7 +7,6 @@
  */
 using System.Collections.Generic;
 using VelteTo.Components;
-using Galrevia.World.Network.Messages;
 using VelteTo.Network;
 using VelteTo.Utility;
 

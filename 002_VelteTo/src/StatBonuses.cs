@@ -2,7 +2,6 @@
  * Holds a character's base hp, its hit, dodge and block chances and its skill success multiplier,
  * all filled from a network message by Deserialize.
  */
-using Galrevia.World.Network.Messages;
 using VelteTo.Network;
 
 namespace VelteTo {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Galrevia.World.AssetBundles;
 using Galrevia.World.Data;
 
 namespace VelteTo.Components

@@ -1,11 +1,9 @@
 using Cinemachine;
 using DG.Tweening;
-using Galrevia.World.ActorComponents;
 using TMPro;
 using UnityEngine;
 using VelteTo.Managers;
 using VelteTo.Network;
-using VelteTo.Shaders;
 using VelteTo.Utility;
 
 namespace VelteTo.Components

@@ -1,7 +1,6 @@
 using VelteTo.Managers;
 using VelteTo.Network;
 using UnityEngine;
-using VelteTo.Effects;
 using VelteTo.UI;
 
 namespace VelteTo.Components

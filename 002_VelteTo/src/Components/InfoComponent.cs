@@ -1,4 +1,4 @@
-using Galrevia.World.ActorComponents;
+using VelteTo.Utility;
 using VelteTo.Managers;
 using System;
 using TMPro;

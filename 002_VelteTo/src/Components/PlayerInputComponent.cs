@@ -12,7 +12,6 @@ using DG.Tweening;
 using System;
 using System.Collections.Generic;
 using VelteTo.Events;
-using VelteTo.Interactions;
 using VelteTo.Managers;
 using VelteTo.UI;
 using VelteTo.Utility;

@@ -7,6 +7,7 @@
 using Galrevia.World.Utility;
 using DG.Tweening;
 using VelteTo.Events;
+using VelteTo.Managers;
 using VelteTo.Utility;
 using UnityEngine;
 

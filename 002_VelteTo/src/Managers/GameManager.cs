@@ -2,7 +2,6 @@ using Cinemachine;
 using System;
 using VelteTo.Attributes;
 using VelteTo.Events;
-using VelteTo.Extensions;
 using VelteTo.Network;
 using VelteTo.Network.Packets;
 using VelteTo.UI;

@@ -563,7 +563,7 @@ namespace VelteTo.Managers
                 var handlerList = s_PacketHandlers[packet.PacketId];
                 for (int i = 0; i < handlerList.Count; i++)
                 {
-                    handlerList[i](packet);
+                    handlerList[i].Invoke(packet);
                 }
             }
             _packetHandler.HandlePacket(packet);
@@ -608,26 +608,26 @@ namespace VelteTo.Managers
             }
             bool loggedInStatus = false;
             bool isCharacterCreationNeeded = false;
-            if (packet.Status == LoginResponsePacketStatus.Accepted)
+            if (packet.Status == LoginResponseStatus.Accepted)
             {
                 loggedInStatus = true;
             }
-            else if (packet.Status == LoginResponsePacketStatus.AcceptedCharacterCreationNeeded)
+            else if (packet.Status == LoginResponseStatus.AcceptedNeedsCharacterCreation)
             {
                 loggedInStatus = true;
                 isCharacterCreationNeeded = true;
             }
-            else if (packet.Status == LoginResponsePacketStatus.Error)
+            else if (packet.Status == LoginResponseStatus.ErrorOccured)
             {
                 Debug.LogError("There was an error logging in!");
                 Stop();
             }
-            else if (packet.Status == LoginResponsePacketStatus.FailedEmailOrPasswordIncorrect)
+            else if (packet.Status == LoginResponseStatus.WrongCredentials)
             {
                 State = ConnectionState.Accepted;
                 Debug.LogWarning($"Incorrect email or password.");
             }
-            else if (packet.Status == LoginResponsePacketStatus.Rejected)
+            else if (packet.Status == LoginResponseStatus.IllegalInput)
             {
                 Debug.LogError($"Server rejected invalid login data!");
                 Stop();

@@ -180,12 +180,16 @@ namespace VelteTo.Network {
     }
 
     public class InfoState : EntityState {
+        public const uint Id = 0;
+
         public string Name { get; set; }
 
         public ushort ModelId { get; set; }
     }
 
     public class TransformState : EntityState {
+        public const uint Id = 1;
+
         public float PositionX { get; set; }
         public float PositionZ { get; set; }
         public float RotationX { get; set; }
@@ -197,6 +201,8 @@ namespace VelteTo.Network {
     }
 
     public class MovementState : EntityState {
+        public const uint Id = 2;
+
         public List<(float x, float z)> Destinations { get; set; }
 
         public bool IsMoving { get; set; }
@@ -205,26 +211,36 @@ namespace VelteTo.Network {
     }
 
     public class HealthState : EntityState {
+        public const uint Id = 3;
+
         public uint Hp { get; set; }
 
         public uint MaxHp { get; set; }
     }
 
     public class ItemState : EntityState {
+        public const uint Id = 4;
+
         public uint Quantity { get; set; }
 
         public ulong DroppingEntNetId { get; set; }
     }
 
     public class InteractableState : EntityState {
+        public const uint Id = 5;
+
         public List<InteractionType> Interactions { get; set; }
     }
 
     public class PlayerState : EntityState {
+        public const uint Id = 6;
+
         public ulong PlayerId { get; set; }
     }
 
     public class EquipmentState : EntityState {
+        public const uint Id = 7;
+
         public byte Hair { get; set; }
         public byte FacialHair { get; set; }
         public byte HairColor { get; set; }
@@ -238,9 +254,12 @@ namespace VelteTo.Network {
     }
 
     public class NPCState : EntityState {
+        public const uint Id = 8;
     }
 
     public class FisherState : EntityState {
+        public const uint Id = 9;
+
         public bool IsFishing { get; set; }
         public ulong FishNodeEntNetId { get; set; }
         public float BobberPositionX { get; set; }
@@ -248,19 +267,27 @@ namespace VelteTo.Network {
     }
 
     public class ClassState : EntityState {
+        public const uint Id = 10;
+
         public ClassStats ClassStats { get; set; }
     }
 
     public class QuestGiverState : EntityState {
+        public const uint Id = 11;
+
         public long QuestId { get; set; }
     }
     
     public class MinerState : EntityState {
+        public const uint Id = 12;
+
         public bool IsInProgress { get; set; }
         public ulong NodeEntNetId { get; set; }
     }
 
     public class AnimatorState : EntityState {
+        public const uint Id = 13;
+
         public long AnimationControllerId { get; set; }
         public List<(string id, bool val)> Bools { get; set; }
     }

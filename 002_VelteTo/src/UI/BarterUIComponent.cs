@@ -96,7 +96,7 @@ namespace VelteTo.UI
             _shopperInventoryItemSlots = new List<InventoryItemUIComponent>();
             for (byte i = 0; i < 16; i++)
             {
-                BarterInventoryItemArea area = BarterInventoryItemArea.Shopper;
+                BarterInventoryItemArea area = BarterInventoryItemArea.ShopperInventory;
                 InventoryItemUIComponent uiShopInventoryItem = CreateBarterInventoryItemCell(_shopperInventoryContentRect, i, area);
                 _shopperInventoryItemSlots.Add(uiShopInventoryItem);
             }
@@ -138,7 +138,7 @@ namespace VelteTo.UI
         /// <summary>
         /// Generates slot UI from cached shop inventory data
         /// </summary>
-        private void ConstructShopInventorySubWindow(List<(long itemId, uint quantity, uint value)> shopItems)
+        private void ConstructShopInventorySubWindow(List<(long itemId, uint value, uint quantity)> shopItems)
         {
             // Remove old slots from grid
             foreach (Transform child in _shopInventoryContentRect)
@@ -340,7 +340,7 @@ namespace VelteTo.UI
             Debug.Log($"Move x{quantity} item in area {srcArea} from slot {srcSlot} to slot {destSlot}");
             InventoryItemUIComponent srcUiInventoryItem;
             InventoryItemUIComponent destUiInventoryItem;
-            if (srcArea == BarterInventoryItemArea.Shopper)
+            if (srcArea == BarterInventoryItemArea.ShopperInventory)
             {
                 srcUiInventoryItem = _shopperInventoryItemSlots[srcSlot];
                 destUiInventoryItem = _shopperBarterItemSlots[destSlot];
@@ -422,7 +422,7 @@ namespace VelteTo.UI
         public long GetTotalCountOfSpecificItem(long itemId, BarterInventoryItemArea barterArea)
         {
             long count = 0;
-            if (barterArea == BarterInventoryItemArea.Shopper)
+            if (barterArea == BarterInventoryItemArea.ShopperInventory)
             {
                 foreach (var i in _shopperInventoryItemSlots)
                 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DG.Tweening;
 using VelteTo.Components;
-using VelteTo.Components.HitBoxes;
 using VelteTo.Events;
 using VelteTo.Managers;
 using VelteTo.Network.Packets;
@@ -309,7 +308,7 @@ namespace VelteTo.UI
 
             if (HostInventory != null)
             {
-                _supportedInteractions.Add(ItemInteractionType.Use);
+                _supportedInteractions.Add(ItemInteractionType.UseOn);
 
                 if (HostInventory.WindowLockType == InventoryLockType.Bank)
                 {
@@ -656,7 +655,7 @@ namespace VelteTo.UI
 
                 if (isMidItemComboSequence)
                 {
-                    OnClickItemInteraction(ItemInteractionType.Use, 1);
+                    OnClickItemInteraction(ItemInteractionType.UseOn, 1);
                     return;
                 }
 
@@ -680,7 +679,7 @@ namespace VelteTo.UI
 
         public void OnClickItemInteraction(ItemInteractionType itemInteraction, uint quantity)
         {
-            if (itemInteraction == ItemInteractionType.Use)
+            if (itemInteraction == ItemInteractionType.UseOn)
             {
                 if (_localPlayerController.CurrentItemComboSourceSlot != null)
                 {

@@ -176,7 +176,7 @@ namespace VelteTo.UI
             }
             else if (_menuState == MainMenuState.Download)
             {
-                if (_networkManager.DownloadState == DownloadState.None)
+                if (_networkManager.DownloadState == DownloadState.NotDownloading)
                 {
                     _progressSlider.value = 0f;
                     _progressBarText.text = string.Empty;
@@ -440,7 +440,7 @@ namespace VelteTo.UI
                 {
                     connectionText = "Logging in...";
                 }
-                else if (_networkManager.State == ConnectionState.None)
+                else if (_networkManager.State == ConnectionState.NotConnected)
                 {
                     connectionText = "Disconnected";
                     SetMenuState(MainMenuState.Connect);
@@ -453,7 +453,7 @@ namespace VelteTo.UI
                 _statusText.text = connectionText;
 
                 _hostField.interactable = !_isConnecting;
-                _connectButton.interactable = (_connectionState == ConnectionState.None) && !_isConnecting;
+                _connectButton.interactable = (_connectionState == ConnectionState.NotConnected) && !_isConnecting;
                 _loginButton.interactable = (_connectionState == ConnectionState.Accepted) && !_isLoggingIn;
 
                 ReconstructMiscInfoText();
@@ -494,7 +494,7 @@ namespace VelteTo.UI
             _networkManager.Connect(_hostField.text,
                 response =>
                 {
-                    if (response.Status == HandshakeResponseStatus.Accepted)
+                    if (response.Status == HandshakeResponseStatus.AcceptedResourcesOk)
                     {
                         SetMenuState(MainMenuState.Login);
                     }

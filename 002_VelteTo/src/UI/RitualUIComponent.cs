@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Galrevia.World.Model.Client;
-using Galrevia.World.Model.Skill;
 using DG.Tweening;
 using VelteTo.Components;
 using VelteTo.Events;

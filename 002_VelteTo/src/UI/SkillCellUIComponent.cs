@@ -1,6 +1,3 @@
-using Galrevia.World.Model.Client;
-using Galrevia.World.Model.Skill;
-using Galrevia.World.Model.Spell;
 using DG.Tweening;
 using VelteTo.Events;
 using VelteTo.Managers;

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Galrevia.World.Model.Client;
-using Galrevia.World.Model.Skill;
-using Galrevia.World.Model.Spell;
 using DG.Tweening;
 using VelteTo.Events;
 using VelteTo.Managers;

@@ -1,4 +1,3 @@
-using Galrevia.World.Model.Skill;
 using DG.Tweening;
 using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;

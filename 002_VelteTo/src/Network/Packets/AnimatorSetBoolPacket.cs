@@ -6,6 +6,9 @@ namespace VelteTo.Network.Packets {
         public string BoolId { get; set; }
         public bool BoolValue { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer) {
+        }
+
         public static AnimatorSetBoolPacket Deserialize(NetworkBufferReader reader) {
             return new AnimatorSetBoolPacket {
                 EntNetId = reader.ReadUInt64(),

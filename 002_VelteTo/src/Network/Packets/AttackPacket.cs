@@ -9,6 +9,9 @@ namespace VelteTo.Network.Packets {
         public bool DidDodge { get; set; }
         public bool DidMiss { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer) {
+        }
+
         public static AttackPacket Deserialize(NetworkBufferReader reader) {
             return new AttackPacket {
                 SrcEntId = reader.ReadUInt64(),

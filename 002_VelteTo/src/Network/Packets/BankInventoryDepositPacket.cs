@@ -6,6 +6,9 @@ namespace VelteTo.Network.Packets {
 
         public List<(byte srcInventorySlot, byte bankSlot, uint quantity)> Deposited { get; private set; }
 
+        public override void Serialize(NetworkBufferWriter writer) {
+        }
+
         public static BankInventoryDepositPacket Deserialize(NetworkBufferReader reader) {
             // [packetId:1][dcount:8]{srcInventorySlot:1,bankSlot:1,quantityDeposited:4}*dcount
             ulong dCount = reader.ReadUInt64();

@@ -7,6 +7,9 @@ namespace VelteTo.Network.Packets {
         public List<(byte bankIndex, long resourceId, uint quantity, string otherItemPropertyBag)> Items { get; set; }
         public byte BankSize { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer) {
+        }
+
         public static BankInventoryOpenPacket Deserialize(NetworkBufferReader reader) {
             // [packetId:1][bankItemsCount:8]{InventoryIndex:1,ResId:8,Quantity:4,BagLen:8,BagData:N}[bankRows:1]
             ulong bankCount = reader.ReadUInt64();

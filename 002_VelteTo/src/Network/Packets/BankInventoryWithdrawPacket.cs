@@ -5,6 +5,9 @@ namespace VelteTo.Network.Packets {
         public byte SrcBankSlot { get; set; }
         public uint Quantity { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer) {
+        }
+
         public static BankInventoryWithdrawPacket Deserialize(NetworkBufferReader reader) {
             return new BankInventoryWithdrawPacket {
                 SrcBankSlot = reader.ReadUInt8(),

@@ -4,6 +4,9 @@ namespace VelteTo.Network.Packets {
 
         public BarterCloseStatus Status { get; private set; }
 
+        public override void Serialize(NetworkBufferWriter writer) {
+        }
+
         public static BarterClosePacket Deserialize(NetworkBufferReader reader) {
             return new BarterClosePacket {
                 Status = (BarterCloseStatus)reader.ReadUInt8(),

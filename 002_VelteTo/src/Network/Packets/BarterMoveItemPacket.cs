@@ -9,6 +9,9 @@ namespace VelteTo.Network.Packets {
         public BarterInventoryItemArea SrcArea { get; private set; }
         public List<(byte srcIndex, byte tgtIndex, uint quantity)> Moved { get; private set; }
 
+        public override void Serialize(NetworkBufferWriter writer) {
+        }
+
         public static BarterMoveItemPacket Deserialize(NetworkBufferReader reader) {
             uint newShopperCoinOffer = reader.ReadUInt32();
             uint newShopCoinOffer = reader.ReadUInt32();

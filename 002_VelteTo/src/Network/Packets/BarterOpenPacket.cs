@@ -12,6 +12,10 @@ namespace VelteTo.Network.Packets
         public bool SellsItems { get; private set; }
         public string ShopName { get; private set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static BarterOpenPacket Deserialize(NetworkBufferReader reader)
         {
             List<(byte, uint)> inventoryValues = new List<(byte, uint)>();

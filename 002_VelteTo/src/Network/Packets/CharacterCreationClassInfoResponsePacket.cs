@@ -7,6 +7,10 @@ namespace VelteTo.Network.Packets
         public string ClassTitle { get; set; }
         public string ClassBonuses { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public new static CharacterCreationClassInfoResponsePacket Deserialize(NetworkBufferReader reader)
         {
             return new CharacterCreationClassInfoResponsePacket

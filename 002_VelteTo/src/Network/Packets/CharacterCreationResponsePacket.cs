@@ -6,6 +6,10 @@ namespace VelteTo.Network.Packets
 
         public CharacterCreationResponseStatus Status { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public new static CharacterCreationResponsePacket Deserialize(NetworkBufferReader reader)
         {
             return new CharacterCreationResponsePacket

@@ -6,6 +6,10 @@ namespace VelteTo.Network.Packets
 
         public string StatBonuses { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public new static CharacterCreationStatInfoResponsePacket Deserialize(NetworkBufferReader reader)
         {
             return new CharacterCreationStatInfoResponsePacket

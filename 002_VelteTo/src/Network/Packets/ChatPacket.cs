@@ -9,6 +9,10 @@ namespace VelteTo.Network.Packets
         public ChatChannel Channel { get; set; }
         public string Message { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public new static ChatPacket Deserialize(NetworkBufferReader reader)
         {
             return new ChatPacket

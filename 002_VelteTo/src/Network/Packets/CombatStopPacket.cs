@@ -6,6 +6,10 @@ namespace VelteTo.Network.Packets
 
         public ulong TgtEntNetId { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static CombatStopPacket Deserialize(NetworkBufferReader reader)
         {
             return new CombatStopPacket

@@ -8,6 +8,10 @@ namespace VelteTo.Network.Packets
         public uint TargetQuantity { get; set; }
         public float CookTimeSeconds { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static CookingBeginPacket Deserialize(NetworkBufferReader reader)
         {
             return new CookingBeginPacket

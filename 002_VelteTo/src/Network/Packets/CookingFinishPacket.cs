@@ -7,6 +7,10 @@ namespace VelteTo.Network.Packets
         public uint CurrentQuantity { get; set; }
         public CookingStatus Status { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static CookingFinishPacket Deserialize(NetworkBufferReader reader)
         {
             return new CookingFinishPacket

@@ -9,6 +9,10 @@ namespace VelteTo.Network.Packets
         public byte IngredientSlots { get; set; }
         public Skill Skill { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static CookingOpenPacket Deserialize(NetworkBufferReader reader)
         {
             return new CookingOpenPacket

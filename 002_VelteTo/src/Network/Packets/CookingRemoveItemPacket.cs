@@ -10,6 +10,10 @@ namespace VelteTo.Network.Packets
         public byte IngredientSlots { get; set; }
         public uint MaxCookQuantity { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static CookingRemoveItemPacket Deserialize(NetworkBufferReader reader)
         {
             return new CookingRemoveItemPacket

@@ -4,13 +4,17 @@ namespace VelteTo.Network.Packets
     {
         public override byte PacketId => 77;
 
-        public byte Status { get; set; }
+        public CraftStatus Status { get; set; }
+
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
 
         public static CraftingCraftPacket Deserialize(NetworkBufferReader reader)
         {
             return new CraftingCraftPacket
             {
-                Status = reader.ReadUInt8(),
+                Status = (CraftStatus)reader.ReadUInt8(),
             };
         }
     }

@@ -19,6 +19,10 @@ namespace VelteTo.Network.Packets
         public Skill CraftingSkill { get; set; }
         public List<ClientCraftingRecipe> Recipes { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static CraftingOpenPacket Deserialize(NetworkBufferReader reader)
         {
             var stationEntNetId = reader.ReadUInt64();

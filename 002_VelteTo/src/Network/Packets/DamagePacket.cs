@@ -8,6 +8,10 @@ namespace VelteTo.Network.Packets
         public uint Amount { get; set; }
         public DamageType DamageType { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static DamagePacket Deserialize(NetworkBufferReader reader)
         {
             return new DamagePacket()

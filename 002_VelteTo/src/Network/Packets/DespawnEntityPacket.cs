@@ -6,6 +6,10 @@ namespace VelteTo.Network.Packets
 
         public ulong EntNetId { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static DespawnEntityPacket Deserialize(NetworkBufferReader reader)
         {
             return new DespawnEntityPacket

@@ -4,6 +4,10 @@ namespace VelteTo.Network.Packets
     {
         public override byte PacketId => 60;
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static DialogEndPacket Deserialize(NetworkBufferReader reader)
         {
             return new DialogEndPacket();

@@ -10,6 +10,10 @@ namespace VelteTo.Network.Packets
         public List<string> Lines { get; set; }
         public List<string> ResponseOptions { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static DialogPacket Deserialize(NetworkBufferReader reader)
         {
             var entNetId = reader.ReadUInt64();

@@ -8,6 +8,10 @@ namespace VelteTo.Network.Packets
 
         public List<byte> Payload { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static DownloadDataPacket Deserialize(NetworkBufferReader reader)
         {
             List<byte> payload = new List<byte>();

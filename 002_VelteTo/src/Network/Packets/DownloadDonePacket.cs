@@ -8,6 +8,10 @@ namespace VelteTo.Network.Packets
 
         public List<byte> Payload { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static DownloadDonePacket Deserialize(NetworkBufferReader reader)
         {
             return new DownloadDonePacket();

@@ -7,6 +7,10 @@ namespace VelteTo.Network.Packets
         public ClientDownloadType DownloadType { get; set; }
         public ulong DownloadSizeBytes { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static DownloadInfoPacket Deserialize(NetworkBufferReader reader)
         {
             return new DownloadInfoPacket

@@ -7,6 +7,10 @@ namespace VelteTo.Network.Packets
         public ulong NetworkEntityId { get; set; }
         public (uint stateId, EntityState state) State { get; private set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static new EntityStatePacket Deserialize(NetworkBufferReader reader)
         {
             return new EntityStatePacket

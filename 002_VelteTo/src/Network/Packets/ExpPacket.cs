@@ -8,6 +8,10 @@ namespace VelteTo.Network.Packets
         public byte Skill { get; set; }
         public uint Exp { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static new ExpPacket Deserialize(NetworkBufferReader reader)
         {
             var id = reader.ReadUInt64();

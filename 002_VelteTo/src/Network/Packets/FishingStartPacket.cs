@@ -9,6 +9,10 @@ namespace VelteTo.Network.Packets
         public float BobberPositionX { get; set; }
         public float BobberPositionZ { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static FishingStartPacket Deserialize(NetworkBufferReader reader)
         {
             return new FishingStartPacket

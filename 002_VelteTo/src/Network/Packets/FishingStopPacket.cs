@@ -6,6 +6,10 @@ namespace VelteTo.Network.Packets
 
         public ulong FisherEntNetId { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static FishingStopPacket Deserialize(NetworkBufferReader reader)
         {
             return new FishingStopPacket

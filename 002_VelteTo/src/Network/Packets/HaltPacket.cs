@@ -6,6 +6,10 @@ namespace VelteTo.Network.Packets
 
         public ulong NetEntId { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static HaltPacket Deserialize(NetworkBufferReader reader)
         {
             return new HaltPacket { NetEntId = reader.ReadUInt64() };

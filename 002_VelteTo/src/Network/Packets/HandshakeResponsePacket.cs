@@ -12,6 +12,10 @@ namespace VelteTo.Network.Packets
         public string EncryptionKey { get; set; }
         public string LatestNews { get; set; }
 
+        public override void Serialize(NetworkBufferWriter writer)
+        {
+        }
+
         public static HandshakeResponsePacket Deserialize(NetworkBufferReader reader)
         {
             return new HandshakeResponsePacket

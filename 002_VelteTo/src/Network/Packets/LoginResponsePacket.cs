@@ -4,7 +4,7 @@ public class LoginResponsePacket : NetworkPacket
 {
     public override byte PacketId => 1;
     
-    public byte Status { get; set; }
+    public LoginResponseStatus Status { get; set; }
     public ulong PlayerId { get; set; }
 
     public override void Serialize(NetworkBufferWriter writer)
@@ -13,7 +13,7 @@ public class LoginResponsePacket : NetworkPacket
 
     public static LoginResponsePacket Deserialize(NetworkBufferReader reader) => new LoginResponsePacket()
     {
-        Status = reader.ReadUInt8(),
+        Status = (LoginResponseStatus)reader.ReadUInt8(),
         PlayerId = reader.ReadUInt64(),
     };
 }

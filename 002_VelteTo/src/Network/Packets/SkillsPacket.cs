@@ -25,7 +25,7 @@ public class SkillsPacket : NetworkPacket
             uint xpUntilLvl = reader.ReadUInt32();
             uint xpToNextLvl = reader.ReadUInt32();
             
-            skills.Add((skill, lvl, exp, xpUntilLvl, xpToNextLvl));
+            skills.Add((skill, exp, lvl, xpUntilLvl, xpToNextLvl));
         }
         
         return new SkillsPacket

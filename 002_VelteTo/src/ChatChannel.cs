@@ -1,0 +1,15 @@
+/*
+ * The chat channels.
+ */
+namespace VelteTo
+{
+    public enum ChatChannel : byte
+    {
+        All,
+        Combat,
+        Party,
+        Global,
+        System,
+        Local,
+    }
+}

@@ -1,0 +1,14 @@
+/*
+ * The equipment slots.
+ */
+namespace VelteTo
+{
+    public enum ItemSlot : byte
+    {
+        MainHand,
+        OffHand,
+        Head,
+        Torso,
+        Legs,
+    }
+}

@@ -1,0 +1,10 @@
+/*
+ * How a crafting attempt ended.
+ */
+namespace VelteTo.Network.Packets
+{
+    public enum CraftStatus : byte
+    {
+        Success,
+    }
+}
