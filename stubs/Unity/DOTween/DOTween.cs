@@ -198,6 +198,26 @@ namespace DG.Tweening
             return t;
         }
 
+        /// <summary>A sequence of linear colour tweens from key to key of the gradient's colour keys (its
+        /// alpha keys are not used), the last one lasting to the end of the duration.</summary>
+        public static Sequence DOGradientColor(this Material target, Gradient gradient, float duration)
+        {
+            Sequence s = DOTween.Sequence();
+            GradientColorKey[] keys = gradient.colorKeys;
+            float last = 0f;
+            for (int i = 0; i < keys.Length; i++)
+            {
+                Color c = keys[i].color;
+                if (i == 0 && keys[i].time <= 0f) { target.color = c; continue; }
+                float end = i == keys.Length - 1 ? 1f : keys[i].time;
+                var t = DOTween.Make(new Tweener(), target, (end - last) * duration, () => target.color, v => target.color = v, (from, k) => Color.Lerp(from, c, k));
+                t.m_Ease = k => k;
+                s.Append(t);
+                last = end;
+            }
+            return s;
+        }
+
         /// <summary>Kills the target's tweens (completing them first with complete) and returns how many.</summary>
         public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
     }
