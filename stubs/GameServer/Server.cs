@@ -1,0 +1,77 @@
+// Stand-in of the game's server: listens on 127.0.0.1 and runs a session for each client.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Threading;
+
+namespace GameServer
+{
+    public class Server
+    {
+        private readonly TcpListener _listener;
+        private readonly List<Session> _sessions = new List<Session>();
+
+        public Server(int port, ushort protocolVersion, Accounts accounts)
+        {
+            _listener = new TcpListener(IPAddress.Loopback, port);
+            ProtocolVersion = protocolVersion;
+            Accounts = accounts;
+        }
+
+        public int Port { get; private set; }
+        public ushort ProtocolVersion { get; }
+        public Accounts Accounts { get; }
+        public WorldContent Content { get; } = new WorldContent();
+        public RSA Rsa { get; } = RSA.Create(2048);
+        public string News { get; set; } = "The harbour is open again. Welcome to the world!";
+
+        public uint PlayerCount { get { lock (_sessions) return (uint)_sessions.Count(s => s.Account != null); } }
+
+        public bool IsLoggedIn(Account account) { lock (_sessions) return _sessions.Any(s => s.Account == account); }
+
+        public void Start()
+        {
+            _listener.Start();
+            Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
+            new Thread(AcceptLoop) { IsBackground = true, Name = "accept" }.Start();
+        }
+
+        public void Stop()
+        {
+            _listener.Stop();
+            lock (_sessions)
+            {
+                foreach (Session session in _sessions.ToList()) session.Close();
+            }
+        }
+
+        internal void Remove(Session session)
+        {
+            lock (_sessions) _sessions.Remove(session);
+        }
+
+        private void AcceptLoop()
+        {
+            try
+            {
+                while (true)
+                {
+                    TcpClient client = _listener.AcceptTcpClient();
+                    var session = new Session(this, client);
+                    lock (_sessions) _sessions.Add(session);
+                    session.Start();
+                }
+            }
+            catch (SocketException) { }
+            catch (ObjectDisposedException) { }
+        }
+
+        public static void Log(string message)
+        {
+            lock (typeof(Console)) Console.WriteLine("[server] " + message);
+        }
+    }
+}
