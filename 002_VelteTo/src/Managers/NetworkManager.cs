@@ -197,6 +197,8 @@ namespace VelteTo.Managers
                     return;
                 }
                 var ipEndPoint = new IPEndPoint(entry.AddressList[0], hostPort);
+                State = ConnectionState.Connecting;
+                DownloadState = DownloadState.DownloadComplete;
                 _socket.BeginConnect(ipEndPoint, ConnectCallback, _socket);
             }
             catch (SocketException e)
@@ -214,8 +216,6 @@ namespace VelteTo.Managers
                 }
                 return;
             }
-            State = ConnectionState.Connecting;
-            DownloadState = DownloadState.DownloadComplete;
         }
         /// <summary>Sets the current login request to be sent with the given callback for success response</summary>
         /// <param name="email">The email to login with</param>
