@@ -11,14 +11,26 @@ namespace VelteTo.Main
     {
         public const string FirstScene = "MainMenu";
 
+        private static bool s_assetsRegistered;
+
+        /// <summary>Names the scene builder and fills the Resources registry (again after EngineHost.Reset).</summary>
         public static void Install()
         {
             EngineHost.SceneBuilder = BuildScene;
+            if (!s_assetsRegistered || UnityEngine.Resources.Load<GameObject>("NetworkManager") == null)
+            {
+                Assets.Register();
+                s_assetsRegistered = true;
+            }
         }
 
         private static void BuildScene(string sceneName)
         {
-            Debug.LogError($"Scene {sceneName} is not in the build");
+            switch (sceneName)
+            {
+                case "MainMenu": MainMenuScene.Build(); break;
+                default: Debug.LogError($"Scene '{sceneName}' couldn't be loaded because it has not been added to the build settings"); break;
+            }
         }
     }
 }

@@ -550,6 +550,7 @@ namespace VelteTo.Managers
                 DestroySocket();
             }
             _errorCallback?.Invoke(error);
+            UnitySingleton<EventManager>.Instance.TriggerEvent(new DisconnectedEvent());
             var sceneManager = UnitySingleton<SceneManager>.Instance;
             if (!sceneManager.IsInMenuScene())
             {
@@ -575,6 +576,7 @@ namespace VelteTo.Managers
             {
                 string errorMessage = "Connection rejected. Your client may be out of date.";
                 Debug.LogWarning(errorMessage);
+                State = ConnectionState.Rejected;
                 _errorCallback?.Invoke(errorMessage);
                 return;
             }

@@ -61,7 +61,14 @@ namespace UnityEngine.SceneManagement
             return GetActiveScene();
         }
 
-        internal static void RaiseSceneLoaded(Scene scene) => sceneLoaded?.Invoke(scene, LoadSceneMode.Single);
+        internal static void RaiseSceneLoaded(Scene scene)
+        {
+            foreach (UnityAction<Scene, LoadSceneMode> handler in sceneLoaded?.GetInvocationList() ?? Array.Empty<Delegate>())
+            {
+                try { handler(scene, LoadSceneMode.Single); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+        }
 
         internal static void ResetScenes()
         {

@@ -48,6 +48,15 @@ namespace UnityEngine.EventSystems
         /// <summary>True while the pointer is on a UI object (see EngineHost.PointerEnter).</summary>
         public bool IsPointerOverGameObject() => EngineHost.PointerOverUI;
 
+        /// <summary>Arrow keys move within the selected object (a slider steps), as the standalone input module sends them.</summary>
+        void Update()
+        {
+            if (m_Selected == null) return;
+            MoveDirection dir = Input.GetKeyDown(KeyCode.LeftArrow) ? MoveDirection.Left : Input.GetKeyDown(KeyCode.RightArrow) ? MoveDirection.Right
+                : Input.GetKeyDown(KeyCode.UpArrow) ? MoveDirection.Up : Input.GetKeyDown(KeyCode.DownArrow) ? MoveDirection.Down : MoveDirection.None;
+            if (dir != MoveDirection.None) ExecuteEvents.Execute(m_Selected, new AxisEventData(this) { moveDir = dir }, ExecuteEvents.moveHandler);
+        }
+
         void OnEnable() { if (!s_Systems.Contains(this)) s_Systems.Add(this); }
         void OnDisable() => s_Systems.Remove(this);
     }
@@ -55,6 +64,14 @@ namespace UnityEngine.EventSystems
     public class BaseEventData
     {
         public BaseEventData(EventSystem eventSystem) { }
+    }
+
+    public enum MoveDirection { Left, Up, Right, Down, None }
+
+    public class AxisEventData : BaseEventData
+    {
+        public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public MoveDirection moveDir { get; set; }
     }
 
     public class PointerEventData : BaseEventData
@@ -85,6 +102,7 @@ namespace UnityEngine.EventSystems
     public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
+    public interface IMoveHandler : IEventSystemHandler { void OnMove(AxisEventData eventData); }
 
     public static class ExecuteEvents
     {
@@ -101,6 +119,7 @@ namespace UnityEngine.EventSystems
         public static EventFunction<IDropHandler> dropHandler { get; } = (h, e) => h.OnDrop((PointerEventData)e);
         public static EventFunction<ISelectHandler> selectHandler { get; } = (h, e) => h.OnSelect(e);
         public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, e) => h.OnDeselect(e);
+        public static EventFunction<IMoveHandler> moveHandler { get; } = (h, e) => h.OnMove((AxisEventData)e);
 
         static List<T> Handlers<T>(GameObject target) where T : IEventSystemHandler
         {

@@ -100,7 +100,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Slider : Selectable
+    public class Slider : Selectable, IMoveHandler
     {
         [Serializable] public class SliderEvent : UnityEvent<float> { }
 
@@ -115,6 +115,15 @@ namespace UnityEngine.UI
 
         /// <summary>Clamped to minValue..maxValue (rounded with wholeNumbers); a change raises onValueChanged.</summary>
         public float value { get => m_Value; set => Set(value); }
+
+        /// <summary>Right and up step the value up, left and down step it down: by 1 with whole numbers, else by a tenth of the range.</summary>
+        public void OnMove(AxisEventData eventData)
+        {
+            if (!interactable) return;
+            float step = m_WholeNumbers ? 1f : (m_MaxValue - m_MinValue) * 0.1f;
+            if (eventData.moveDir == MoveDirection.Right || eventData.moveDir == MoveDirection.Up) Set(m_Value + step);
+            else if (eventData.moveDir == MoveDirection.Left || eventData.moveDir == MoveDirection.Down) Set(m_Value - step);
+        }
 
         void Set(float input)
         {

@@ -1,0 +1,166 @@
+/*
+ * The project's assets as its Resources folders and prefabs would hold them: the manager prefabs
+ * that UnitySingleton loads, the placeholders that GalreviaResources and ResourceManager load, and
+ * the shared assets the scenes point at. Art, models and sounds are blank placeholders.
+ */
+using System.Collections.Generic;
+using System.Linq;
+using Galrevia.World;
+using Galrevia.World.Resources;
+using UnityEngine;
+using UnityEngine.Audio;
+using VelteTo.Components;
+using VelteTo.Managers;
+using VelteTo.Resources;
+using static VelteTo.Main.SceneBuilding;
+
+namespace VelteTo.Main
+{
+    internal static class Assets
+    {
+        /// <summary>The models the world's data names: props, entities and items (ids as in the model names).</summary>
+        private static readonly string[] ModelNames =
+        {
+            "cube", "tree", "character", "chest", "fishing-spot", "rock", "stove", "anvil", "altar", "vault",
+            "coins", "sword", "shield", "raw-fish", "cooked-fish", "frying-pan", "fishing-rod", "copper-ore", "hair", "beard",
+        };
+
+        internal static AudioMixerGroup SfxGroup { get; private set; }
+        internal static AudioMixerGroup MusicGroup { get; private set; }
+        internal static AudioMixerGroup MainGroup { get; private set; }
+        internal static Texture2D TerrainSheet { get; private set; }
+        internal static Texture2D TerrainSideSheet { get; private set; }
+
+        internal static void Register()
+        {
+            EngineHost.DefineLayers(TerrainComponent.LayerName, TerrainComponent.EntityLayerName, TerrainComponent.PropLayerName,
+                TerrainComponent.AudioSourceLayerName, "MapBlip", "LocalPlayerEntity", "ItemIconRender");
+            EngineHost.BuildingAssets = true;
+            try
+            {
+                var mixer = new AudioMixer { name = "Mixer" };
+                SfxGroup = new AudioMixerGroup { name = "Sfx", audioMixer = mixer };
+                MusicGroup = new AudioMixerGroup { name = "Music", audioMixer = mixer };
+                MainGroup = new AudioMixerGroup { name = "Master", audioMixer = mixer };
+                TerrainSheet = new Texture2D(512, 128) { name = "terrain-tiles" };
+                TerrainSideSheet = new Texture2D(512, 64) { name = "terrain-sides" };
+
+                RegisterWorldResources();
+                EngineHost.RegisterResource("Textures/cursor-default", new Texture2D(32, 32) { name = "cursor-default" });
+                EngineHost.RegisterResource("Animations/Character", Controller("Character", "Idle", "WalkHop", "Attack"));
+                EngineHost.RegisterResource("Animations/TreasureChest", Controller("TreasureChest", "Closed", "Open"));
+
+                foreach (GameObject manager in new[]
+                         {
+                             NewObject("NetworkManager").AddComponent<NetworkManager>().gameObject,
+                             NewObject("GameManager").AddComponent<GameManager>().gameObject,
+                             NewObject("EventManager").AddComponent<EventManager>().gameObject,
+                             NewObject("PreferencesManager").AddComponent<PreferencesManager>().gameObject,
+                             ResourceManagerPrefab(),
+                         })
+                {
+                    EngineHost.RegisterResource(manager.name, manager);
+                }
+            }
+            finally
+            {
+                EngineHost.BuildingAssets = false;
+            }
+        }
+
+        /// <summary>What GalreviaResources loads: the terrain's prefabs, models, effects, icons, ambiences and clips.</summary>
+        private static void RegisterWorldResources()
+        {
+            EngineHost.RegisterResource("Prefabs/Prop", NewObject("Prop").AddComponent<PropComponent>().gameObject);
+
+            var mapBlip = NewObject("MapBlip").AddComponent<ClientMapBlipComponent>();
+            GameObject quad = GameObject.CreatePrimitive(PrimitiveType.Quad);
+            quad.transform.SetParent(mapBlip.transform, false);
+            Set(mapBlip, ("previewQuad", quad));
+            EngineHost.RegisterResource("Prefabs/MapBlip", mapBlip.gameObject);
+
+            GameObject audioSource = NewObject("AudioSource");
+            audioSource.AddComponent<AudioSource>();
+            audioSource.AddComponent<ClientAudioSourceComponent>();
+            EngineHost.RegisterResource("Prefabs/AudioSource", audioSource);
+
+            for (int id = 0; id < ModelNames.Length; id++)
+            {
+                GameObject model = GameObject.CreatePrimitive(id == 2 ? PrimitiveType.Capsule : PrimitiveType.Cube);
+                model.name = $"{id}-{ModelNames[id]}";
+                EngineHost.RegisterResource("Models/" + model.name, model);
+            }
+
+            EngineHost.RegisterResource("Effects/0-splash", new GameObject("0-splash"));
+            EngineHost.RegisterResource("Icons/0-marker", new Texture2D(16, 16) { name = "0-marker" });
+            var ambience = ScriptableObject.CreateInstance<Ambience>();
+            ambience.name = "0-clear";
+            EngineHost.RegisterResource("Ambiences/0-clear", ambience);
+            EngineHost.RegisterResource("AudioClips/0-waves", new AudioClip { name = "0-waves", length = 10f });
+        }
+
+        private static RuntimeAnimatorController Controller(string name, params string[] clips)
+        {
+            var controller = new RuntimeAnimatorController { name = name };
+            EngineHost.SetField(controller, "m_AnimationClips", clips.Select(c =>
+            {
+                var clip = new AnimationClip { name = c };
+                EngineHost.SetField(clip, "m_Length", 0.5f);
+                return clip;
+            }).ToArray());
+            return controller;
+        }
+
+        private static AudioEvent Sound(string name)
+        {
+            var sound = ScriptableObject.CreateInstance<AudioEvent>();
+            sound.name = name;
+            sound.audioClips = new[] { new AudioClip { name = name, length = 0.5f } };
+            sound.audioMixerGroup = SfxGroup;
+            return sound;
+        }
+
+        private static List<Sprite> Sprites(string prefix, int count)
+            => Enumerable.Range(0, count).Select(i => Sprite.Create(new Texture2D(16, 16) { name = $"{prefix}-{i}" }, new Rect(0, 0, 16, 16), Vector2.zero)).ToList();
+
+        private static List<GameObject> Models(string name, int count)
+            => Enumerable.Range(0, count).Select(i => NewObject($"{name}-{i}")).ToList();
+
+        private static GameObject ResourceManagerPrefab()
+        {
+            var resources = NewObject("ResourceManager").AddComponent<ResourceManager>();
+            var nameText = NewObject("EntityNameText").AddComponent<TMPro.TextMeshPro>();
+            GameObject questMarker = NewObject("QuestMarker");
+            Fill(questMarker.AddComponent<QuestMarkerComponent>());
+            var viewCamera = NewObject("CharacterViewCamera").AddComponent<Camera>();
+            GameObject fog = NewObject("PlayerFog");
+            fog.AddComponent<ParticleSystem>();
+            fog.AddComponent<PlayerFogControllerComponent>();
+            GameObject puff = NewObject("FootstepPuff");
+            puff.AddComponent<ParticleSystem>();
+            GameObject fishingLine = NewObject("FishingLine");
+            fishingLine.AddComponent<LineRenderer>();
+            GameObject bobber = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            bobber.name = "FishingBobber";
+
+            var colors = new List<Color> { Color.black, new Color(0.45f, 0.3f, 0.15f), new Color(0.9f, 0.8f, 0.4f), Color.gray, Color.red, Color.white };
+            Set(resources,
+                ("_entityNameTextPrefab", nameText.gameObject), ("_entityQuestMarkerPrefab", questMarker),
+                ("_mapBlipSprites", Sprites("map-blip", 4)),
+                ("_interactionIcons", Sprites("interaction", System.Enum.GetValues(typeof(InteractionType)).Length)),
+                ("_skillIcons", Sprites("skill", System.Enum.GetValues(typeof(Skill)).Length)),
+                ("_hairModels", Models("hair", 4)), ("_facialHairModels", Models("facial-hair", 3)),
+                ("_hairColors", colors), ("_clothingColors", colors), ("_skinColors", colors.Skip(1).Take(3).ToList()),
+                ("_musicTracks", new List<AudioClip> { new AudioClip { name = "menu-theme", length = 120f }, new AudioClip { name = "harbour-theme", length = 120f } }),
+                ("_characterViewCameraPrefab", viewCamera.gameObject), ("_playerFogPrefab", fog),
+                ("_playerFootstepPuffParticlesPrefab", puff), ("_fishingLinePrefab", fishingLine), ("_fishingBobberPrefab", bobber));
+            foreach (string sound in new[] { "footstep", "cookingSuccess", "cookingBurnt", "cookingMoveCookware", "cookingMoveIngredient",
+                         "errorBoop", "levelUp", "fishingStart", "fishingStop", "itemPickup", "itemPickupCoins" })
+            {
+                EngineHost.SetField(resources, "_" + sound + "AudioEvent", Sound(sound));
+            }
+
+            return resources.gameObject;
+        }
+    }
+}

@@ -1,0 +1,99 @@
+/*
+ * What Unity's scene and prefab files do for the project's start: make objects and UI widgets, set
+ * serialized fields, and give every empty serialized field of an engine type a plain child object
+ * of its type, named after the field (without its underscore).
+ */
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace VelteTo.Main
+{
+    internal static class SceneBuilding
+    {
+        private const BindingFlags FieldFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        /// <summary>A new object with a RectTransform (a UI object) under the parent, or a root when parent is null.</summary>
+        internal static GameObject NewUI(string name, Transform parent = null)
+        {
+            var go = new GameObject(name, typeof(RectTransform));
+            go.transform.SetParent(parent, false);
+            return go;
+        }
+
+        internal static GameObject NewObject(string name, Transform parent = null)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            return go;
+        }
+
+        /// <summary>Sets serialized fields by name, as a scene file does.</summary>
+        internal static T Set<T>(T target, params (string field, object value)[] values)
+        {
+            foreach ((string field, object value) in values) EngineHost.SetField(target, field, value);
+            return target;
+        }
+
+        /// <summary>Wires a button to a method as a scene does (a persistent listener).</summary>
+        internal static void Wire(Button button, UnityEngine.Events.UnityAction action)
+            => EngineHost.AddPersistentListener(button.onClick, action);
+
+        /// <summary>
+        /// Gives each empty serialized GameObject, Transform or component field a child object named
+        /// after the field; the fields named in a group become children of that group's (GameObject)
+        /// field object, as the widgets of a panel.
+        /// </summary>
+        internal static T Fill<T>(T component, params (string panel, string[] fields)[] groups) where T : Component
+        {
+            var parents = new Dictionary<string, Transform>();
+            foreach ((string panel, string[] fields) in groups)
+            {
+                Transform panelTransform = ((GameObject)FillField(component, Field(component, panel), component.transform)).transform;
+                foreach (string f in fields) parents[f] = panelTransform;
+            }
+
+            for (Type t = component.GetType(); t != null && t.Assembly == typeof(SceneBuilding).Assembly; t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(FieldFlags))
+                {
+                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
+                    FillField(component, f, parents.TryGetValue(f.Name, out Transform p) ? p : component.transform);
+                }
+            }
+
+            return component;
+        }
+
+        private static FieldInfo Field(object target, string name)
+        {
+            for (Type t = target.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo f = t.GetField(name, FieldFlags);
+                if (f != null) return f;
+            }
+
+            throw new MissingFieldException(target.GetType().Name, name);
+        }
+
+        private static object FillField(Component component, FieldInfo f, Transform parent)
+        {
+            object current = f.GetValue(component);
+            if (current is UnityEngine.Object o && o != null) return current;
+            Type type = f.FieldType;
+            bool isWidget = type == typeof(GameObject) || type == typeof(Transform) || type == typeof(RectTransform)
+                            || typeof(Component).IsAssignableFrom(type) && type.Assembly == typeof(GameObject).Assembly;
+            if (!isWidget) return current;
+
+            string name = f.Name.TrimStart('_');
+            GameObject child = parent is RectTransform || component.transform is RectTransform ? NewUI(name, parent) : NewObject(name, parent);
+            object value = type == typeof(GameObject) ? child
+                : typeof(Transform).IsAssignableFrom(type) ? child.transform
+                : child.AddComponent(type);
+            f.SetValue(component, value);
+            return value;
+        }
+    }
+}
