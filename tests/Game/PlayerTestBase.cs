@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using System.Linq;
+using GameServer;
+using Player;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Game
+{
+    /// <summary>The stand-in server on a free port and the stand-in player with its own data folder, as a player starts them.</summary>
+    public abstract class PlayerTestBase : IDisposable
+    {
+        protected readonly string Data = Path.Combine(Path.GetTempPath(), "velteto-test-" + Guid.NewGuid().ToString("N"));
+        protected Server Server { get; private set; }
+        protected PlayerHost Player { get; private set; }
+
+        protected PlayerTestBase(ushort protocol = 12)
+        {
+            Server = new Server(0, protocol, Accounts.Load(Path.Combine(AppContext.BaseDirectory, "accounts.json")));
+            Server.Start();
+            StartPlayer();
+        }
+
+        protected void StartPlayer()
+        {
+            EngineHost.Reset();
+            Player = new PlayerHost(Data) { FrameSleepMilliseconds = 3 };
+            Player.Start();
+        }
+
+        protected void Do(params string[] lines)
+        {
+            foreach (string line in lines) Player.Execute(line);
+        }
+
+        protected static string Text(string path) => Show(path).Split(": ", 2)[1].Trim().Trim('"');
+
+        /// <summary>What the player sees under the path, or nothing when it is not shown.</summary>
+        protected static string Show(string path)
+        {
+            try { return PlayerHost.Show(path); }
+            catch (ArgumentException) { return ""; }
+        }
+
+        protected void WaitFor(Func<bool> condition, float seconds = 20f)
+        {
+            for (float t = 0; t < seconds && !condition(); t += PlayerHost.FrameSeconds) Player.Frames(PlayerHost.FrameSeconds);
+            Assert.True(condition(), "timed out");
+            Player.Frames(PlayerHost.FrameSeconds);
+        }
+
+        protected static bool Shown(string path) => Show("MainMenu").Contains(path);
+
+        /// <summary>Connects to the server and waits for the login panel (downloading and rendering first when the caches are missing).</summary>
+        protected void Connect()
+        {
+            Do($"type hostField localhost:{Server.Port}", "click connectButton");
+            WaitFor(() => Shown("loginPanelGameObject/loginButton"));
+        }
+
+        protected void LogIn(string email, string password)
+        {
+            Do($"type usernameField {email}", $"type passwordField {password}", "click loginButton");
+        }
+
+        public void Dispose()
+        {
+            Player.Quit();
+            Server.Stop();
+            EngineHost.Reset();
+            if (Directory.Exists(Data)) Directory.Delete(Data, true);
+        }
+    }
+}
