@@ -1,7 +1,7 @@
 /*
  * Packet ids of the packets that name theirs through this enum; the other packets write the id as a number.
- * The ids of incoming packets are the cases of NetworkManager.DeserializePacket. The requests take ids
- * that no other packet uses.
+ * The ids of incoming packets are the cases of NetworkManager.DeserializePacket. The bank and barter
+ * requests here take ids that no packet uses.
  */
 namespace VelteTo.Network.Packets
 {
