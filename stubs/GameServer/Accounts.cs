@@ -9,6 +9,12 @@ namespace GameServer
     public class Character
     {
         public string Name { get; set; }
+        /// <summary>Class points: artisan, explorer, warrior, ascetic.</summary>
+        public byte[] Classes { get; set; } = { 2, 2, 2, 2 };
+        /// <summary>Stats: stamina, strength, smarts, speed.</summary>
+        public byte[] Stats { get; set; } = { 5, 5, 5, 5 };
+        /// <summary>Body: hair, hair colour, facial hair, facial hair colour, skin colour, shirt colour, pants colour, bulk, height.</summary>
+        public byte[] Body { get; set; } = { 1, 0, 0, 0, 0, 1, 2, 2, 2 };
     }
 
     public class Account
@@ -29,6 +35,14 @@ namespace GameServer
         }
 
         public static Accounts Load(string path) => new Accounts(JsonSerializer.Deserialize<List<Account>>(File.ReadAllText(path)));
+
+        public bool IsNameTaken(string name)
+        {
+            lock (_accounts)
+            {
+                return _accounts.Any(a => string.Equals(a.Character?.Name, name, System.StringComparison.OrdinalIgnoreCase));
+            }
+        }
 
         public Account Find(string email)
         {

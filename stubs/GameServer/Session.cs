@@ -97,6 +97,9 @@ namespace GameServer
             {
                 case 0: HandleHandshake(reader); break;
                 case 1: HandleLogin(reader); break;
+                case 48: HandleCharacterCreation(reader); break;
+                case 50: HandleClassInfo(reader); break;
+                case 52: HandleStatInfo(reader); break;
                 case 63: HandleDownloadStatus(reader); break;
                 default:
                     if (!HandleGame(packetId, reader)) Server.Log($"packet {packetId} is not handled");

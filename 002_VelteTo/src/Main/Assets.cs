@@ -88,6 +88,7 @@ namespace VelteTo.Main
             {
                 GameObject model = GameObject.CreatePrimitive(id == 2 ? PrimitiveType.Capsule : PrimitiveType.Cube);
                 model.name = $"{id}-{ModelNames[id]}";
+                if (id == 2) CharacterBody(model.transform);
                 EngineHost.RegisterResource("Models/" + model.name, model);
             }
 
@@ -97,6 +98,18 @@ namespace VelteTo.Main
             ambience.name = "0-clear";
             EngineHost.RegisterResource("Ambiences/0-clear", ambience);
             EngineHost.RegisterResource("AudioClips/0-waves", new AudioClip { name = "0-waves", length = 10f });
+        }
+
+        /// <summary>What EquipmentComponent looks for in a character model: the body with its skin, pants and shirt materials, and the sockets.</summary>
+        internal static void CharacterBody(Transform model)
+        {
+            GameObject body = GameObject.CreatePrimitive(PrimitiveType.Capsule);
+            body.name = "human";
+            Object.DestroyImmediate(body.GetComponent<Collider>());
+            body.transform.SetParent(model, false);
+            body.GetComponent<MeshRenderer>().sharedMaterials = new[] { "skin", "pants", "shirt" }.Select(m => new Material(Shader.Find("Standard")) { name = m }).ToArray();
+            foreach (string socket in new[] { "hair", "mainhand", "offhand", "head", "torso", "legs" })
+                NewObject("socket-" + socket, model);
         }
 
         private static RuntimeAnimatorController Controller(string name, params string[] clips)
@@ -124,7 +137,13 @@ namespace VelteTo.Main
             => Enumerable.Range(0, count).Select(i => Sprite.Create(new Texture2D(16, 16) { name = $"{prefix}-{i}" }, new Rect(0, 0, 16, 16), Vector2.zero)).ToList();
 
         private static List<GameObject> Models(string name, int count)
-            => Enumerable.Range(0, count).Select(i => NewObject($"{name}-{i}")).ToList();
+            => Enumerable.Range(0, count).Select(i =>
+            {
+                GameObject model = NewObject($"{name}-{i}");
+                model.AddComponent<MeshFilter>();
+                model.AddComponent<MeshRenderer>();
+                return model;
+            }).ToList();
 
         private static GameObject ResourceManagerPrefab()
         {

@@ -29,6 +29,7 @@ namespace VelteTo.Main
             switch (sceneName)
             {
                 case "MainMenu": MainMenuScene.Build(); break;
+                case "CharacterCreator": CharacterCreatorScene.Build(); break;
                 default: Debug.LogError($"Scene '{sceneName}' couldn't be loaded because it has not been added to the build settings"); break;
             }
         }

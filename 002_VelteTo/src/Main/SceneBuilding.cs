@@ -41,6 +41,14 @@ namespace VelteTo.Main
         internal static void Wire(Button button, UnityEngine.Events.UnityAction action)
             => EngineHost.AddPersistentListener(button.onClick, action);
 
+        /// <summary>A PacketListenerComponent that hands the packets of one id to the handler, wired as a scene wires it.</summary>
+        internal static void Listen(Transform parent, byte packetId, UnityEngine.Events.UnityAction<Network.Packets.NetworkPacket> handler)
+        {
+            var listener = NewObject($"PacketListener ({packetId})", parent).AddComponent<Components.PacketListenerComponent>();
+            listener._packetId = packetId;
+            EngineHost.AddPersistentListener(listener._handler, handler);
+        }
+
         /// <summary>
         /// Gives each empty serialized GameObject, Transform or component field a child object named
         /// after the field; the fields named in a group become children of that group's (GameObject)
@@ -66,6 +74,9 @@ namespace VelteTo.Main
 
             return component;
         }
+
+        /// <summary>Fills one field as Fill does, under the given parent.</summary>
+        internal static void FillOne(Component component, string field, Transform parent) => FillField(component, Field(component, field), parent);
 
         private static FieldInfo Field(object target, string name)
         {
