@@ -15,6 +15,11 @@ namespace GameServer
         public byte[] Stats { get; set; } = { 5, 5, 5, 5 };
         /// <summary>Body: hair, hair colour, facial hair, facial hair colour, skin colour, shirt colour, pants colour, bulk, height.</summary>
         public byte[] Body { get; set; } = { 1, 0, 0, 0, 0, 1, 2, 2, 2 };
+        public float X { get; set; } = 110f;
+        public float Z { get; set; } = 40f;
+        /// <summary>Inventory slot to (item id, quantity).</summary>
+        public Dictionary<byte, (long item, uint quantity)> Inventory { get; set; } = new Dictionary<byte, (long, uint)> { [0] = (0, 25), [1] = (3, 2), [2] = (5, 1), [3] = (6, 1) };
+        public Dictionary<VelteTo.ItemSlot, long> Equipped { get; set; } = new Dictionary<VelteTo.ItemSlot, long> { [VelteTo.ItemSlot.MainHand] = 1 };
     }
 
     public class Account

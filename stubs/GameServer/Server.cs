@@ -25,6 +25,8 @@ namespace GameServer
         public ushort ProtocolVersion { get; }
         public Accounts Accounts { get; }
         public WorldContent Content { get; } = new WorldContent();
+        public World World { get; } = new World();
+        internal IReadOnlyList<Session> Sessions { get { lock (_sessions) return _sessions.ToList(); } }
         public RSA Rsa { get; } = RSA.Create(2048);
         public string News { get; set; } = "The harbour is open again. Welcome to the world!";
 

@@ -59,6 +59,7 @@ namespace GameServer
             finally
             {
                 if (Account != null) Server.Log($"{Account.Email} left");
+                LeaveWorld();
                 _server.Remove(this);
                 _client.Close();
             }

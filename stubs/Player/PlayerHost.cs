@@ -130,6 +130,7 @@ namespace Player
             else if (t.GetComponent<Button>() is Button button) value = button.interactable ? "[button]" : "[button, disabled]";
             else if (t.GetComponent<TMP_Text>() is TMP_Text label && !string.IsNullOrEmpty(label.text)) value = $"\"{label.text}\"";
             else if (t.GetComponent<RawImage>() is RawImage image && image.texture != null) value = $"[image {image.texture.width}x{image.texture.height}]";
+            else if (t.parent == null && !(t is RectTransform) && t.tag != "Untagged") value = $"[{t.tag} at {t.position}]";
             if (value != null) text.AppendLine($"{PathOf(t)}: {value}");
             foreach (Transform child in t) Describe(child, text);
         }

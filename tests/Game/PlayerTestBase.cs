@@ -64,6 +64,14 @@ namespace Tests.Game
             Do($"type usernameField {email}", $"type passwordField {password}", "click loginButton");
         }
 
+        /// <summary>Logs in as Ada and waits until the world and the player's own data have arrived.</summary>
+        protected void EnterWorld()
+        {
+            Connect();
+            LogIn("ada@example.com", "lighthouse");
+            WaitFor(() => VelteTo.Managers.WorldManager.Instance?.LocalPlayer != null && VelteTo.Managers.UIManager.Instance.InventoryUI.Items.Count == 4);
+        }
+
         public void Dispose()
         {
             Player.Quit();

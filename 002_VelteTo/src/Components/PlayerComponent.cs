@@ -1,4 +1,6 @@
 using Galrevia.Utility;
+using Galrevia.World;
+using VelteTo.Events;
 using VelteTo.Managers;
 using VelteTo.Network;
 using VelteTo.Utility;
@@ -41,6 +43,36 @@ namespace VelteTo.Components
             }
         }
 
+        /// <summary>
+        /// For the local player: tells when it enters another chunk (the world streams the terrain
+        /// around it) and when that chunk's zone differs from the last one (music, fog).
+        /// </summary>
+        private void Update()
+        {
+            if (!IsLocalPlayer)
+            {
+                return;
+            }
+
+            TerrainComponent terrain = UnitySingleton<WorldManager>.Instance.Terrain;
+            Vector2Int chunkCoords = terrain.WorldPositionToChunkCoords(transform.position);
+            if (chunkCoords == _chunkCoords)
+            {
+                return;
+            }
+
+            _chunkCoords = chunkCoords;
+            EventManager eventManager = UnitySingleton<EventManager>.Instance;
+            eventManager.TriggerEvent(new LocalPlayerChunkChangedEvent { ChunkCoords = chunkCoords });
+
+            TerrainChunk chunk = terrain.GetChunk(chunkCoords);
+            if (chunk != null && chunk.Data.ZoneId != _zoneId)
+            {
+                _zoneId = chunk.Data.ZoneId;
+                eventManager.TriggerEvent(new LocalPlayerZoneChangedEvent { ZoneId = chunk.Data.ZoneId });
+            }
+        }
+
         public void RestoreState(PlayerState state)
         {
             PlayerId = state.PlayerId;
@@ -50,5 +82,9 @@ namespace VelteTo.Components
         private Camera _playerCameraView;
 
         private PlayerFogControllerComponent _playerFogController;
+
+        private Vector2Int? _chunkCoords;
+
+        private ulong? _zoneId;
     }
 }

@@ -25,6 +25,14 @@ namespace VelteTo.Main
             "coins", "sword", "shield", "raw-fish", "cooked-fish", "frying-pan", "fishing-rod", "copper-ore", "hair", "beard",
         };
 
+        internal static GameObject EntityPrefab { get; private set; }
+        internal static GameObject PlayerControllerPrefab { get; private set; }
+        internal static GameObject InventoryItemCell { get; private set; }
+        internal static GameObject ChatBubble { get; private set; }
+        internal static GameObject Healthbar { get; private set; }
+        internal static GameObject DamageText { get; private set; }
+        internal static GameObject QuestLogCell { get; private set; }
+        internal static GameObject TextLine { get; private set; }
         internal static AudioMixerGroup SfxGroup { get; private set; }
         internal static AudioMixerGroup MusicGroup { get; private set; }
         internal static AudioMixerGroup MainGroup { get; private set; }
@@ -46,6 +54,7 @@ namespace VelteTo.Main
                 TerrainSideSheet = new Texture2D(512, 64) { name = "terrain-sides" };
 
                 RegisterWorldResources();
+                GamePrefabs();
                 EngineHost.RegisterResource("Textures/cursor-default", new Texture2D(32, 32) { name = "cursor-default" });
                 EngineHost.RegisterResource("Animations/Character", Controller("Character", "Idle", "WalkHop", "Attack"));
                 EngineHost.RegisterResource("Animations/TreasureChest", Controller("TreasureChest", "Closed", "Open"));
@@ -68,6 +77,31 @@ namespace VelteTo.Main
             }
         }
 
+        /// <summary>The prefabs of the Game scene: network entity, player controller and UI cells.</summary>
+        private static void GamePrefabs()
+        {
+            EntityPrefab = NewObject("NetworkEntity");
+            EntityPrefab.tag = "Entity";
+            EntityPrefab.layer = LayerMask.NameToLayer(TerrainComponent.EntityLayerName);
+            EntityPrefab.AddComponent<NetworkEntityComponent>();
+
+            var input = NewObject("PlayerController").AddComponent<PlayerInputComponent>();
+            Set(input, ("_terrainLayerMask", (LayerMask)LayerMask.GetMask(TerrainComponent.LayerName)),
+                ("_focusLayerMask", (LayerMask)LayerMask.GetMask(TerrainComponent.EntityLayerName)));
+            Fill(input);
+            var orbit = Get<Cinemachine.CinemachineVirtualCamera>(input, "_camera").gameObject.AddComponent<Cinemachine.CinemachineOrbitalTransposer>();
+            orbit.m_FollowOffset = new Vector3(0f, 14f, -16f);
+            PlayerControllerPrefab = input.gameObject;
+
+            InventoryItemCell = Widget<UI.InventoryItemUIComponent>("InventoryItem", null).gameObject;
+            ChatBubble = Widget<UI.ChatBubbleUIComponent>("ChatBubble", null).gameObject;
+            Healthbar = Widget<UI.HealthbarUIComponent>("Healthbar", null).gameObject;
+            DamageText = Widget<UI.DamageTextUIComponent>("DamageText", null).gameObject;
+            QuestLogCell = Widget<UI.QuestLogCellUIComponent>("QuestLogCell", null).gameObject;
+            TextLine = NewUI("TextLine");
+            TextLine.AddComponent<TMPro.TextMeshProUGUI>();
+        }
+
         /// <summary>What GalreviaResources loads: the terrain's prefabs, models, effects, icons, ambiences and clips.</summary>
         private static void RegisterWorldResources()
         {
@@ -88,6 +122,7 @@ namespace VelteTo.Main
             {
                 GameObject model = GameObject.CreatePrimitive(id == 2 ? PrimitiveType.Capsule : PrimitiveType.Cube);
                 model.name = $"{id}-{ModelNames[id]}";
+                model.layer = LayerMask.NameToLayer(TerrainComponent.EntityLayerName);
                 if (id == 2) CharacterBody(model.transform);
                 EngineHost.RegisterResource("Models/" + model.name, model);
             }
@@ -150,6 +185,7 @@ namespace VelteTo.Main
             var resources = NewObject("ResourceManager").AddComponent<ResourceManager>();
             var nameText = NewObject("EntityNameText").AddComponent<TMPro.TextMeshPro>();
             GameObject questMarker = NewObject("QuestMarker");
+            questMarker.AddComponent<TMPro.TextMeshPro>().text = "!";
             Fill(questMarker.AddComponent<QuestMarkerComponent>());
             var viewCamera = NewObject("CharacterViewCamera").AddComponent<Camera>();
             GameObject fog = NewObject("PlayerFog");

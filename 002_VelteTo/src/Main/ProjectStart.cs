@@ -30,6 +30,7 @@ namespace VelteTo.Main
             {
                 case "MainMenu": MainMenuScene.Build(); break;
                 case "CharacterCreator": CharacterCreatorScene.Build(); break;
+                case "Game": GameScene.Build(); break;
                 default: Debug.LogError($"Scene '{sceneName}' couldn't be loaded because it has not been added to the build settings"); break;
             }
         }

@@ -15,6 +15,47 @@ namespace VelteTo.Main
     {
         private const BindingFlags FieldFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
+        /// <summary>The components that a script finds on its own object (GetComponent in its code).</summary>
+        private static readonly Dictionary<Type, Type[]> Siblings = new Dictionary<Type, Type[]>
+        {
+            [typeof(UI.InventoryItemUIComponent)] = new[] { typeof(CanvasGroup), typeof(UI.HoverTooltipUIComponent) },
+            [typeof(UI.ButtonTransitionUIComponent)] = new[] { typeof(CanvasGroup), typeof(Image) },
+            [typeof(UI.DamageTextUIComponent)] = new[] { typeof(TMPro.TextMeshProUGUI), typeof(CanvasGroup) },
+            [typeof(UI.FocusUIComponent)] = new[] { typeof(TMPro.TextMeshProUGUI) },
+            [typeof(UI.InteractionMenuItemUIComponent)] = new[] { typeof(Image) },
+            [typeof(UI.QuestLogCellUIComponent)] = new[] { typeof(CanvasGroup), typeof(Image), typeof(UI.ButtonTransitionUIComponent), typeof(Button) },
+            [typeof(UI.RecipeCellUIComponent)] = new[] { typeof(Image), typeof(Button) },
+            [typeof(UI.SpellEffectCellUIComponent)] = new[] { typeof(UI.HoverTooltipUIComponent) },
+            [typeof(UI.ChatUIComponent)] = new[] { typeof(CanvasGroup) },
+            [typeof(Components.PlayerMovementIndicatorComponent)] = new[] { typeof(MeshFilter), typeof(MeshRenderer) },
+        };
+
+        /// <summary>
+        /// A UI object with the script, the components it finds on its own object, the given field
+        /// values and its other fields filled.
+        /// </summary>
+        internal static T Widget<T>(string name, Transform parent, params (string field, object value)[] values) where T : Component
+            => (T)Widget(typeof(T), name, parent, values);
+
+        private static Component Widget(Type type, string name, Transform parent, params (string field, object value)[] values)
+        {
+            GameObject go = NewUI(name, parent);
+            foreach (Type sibling in Siblings.TryGetValue(type, out Type[] types) ? types : Type.EmptyTypes)
+                if (go.GetComponent(sibling) == null) go.AddComponent(sibling);
+            return Fill(Set(go.AddComponent(type), values));
+        }
+
+        /// <summary>The object of a serialized field (after Fill).</summary>
+        internal static T Get<T>(Component component, string field) => (T)Field(component, field).GetValue(component);
+
+        /// <summary>A child button wired to the action, as a scene wires it.</summary>
+        internal static Button WiredButton(string name, Transform parent, UnityEngine.Events.UnityAction action)
+        {
+            var button = NewUI(name, parent).AddComponent<Button>();
+            Wire(button, action);
+            return button;
+        }
+
         /// <summary>A new object with a RectTransform (a UI object) under the parent, or a root when parent is null.</summary>
         internal static GameObject NewUI(string name, Transform parent = null)
         {
@@ -50,11 +91,15 @@ namespace VelteTo.Main
         }
 
         /// <summary>
-        /// Gives each empty serialized GameObject, Transform or component field a child object named
-        /// after the field; the fields named in a group become children of that group's (GameObject)
-        /// field object, as the widgets of a panel.
+        /// Gives each empty serialized GameObject, Transform or component field (of the engine, or a
+        /// script of the project, itself filled) a child object named after the field; the fields
+        /// named in a group become children of that group's (GameObject) field object, as the
+        /// widgets of a panel.
         /// </summary>
         internal static T Fill<T>(T component, params (string panel, string[] fields)[] groups) where T : Component
+            => (T)FillAll(component, groups);
+
+        private static Component FillAll(Component component, params (string panel, string[] fields)[] groups)
         {
             var parents = new Dictionary<string, Transform>();
             foreach ((string panel, string[] fields) in groups)
@@ -94,12 +139,20 @@ namespace VelteTo.Main
             object current = f.GetValue(component);
             if (current is UnityEngine.Object o && o != null) return current;
             Type type = f.FieldType;
+            string name = f.Name.TrimStart('_');
+            if (typeof(MonoBehaviour).IsAssignableFrom(type) && type.Assembly == typeof(SceneBuilding).Assembly && !type.IsAbstract)
+            {
+                Component script = Widget(type, name, parent);
+                f.SetValue(component, script);
+                return script;
+            }
+
             bool isWidget = type == typeof(GameObject) || type == typeof(Transform) || type == typeof(RectTransform)
                             || typeof(Component).IsAssignableFrom(type) && type.Assembly == typeof(GameObject).Assembly;
             if (!isWidget) return current;
 
-            string name = f.Name.TrimStart('_');
             GameObject child = parent is RectTransform || component.transform is RectTransform ? NewUI(name, parent) : NewObject(name, parent);
+            if (type == typeof(TMPro.TMP_Text)) type = typeof(TMPro.TextMeshProUGUI);
             object value = type == typeof(GameObject) ? child
                 : typeof(Transform).IsAssignableFrom(type) ? child.transform
                 : child.AddComponent(type);

@@ -44,9 +44,9 @@ namespace VelteTo.Main
         internal static EventSystem EventSystem() => NewObject("EventSystem").AddComponent<EventSystem>();
 
         /// <summary>The world manager with its terrain (materials, water plane, entities) and its renderers.</summary>
-        internal static WorldManager WorldManager()
+        internal static WorldManager WorldManager(params (string field, object value)[] values)
         {
-            var world = NewObject("WorldManager").AddComponent<WorldManager>();
+            var world = Set(NewObject("WorldManager").AddComponent<WorldManager>(), values);
             var terrain = NewObject("Terrain", world.transform).AddComponent<TerrainComponent>();
             var entities = NewObject("Entities", world.transform).AddComponent<EntitiesComponent>();
             GameObject water = GameObject.CreatePrimitive(PrimitiveType.Plane);

@@ -145,6 +145,11 @@ namespace VelteTo.UI
                 _inactiveRecipeMaterialCells.Add(cell);
             }
 
+            if (_selectedRecipe == null)
+            {
+                return;
+            }
+
             // Construct a wrapper for each material
             for (var idx = 0; idx < _selectedRecipe.InputItemResIds.Count; ++idx) {
                 long resId = _selectedRecipe.InputItemResIds[idx];
