@@ -20,6 +20,8 @@ namespace GameServer
             switch (packetId)
             {
                 case 2: HandleLoadComplete(); return true;
+                case 4: HandleMoveRequest(reader.ReadFloat(), reader.ReadFloat()); return true;
+                case 11: HandleInteract(_server.World.Find(reader.ReadUInt64()), (InteractionType)reader.ReadUInt8()); return true;
                 default: return false;
             }
         }
@@ -73,8 +75,10 @@ namespace GameServer
         /// <summary>Runs the action for every other session whose player is in the world.</summary>
         private void Broadcast(System.Action<Session> action)
         {
-            foreach (Session s in _server.Sessions.Where(s => s != this && s._entity != null && !s._isAwaitingLoadAck)) action(s);
+            foreach (Session s in _server.Sessions.Where(s => s != this && s.IsInWorld)) action(s);
         }
+
+        internal bool IsInWorld => _entity != null && !_isAwaitingLoadAck;
 
         private void SendPlayerData()
         {
@@ -125,6 +129,75 @@ namespace GameServer
                 w.WriteUInt32(slot.Value.quantity);
                 w.WriteString("");
             }
+        });
+
+        private void HandleMoveRequest(float x, float z)
+        {
+            if (_entity == null) return;
+            (float fromX, float fromZ) = _entity.Position();
+            List<(float x, float z)> path = Movement.FindPath(_server.Content.Map, fromX, fromZ, x, z);
+            if (path == null)
+            {
+                Send(85, w => { });
+                return;
+            }
+
+            WalkAlong(_entity, path);
+        }
+
+        /// <summary>Sets the entity walking and tells every player in the world, this one included.</summary>
+        private void WalkAlong(ServerEntity entity, List<(float x, float z)> path)
+        {
+            entity.Walk(path);
+            SendMove(entity, path);
+            Broadcast(s => s.SendMove(entity, path));
+        }
+
+        internal void SendMove(ServerEntity entity, List<(float x, float z)> path) => Send(4, w =>
+        {
+            w.WriteUInt64(entity.NetId);
+            w.WriteUInt64((ulong)path.Count);
+            foreach ((float x, float z) in path)
+            {
+                w.WriteFloat(x);
+                w.WriteFloat(z);
+            }
+        });
+
+        /// <summary>
+        /// Walking to an entity walks there; any other interaction first halts a walk. Examine answers
+        /// with the entity's description in the chat.
+        /// </summary>
+        private void HandleInteract(ServerEntity target, InteractionType interaction)
+        {
+            if (_entity == null || target == null || !target.Interactions.Contains(interaction)) return;
+            Server.Log($"{_entity.Name}: {interaction} {target.Name}");
+            if (interaction == InteractionType.WalkTo)
+            {
+                (float x, float z) = target.Position();
+                (float fromX, float fromZ) = _entity.Position();
+                UnityEngine.Vector2 side = new UnityEngine.Vector2(fromX - x, fromZ - z).normalized * Movement.TileSize;
+                List<(float x, float z)> path = Movement.FindPath(_server.Content.Map, fromX, fromZ, x + side.x, z + side.y);
+                if (path != null) WalkAlong(_entity, path);
+                return;
+            }
+
+            if (_entity.IsMoving)
+            {
+                _entity.Walk(new List<(float x, float z)>());
+                Send(13, w => w.WriteUInt64(_entity.NetId));
+                Broadcast(s => s.Send(13, w => w.WriteUInt64(_entity.NetId)));
+            }
+
+            if (interaction == InteractionType.Examine) SendChat(ChatChannel.System, "", target.Description);
+        }
+
+        internal void SendChat(ChatChannel channel, string sender, string message) => Send(5, w =>
+        {
+            w.WriteUInt64(0);
+            w.WriteString(sender);
+            w.WriteUInt8((byte)channel);
+            w.WriteString(message);
         });
 
         /// <summary>Takes the player's entity out of the world when the client leaves.</summary>

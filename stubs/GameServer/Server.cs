@@ -34,15 +34,31 @@ namespace GameServer
 
         public bool IsLoggedIn(Account account) { lock (_sessions) return _sessions.Any(s => s.Account == account); }
 
+        /// <summary>Every few seconds the other player, Bram, walks to the other end of his round.</summary>
+        private void Patrol(object state)
+        {
+            ServerEntity bram = World.Entities.FirstOrDefault(e => e.Name == "Bram");
+            if (bram == null) return;
+            (float x, float z) = bram.Position();
+            List<(float x, float z)> path = Movement.FindPath(Content.Map, x, z, x < 103f ? 106f : 100f, 30f);
+            if (path == null) return;
+            bram.Walk(path);
+            foreach (Session s in Sessions.Where(s => s.IsInWorld)) s.SendMove(bram, path);
+        }
+
         public void Start()
         {
+            _patrol = new Timer(Patrol, null, 4000, 4000);
             _listener.Start();
             Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
             new Thread(AcceptLoop) { IsBackground = true, Name = "accept" }.Start();
         }
 
+        private Timer _patrol;
+
         public void Stop()
         {
+            _patrol?.Dispose();
             _listener.Stop();
             lock (_sessions)
             {

@@ -8,7 +8,7 @@ using VelteTo.Network;
 
 namespace GameServer
 {
-    public class ServerEntity
+    public partial class ServerEntity
     {
         public ulong NetId { get; set; }
         public string Name { get; set; }
@@ -34,7 +34,7 @@ namespace GameServer
             var states = new List<(uint type, System.Action<NetworkBufferWriter> body)>
             {
                 (0, b => { b.WriteString(Name); b.WriteUInt16(ModelId); }),
-                (1, b => { b.WriteFloat(X); b.WriteFloat(Z); b.WriteFloat(0f); b.WriteFloat(RotationY); b.WriteFloat(0f); b.WriteFloat(1f); b.WriteFloat(1f); b.WriteFloat(1f); }),
+                (1, b => { (float x, float z) = Position(); b.WriteFloat(x); b.WriteFloat(z); b.WriteFloat(0f); b.WriteFloat(RotationY); b.WriteFloat(0f); b.WriteFloat(1f); b.WriteFloat(1f); b.WriteFloat(1f); }),
             };
             if (MoveSpeed > 0f) states.Add((2, b => { b.WriteUInt64(0); b.WriteUInt8(0); b.WriteFloat(MoveSpeed); }));
             if (Hp.HasValue) states.Add((3, b => { b.WriteUInt32(Hp.Value); b.WriteUInt32(MaxHp); }));
@@ -100,6 +100,7 @@ namespace GameServer
             Npc("Chest", 3, 130f, 56f, "A sturdy chest.", InteractionType.Open, InteractionType.Examine);
             _entities[^1].AnimatorController = 1;
             Add(new ServerEntity { Name = "Coins", ModelId = 10, X = 112f, Z = 46f, ItemQuantity = 12, Description = "Shiny coins.", Interactions = { InteractionType.PickUp, InteractionType.Examine } });
+            Add(new ServerEntity { Name = "Raw fish", ModelId = 13, X = 112.4f, Z = 46.2f, ItemQuantity = 1, Description = "A fish, still wet.", Interactions = { InteractionType.PickUp, InteractionType.Examine } });
             Add(new ServerEntity { Name = "Bram", ModelId = 2, X = 106f, Z = 30f, PlayerId = 2001, MoveSpeed = 4.5f, Hp = 20, MaxHp = 20, Description = "Another player.",
                 Character = new Character { Name = "Bram", Classes = new byte[] { 0, 5, 3, 0 } }, Interactions = { InteractionType.WalkTo, InteractionType.Examine } });
         }

@@ -43,9 +43,11 @@ namespace Tests.Game
             catch (ArgumentException) { return ""; }
         }
 
+        /// <summary>Runs frames until the condition holds, for at most that many seconds of real time (the server keeps real time).</summary>
         protected void WaitFor(Func<bool> condition, float seconds = 20f)
         {
-            for (float t = 0; t < seconds && !condition(); t += PlayerHost.FrameSeconds) Player.Frames(PlayerHost.FrameSeconds);
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (clock.Elapsed.TotalSeconds < seconds && !condition()) Player.Frames(PlayerHost.FrameSeconds);
             Assert.True(condition(), "timed out");
             Player.Frames(PlayerHost.FrameSeconds);
         }

@@ -47,10 +47,11 @@ namespace Tests.Game
         {
             Assert.Equal(new Vector2Int(2, 0), World.Terrain.VisibleRegionChunkCoords);
             Assert.Equal(9, World.Terrain.GetActiveChunks().Count);
-            Assert.Equal(15, World.Ents.Count);
+            Assert.Equal(16, World.Ents.Count);
             Assert.All(World.Ents.Values, e => Assert.Equal(World.Terrain.GetHeightAtPosition(e.transform.position, e.Movement == null), e.transform.position.y, 3));
-            Assert.Equal(15, UIManager.Instance.MinimapUI.transform.Find("blipContainer").childCount);
-            Assert.Contains("NetworkEntity 113 Bram/EntityNameText(Clone): \"Bram\"", Show("NetworkEntity 113 Bram"));
+            Assert.Equal(16, UIManager.Instance.MinimapUI.transform.Find("blipContainer").childCount);
+            string bram = World.Ents.Values.Single(e => e.Info.Name == "Bram").name;
+            Assert.Contains($"{bram}/EntityNameText(Clone): \"Bram\"", Show(bram));
 
             Assert.Equal(("Ada", "Ada", "20 / 20"), (World.LocalPlayer.WorldCharacter.Name, Text("StatusHUD/nameText"), Text("StatusHUD/healthText")));
             Assert.Equal(2001UL, World.Players.Keys.Single(k => k != 1001));
@@ -72,8 +73,8 @@ namespace Tests.Game
             Do("key Escape", "click logOutButton");
             WaitFor(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu" && Shown("connectButton"));
             EnterWorld();
-            Assert.Equal((15, 1, 2), (World.Ents.Count, UnityEngine.Object.FindObjectsOfType<WorldManager>().Length, World.Players.Count));
-            Assert.Equal(1, UnityEngine.Object.FindObjectsOfType<PlayerInputComponent>().Length);
+            Assert.Equal((16, 1, 2), (World.Ents.Count, UnityEngine.Object.FindObjectsOfType<WorldManager>().Length, World.Players.Count));
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<PlayerInputComponent>());
             Assert.Equal(4, UIManager.Instance.InventoryUI.Items.Count);
         }
 
@@ -95,18 +96,18 @@ namespace Tests.Game
             World.HandleDespawnEntityPacket(DespawnEntityPacket.Deserialize(Bytes(w => w.WriteUInt64(900))));
             Player.Frames(0.1f);
             Assert.Equal((false, true), (World.Ents.ContainsKey(900), gull == null));
-            Assert.Equal(15, World.Ents.Count);
+            Assert.Equal(16, World.Ents.Count);
         }
 
         [Fact]
         public void AFullSyncRemovesTheListedEntitiesOrAllWhenNoneAreListed()
         {
             World.HandleWorldEntitiesPacket(Sync(false, Array.Empty<ulong>(), (901, "Crab")));
-            Assert.Equal(16, World.Ents.Count);
+            Assert.Equal(17, World.Ents.Count);
 
             World.HandleWorldEntitiesPacket(Sync(true, new ulong[] { 901, 101 }, (902, "Heron")));
             WaitFor(() => World.Ents.ContainsKey(902));
-            Assert.Equal((15, false, false), (World.Ents.Count, World.Ents.ContainsKey(901), World.Ents.ContainsKey(101)));
+            Assert.Equal((16, false, false), (World.Ents.Count, World.Ents.ContainsKey(901), World.Ents.ContainsKey(101)));
 
             World.HandleWorldEntitiesPacket(Sync(false, Array.Empty<ulong>()));
             World.HandleWorldEntitiesPacket(Sync(true, Array.Empty<ulong>(), (903, "Seal")));

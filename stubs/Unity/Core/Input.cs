@@ -40,7 +40,19 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static float GetAxis(string axisName) => s_Axes.TryGetValue(axisName, out float v) ? v : 0f;
+        /// <summary>An axis the host set this frame; else the default Horizontal and Vertical axes of held keys (arrows, WASD).</summary>
+        public static float GetAxis(string axisName)
+        {
+            if (s_Axes.TryGetValue(axisName, out float v)) return v;
+            float Keys(KeyCode plus, KeyCode plusAlt, KeyCode minus, KeyCode minusAlt)
+                => (GetKey(plus) || GetKey(plusAlt) ? 1f : 0f) - (GetKey(minus) || GetKey(minusAlt) ? 1f : 0f);
+            return axisName switch
+            {
+                "Horizontal" => Keys(KeyCode.RightArrow, KeyCode.D, KeyCode.LeftArrow, KeyCode.A),
+                "Vertical" => Keys(KeyCode.UpArrow, KeyCode.W, KeyCode.DownArrow, KeyCode.S),
+                _ => 0f,
+            };
+        }
         public static float GetAxisRaw(string axisName) => GetAxis(axisName);
         public static bool GetButton(string buttonName) => GetAxis(buttonName) != 0f;
         public static bool GetButtonDown(string buttonName) => GetAxis(buttonName) != 0f;

@@ -16,7 +16,8 @@ namespace UnityEngine
 
         /// <summary>EventSystem.IsPointerOverGameObject: from PointerEnter, Click or Drag until the
         /// mouse moves to a point of the world (SetMousePosition).</summary>
-        internal static bool PointerOverUI => s_OverUI;
+        /// <summary>The pointer is on a UI object that still exists (a scene change takes it away).</summary>
+        internal static bool PointerOverUI => s_OverUI && s_Hovered != null;
 
         /// <summary>Moves the pointer onto a UI object: OnPointerExit to the objects it leaves, then
         /// OnPointerEnter to the target and each parent it was not already over. The mouse position
