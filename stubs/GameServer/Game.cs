@@ -12,8 +12,6 @@ namespace GameServer
         private ServerEntity _entity;
         private bool _isAwaitingLoadAck;
 
-        public ServerEntity Entity => _entity;
-
         private partial bool HandleGame(byte packetId, NetworkBufferReader reader)
         {
             if (Account?.Character == null) return false;

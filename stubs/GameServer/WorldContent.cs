@@ -1,7 +1,6 @@
 // Stand-in of the game's server: the small world it serves. The map, the item cache and the
 // enchantment cache are made with the client's own classes and serialized by them, so the client
 // downloads exactly what it would cache.
-using System;
 using System.Collections.Generic;
 using Galrevia.World.Data;
 using UnityEngine;

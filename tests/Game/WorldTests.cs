@@ -5,7 +5,6 @@ using VelteTo.Components;
 using VelteTo.Managers;
 using VelteTo.Network;
 using VelteTo.Network.Packets;
-using VelteTo.UI;
 using Xunit;
 
 namespace Tests.Game

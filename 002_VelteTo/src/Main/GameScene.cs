@@ -7,7 +7,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Cinemachine;
-using Galrevia.World;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@
  * The objects that several scenes hold alike: the managers that stay from scene to scene, the
  * main camera, the event system and the options window.
  */
-using System.Collections.Generic;
 using Galrevia.World;
 using TMPro;
 using UnityEngine;

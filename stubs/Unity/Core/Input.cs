@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Input, KeyCode and Cursor: the stand-in player feeds keys, mouse
 // buttons, the mouse position and axes through EngineHost; a press lasts one frame.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -26,20 +25,11 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> s_ReleaseNext = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition { get; internal set; }
-        public static Vector2 mouseScrollDelta => new Vector2(0f, GetAxis("Mouse ScrollWheel"));
-        public static bool anyKey => s_Held.Count > 0;
-        public static bool anyKeyDown => s_Down.Count > 0;
-        public static string inputString => "";
-        public static bool mousePresent => true;
 
         public static bool GetKey(KeyCode key) => s_Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
-        public static bool GetKey(string name) => Enum.TryParse(name, true, out KeyCode k) && GetKey(k);
-        public static bool GetKeyDown(string name) => Enum.TryParse(name, true, out KeyCode k) && GetKeyDown(k);
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
         /// <summary>An axis the host set this frame; else the default Horizontal and Vertical axes of held keys (arrows, WASD).</summary>
         public static float GetAxis(string axisName)
         {
@@ -53,10 +43,7 @@ namespace UnityEngine
                 _ => 0f,
             };
         }
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
-        public static bool GetButton(string buttonName) => GetAxis(buttonName) != 0f;
         public static bool GetButtonDown(string buttonName) => GetAxis(buttonName) != 0f;
-        public static bool GetButtonUp(string buttonName) => false;
 
         internal static void Press(KeyCode key) { s_Held.Add(key); s_Down.Add(key); s_ReleaseNext.Add(key); }
         internal static void Hold(KeyCode key, bool held)
@@ -78,12 +65,9 @@ namespace UnityEngine
     }
 
     public enum CursorMode { Auto, ForceSoftware }
-    public enum CursorLockMode { None, Locked, Confined }
 
     public static class Cursor
     {
-        public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
         public static Texture2D current { get; private set; }
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) => current = texture;
     }

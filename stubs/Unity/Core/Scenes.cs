@@ -16,13 +16,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(int handle) { m_Handle = handle; }
         public int handle => m_Handle;
         public string name => SceneManager.NameOf(m_Handle);
-        public bool isLoaded => m_Handle == SceneManager.GetActiveScene().m_Handle || m_Handle == DontDestroyOnLoadHandle;
-        public bool IsValid() => isLoaded;
-        public int rootCount => GetRootGameObjects().Length;
-        public int buildIndex => -1;
-        public GameObject[] GetRootGameObjects() { int h = m_Handle; return EngineHost.Roots.Where(g => g.m_SceneHandle == h).ToArray(); }
-        public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
-        public static bool operator !=(Scene a, Scene b) => a.m_Handle != b.m_Handle;
         public bool Equals(Scene other) => m_Handle == other.m_Handle;
         public override bool Equals(object obj) => obj is Scene s && Equals(s);
         public override int GetHashCode() => m_Handle;
@@ -35,19 +28,11 @@ namespace UnityEngine.SceneManagement
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
-        public static int sceneCount => 1;
 
         public static Scene GetActiveScene() => new Scene(s_Active);
-        public static Scene GetSceneByName(string name) => s_Names.Where(kv => kv.Value == name).Select(kv => new Scene(kv.Key)).FirstOrDefault();
 
         /// <summary>Loads the scene at the start of the next frame, as Unity does.</summary>
         public static void LoadScene(string sceneName) => EngineHost.LoadScene(sceneName);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => EngineHost.LoadScene(sceneName);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            EngineHost.LoadScene(sceneName);
-            return new AsyncOperation();
-        }
 
         internal static string NameOf(int handle) => s_Names.TryGetValue(handle, out var n) ? n : "";
 
@@ -57,7 +42,6 @@ namespace UnityEngine.SceneManagement
             s_Active = s_Names.Keys.Max() + 1;
             s_Names[s_Active] = name;
             if (old.handle != 0) sceneUnloaded?.Invoke(old);
-            Time.LevelLoaded();
             return GetActiveScene();
         }
 
@@ -82,8 +66,6 @@ namespace UnityEngine.SceneManagement
 
 namespace UnityEngine
 {
-    public class ResourceRequest : AsyncOperation { public Object asset { get; internal set; } }
-
     public static class Resources
     {
         static Object AsType(Object o, Type type)
@@ -94,23 +76,16 @@ namespace UnityEngine
         }
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type systemTypeInstance)
             => EngineHost.ResourceEntries.Where(e => e.path == path).Select(e => AsType(e.asset, systemTypeInstance)).FirstOrDefault(o => o != null);
 
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest { asset = Load<T>(path) };
-
         /// <summary>Everything registered under the folder path (and its subfolders) that is of type T.</summary>
         public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
             string prefix = path.TrimEnd('/') + "/";
             return EngineHost.ResourceEntries.Where(e => path.Length == 0 || e.path == path || e.path.StartsWith(prefix))
                 .Select(e => AsType(e.asset, systemTypeInstance)).Where(o => o != null).ToArray();
         }
-
-        public static void UnloadAsset(Object assetToUnload) { }
-        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
     }
 }

@@ -1,8 +1,8 @@
 // Stand-in for UnityEngine.JsonUtility over System.Text.Json, with Unity's rules: an object is
-// written as its public and [SerializeField] fields (base class fields first; properties, static,
-// readonly and [NonSerialized] fields are left out), enums as numbers, and fields that the JSON
-// does not name keep the value the constructor gave them. References to engine objects and
-// delegates are left out (Unity writes an instance id there, meaningless outside the editor).
+// read into its public and [SerializeField] fields (properties, static, readonly and
+// [NonSerialized] fields are left out), enums as numbers, and fields that the JSON does not name
+// keep the value the constructor gave them. References to engine objects and delegates are left
+// out (Unity writes an instance id there, meaningless outside the editor).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,19 +16,11 @@ namespace UnityEngine
 {
     public static class JsonUtility
     {
-        static readonly JsonSerializerOptions s_Compact = Options(false), s_Pretty = Options(true);
-
-        static JsonSerializerOptions Options(bool indented) => new JsonSerializerOptions
+        static readonly JsonSerializerOptions s_Compact = new JsonSerializerOptions
         {
-            WriteIndented = indented,
-            IndentSize = 4,
             NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals,
             TypeInfoResolver = new FieldResolver(),
         };
-
-        public static string ToJson(object obj) => ToJson(obj, false);
-        public static string ToJson(object obj, bool prettyPrint)
-            => obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), prettyPrint ? s_Pretty : s_Compact);
 
         public static T FromJson<T>(string json) => FromJson(json, typeof(T)) is T t ? t : default;
 
@@ -36,20 +28,6 @@ namespace UnityEngine
         {
             if (string.IsNullOrEmpty(json)) return null;
             try { return JsonSerializer.Deserialize(json, type, s_Compact); }
-            catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
-        }
-
-        /// <summary>Sets the fields of the object that the JSON names; the others keep their values.</summary>
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            if (string.IsNullOrEmpty(json) || objectToOverwrite == null) return;
-            try
-            {
-                using JsonDocument doc = JsonDocument.Parse(json);
-                foreach (JsonPropertyInfo p in s_Compact.GetTypeInfo(objectToOverwrite.GetType()).Properties)
-                    if (doc.RootElement.TryGetProperty(p.Name, out JsonElement e))
-                        p.Set(objectToOverwrite, e.Deserialize(p.PropertyType, s_Compact));
-            }
             catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
         }
 
@@ -73,7 +51,6 @@ namespace UnityEngine
                     if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))
                         || typeof(Object).IsAssignableFrom(f.FieldType) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     JsonPropertyInfo p = info.CreateJsonPropertyInfo(f.FieldType, f.Name);
-                    p.Get = f.GetValue;
                     p.Set = f.SetValue;
                     info.Properties.Add(p);
                 }

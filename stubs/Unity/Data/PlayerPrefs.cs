@@ -48,7 +48,6 @@ namespace UnityEngine
         public static string GetString(string key, string defaultValue = "") => Data.String.TryGetValue(key, out string v) ? v : defaultValue;
         public static bool HasKey(string key) => Data.Int.ContainsKey(key) || Data.Float.ContainsKey(key) || Data.String.ContainsKey(key);
         public static void DeleteKey(string key) { Data.Int.Remove(key); Data.Float.Remove(key); Data.String.Remove(key); }
-        public static void DeleteAll() => s_Store = new Store();
         public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Data));
     }
 }

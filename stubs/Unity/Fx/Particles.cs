@@ -1,38 +1,25 @@
 // Stand-in for Unity's ParticleSystem with the modules the scripts touch. Inert: no particle is
-// simulated or drawn; the system keeps its settings and whether it is playing (play on awake
-// until Play or Stop is called).
-using System;
-using System.Collections.Generic;
+// simulated or drawn; the system keeps its settings.
 
 namespace UnityEngine
 {
     public sealed class ParticleSystem : Component
     {
         [SerializeField] MinMaxGradient m_StartColor = new MinMaxGradient(Color.white);
-        [SerializeField] bool m_PlayOnAwake = true;
         [SerializeField] bool m_EmissionEnabled = true;
         [SerializeField] MinMaxCurve m_RateOverTime = new MinMaxCurve(10f);
-        [NonSerialized] bool? m_Playing;
 
         public MainModule main => new MainModule(this);
         public EmissionModule emission => new EmissionModule(this);
 
-        public bool isPlaying => gameObject.activeInHierarchy && (m_Playing ?? m_PlayOnAwake);
-        public bool isStopped => !isPlaying;
-
-        public void Play() => Play(true);
-        public void Play(bool withChildren) { foreach (ParticleSystem ps in Family(withChildren)) ps.m_Playing = true; }
-        public void Stop() => Stop(true);
-        public void Stop(bool withChildren) { foreach (ParticleSystem ps in Family(withChildren)) ps.m_Playing = false; }
-
-        IEnumerable<ParticleSystem> Family(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
+        public void Play() { }
+        public void Stop() { }
 
         public struct MainModule
         {
             readonly ParticleSystem m_System;
             internal MainModule(ParticleSystem system) { m_System = system; }
             public MinMaxGradient startColor { get => m_System.m_StartColor; set => m_System.m_StartColor = value; }
-            public bool playOnAwake { get => m_System.m_PlayOnAwake; set => m_System.m_PlayOnAwake = value; }
         }
 
         public struct EmissionModule
@@ -48,7 +35,6 @@ namespace UnityEngine
         {
             public float constant { get; set; }
             public MinMaxCurve(float constant) { this.constant = constant; }
-            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 
         /// <summary>A constant colour (the gradient modes are not used).</summary>
@@ -56,7 +42,6 @@ namespace UnityEngine
         {
             public Color color { get; set; }
             public MinMaxGradient(Color color) { this.color = color; }
-            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
         }
     }
 }

@@ -21,9 +21,6 @@ namespace UnityEngine.Rendering.PostProcessing
     {
         public T value;
         public ParameterOverride() { }
-        public ParameterOverride(T value, bool overrideState = false) { this.value = value; this.overrideState = overrideState; }
-        public void Override(T x) { overrideState = true; value = x; }
-        public static implicit operator T(ParameterOverride<T> prop) => prop.value;
     }
 
     [Serializable] public sealed class FloatParameter : ParameterOverride<float> { }
@@ -67,8 +64,6 @@ namespace UnityEngine.Rendering.PostProcessing
             return effect;
         }
 
-        public bool HasSettings<T>() where T : PostProcessEffectSettings => settings.OfType<T>().Any();
-
         public bool TryGetSettings<T>(out T outSetting) where T : PostProcessEffectSettings
         {
             outSetting = settings.OfType<T>().FirstOrDefault() ?? AddSettings<T>();
@@ -87,10 +82,6 @@ namespace UnityEngine.Rendering.PostProcessing
     public sealed class PostProcessVolume : MonoBehaviour
     {
         public PostProcessProfile sharedProfile;
-        public bool isGlobal;
-        public float blendDistance;
-        public float weight = 1f;
-        public float priority;
         [NonSerialized] PostProcessProfile m_Profile;
 
         /// <summary>The volume's own copy of sharedProfile (an empty profile if none), made on first use, as Unity does.</summary>

@@ -7,13 +7,9 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
-
     namespace Rendering
     {
-        public enum IndexFormat { UInt16, UInt32 }
         public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-        public enum CompareFunction { Disabled, Never, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
     }
 
     public sealed class Mesh : Object
@@ -22,17 +18,12 @@ namespace UnityEngine
         int[] m_Triangles = Array.Empty<int>();
         Vector3[] m_Normals = Array.Empty<Vector3>();
         Vector2[] m_Uv = Array.Empty<Vector2>();
-        Vector2[] m_Uv2 = Array.Empty<Vector2>();
-        Color[] m_Colors = Array.Empty<Color>();
         internal int m_Version;
 
         public Mesh() { name = ""; }
 
-        public IndexFormat indexFormat { get; set; }
         public Bounds bounds { get; set; }
         public int vertexCount => m_Vertices.Length;
-        public int subMeshCount { get; set; } = 1;
-        public bool isReadable => true;
 
         public Vector3[] vertices { get => (Vector3[])m_Vertices.Clone(); set { m_Vertices = (Vector3[])(value ?? Array.Empty<Vector3>()).Clone(); m_Version++; RecalculateBounds(); } }
         public int[] triangles
@@ -51,28 +42,15 @@ namespace UnityEngine
         }
         public Vector3[] normals { get => (Vector3[])m_Normals.Clone(); set => m_Normals = (Vector3[])(value ?? Array.Empty<Vector3>()).Clone(); }
         public Vector2[] uv { get => (Vector2[])m_Uv.Clone(); set => m_Uv = (Vector2[])(value ?? Array.Empty<Vector2>()).Clone(); }
-        public Vector2[] uv2 { get => (Vector2[])m_Uv2.Clone(); set => m_Uv2 = (Vector2[])(value ?? Array.Empty<Vector2>()).Clone(); }
-        public Color[] colors { get => (Color[])m_Colors.Clone(); set => m_Colors = (Color[])(value ?? Array.Empty<Color>()).Clone(); }
 
         internal Vector3[] RawVertices => m_Vertices;
         internal int[] RawTriangles => m_Triangles;
-
-        public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-        public void SetNormals(List<Vector3> inNormals) => normals = inNormals.ToArray();
-        public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv = uvs.ToArray(); else uv2 = uvs.ToArray(); }
-        public void SetTriangles(List<int> inTriangles, int submesh) => triangles = inTriangles.ToArray();
-        public void SetTriangles(int[] inTriangles, int submesh) => triangles = inTriangles;
-        public void SetIndices(int[] indices, MeshTopology topology, int submesh) => triangles = indices;
-        public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
-        public int[] GetTriangles(int submesh) => triangles;
-        public void GetVertices(List<Vector3> result) { result.Clear(); result.AddRange(m_Vertices); }
-        public void GetNormals(List<Vector3> result) { result.Clear(); result.AddRange(m_Normals); }
 
         public void Clear() => Clear(true);
         public void Clear(bool keepVertexLayout)
         {
             m_Vertices = Array.Empty<Vector3>(); m_Triangles = Array.Empty<int>(); m_Normals = Array.Empty<Vector3>();
-            m_Uv = Array.Empty<Vector2>(); m_Uv2 = Array.Empty<Vector2>(); m_Colors = Array.Empty<Color>();
+            m_Uv = Array.Empty<Vector2>();
             bounds = default; m_Version++;
         }
 
@@ -95,24 +73,6 @@ namespace UnityEngine
                 n[a] += fn; n[b] += fn; n[c] += fn;
             }
             m_Normals = n.Select(v => v.normalized).ToArray();
-        }
-
-        public void RecalculateTangents() { }
-        public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes = true, bool useMatrices = true)
-        {
-            var verts = new List<Vector3>(); var tris = new List<int>(); var norms = new List<Vector3>(); var uvs = new List<Vector2>();
-            foreach (CombineInstance ci in combine)
-            {
-                if (ci.mesh == null) continue;
-                int offset = verts.Count;
-                verts.AddRange(ci.mesh.m_Vertices.Select(v => useMatrices ? ci.transform.MultiplyPoint3x4(v) : v));
-                norms.AddRange(ci.mesh.m_Normals.Select(v => useMatrices ? ci.transform.MultiplyVector(v).normalized : v));
-                uvs.AddRange(ci.mesh.m_Uv);
-                tris.AddRange(ci.mesh.m_Triangles.Select(i => i + offset));
-            }
-            vertices = verts.ToArray(); triangles = tris.ToArray(); normals = norms.ToArray(); uv = uvs.ToArray();
         }
 
         internal static Mesh Primitive(PrimitiveType type)
@@ -139,13 +99,6 @@ namespace UnityEngine
         }
     }
 
-    public struct CombineInstance
-    {
-        public Mesh mesh { get; set; }
-        public int subMeshIndex { get; set; }
-        public Matrix4x4 transform { get; set; }
-    }
-
     public sealed class MeshFilter : Component
     {
         Mesh m_SharedMesh;
@@ -168,21 +121,8 @@ namespace UnityEngine
     {
         [SerializeField] Material[] m_Materials = Array.Empty<Material>();
         bool m_Instanced;
-        public bool enabled { get; set; } = true;
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public Bounds bounds
-        {
-            get
-            {
-                MeshFilter mf = GetComponent<MeshFilter>();
-                if (mf == null || mf.sharedMesh == null) return new Bounds(transform.position, Vector3.zero);
-                return Physics.WorldBounds(mf.sharedMesh.bounds, transform);
-            }
-        }
 
         public Material sharedMaterial { get => m_Materials.Length > 0 ? m_Materials[0] : null; set { m_Materials = new[] { value }; m_Instanced = false; } }
         public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set { m_Materials = (Material[])value.Clone(); m_Instanced = false; } }
@@ -198,26 +138,7 @@ namespace UnityEngine
             m_Materials = m_Materials.Select(m => m == null ? null : new Material(m)).ToArray();
             m_Instanced = true;
         }
-
-        public void SetPropertyBlock(MaterialPropertyBlock properties) { }
-        public void GetPropertyBlock(MaterialPropertyBlock properties) { }
     }
 
     public class MeshRenderer : Renderer { }
-
-    public class SkinnedMeshRenderer : Renderer
-    {
-        public Mesh sharedMesh { get; set; }
-        public Transform rootBone { get; set; }
-        public Transform[] bones { get; set; } = Array.Empty<Transform>();
-    }
-
-    public sealed class MaterialPropertyBlock
-    {
-        readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
-        public void SetColor(string name, Color value) => m_Values[name] = value;
-        public void SetFloat(string name, float value) => m_Values[name] = value;
-        public void SetTexture(string name, Texture value) => m_Values[name] = value;
-        public void Clear() => m_Values.Clear();
-    }
 }
