@@ -81,6 +81,7 @@ namespace Tests.Client
             listener.Start();
             NetworkManager network = NetworkManager.Instance;
             network.Initialize();
+            ResourceManager.Instance.LoadItemDataFromBytes(Serialized(Items()));
             var chats = new List<string>();
             var handler = new PacketHandlerEvent();
             handler.AddListener(p => chats.Add(((ChatPacket)p).Message));
@@ -95,7 +96,8 @@ namespace Tests.Client
 
                 var handshake = new byte[25];
                 Assert.Equal(25, stream.Read(handshake, 0, 25));
-                Assert.Equal(new byte[] { 0, 22, 0, 0, 12, 0, 0, 0, 0 }, handshake.Take(9));
+                ResourceManager resources = ResourceManager.Instance;
+                Assert.Equal(Frame(0, w => { w.WriteUInt16(12); w.WriteUInt32(resources.WorldData?.Version ?? 0); w.WriteUInt64(resources.ItemCache?.Version ?? 0); w.WriteUInt64(resources.EnchantmentCache?.Version ?? 0); }), handshake);
 
                 byte[] Chat(string text) => Frame(5, w => { w.WriteUInt64(0); w.WriteString("sys"); w.WriteUInt8((byte)ChatChannel.System); w.WriteString(text); });
                 byte[] two = Chat("first").Concat(Chat("second")).ToArray();
