@@ -19,7 +19,9 @@ namespace GameServer
             {
                 case 2: HandleLoadComplete(); return true;
                 case 4: HandleMoveRequest(reader.ReadFloat(), reader.ReadFloat()); return true;
+                case 5: HandleChatRequest(reader.ReadString()); return true;
                 case 11: HandleInteract(_server.World.Find(reader.ReadUInt64()), (InteractionType)reader.ReadUInt8()); return true;
+                case 78: HandleBugReport(reader.ReadString()); return true;
                 default: return false;
             }
         }
@@ -188,11 +190,12 @@ namespace GameServer
             }
 
             if (interaction == InteractionType.Examine) SendChat(ChatChannel.System, "", target.Description);
+            if (interaction == InteractionType.TalkTo) ToAll(s => s.SendSpeak(target, $"Good day, {_entity.Name}!"));
         }
 
-        internal void SendChat(ChatChannel channel, string sender, string message) => Send(5, w =>
+        internal void SendChat(ChatChannel channel, string sender, string message, ulong playerId = 0) => Send(5, w =>
         {
-            w.WriteUInt64(0);
+            w.WriteUInt64(playerId);
             w.WriteString(sender);
             w.WriteUInt8((byte)channel);
             w.WriteString(message);

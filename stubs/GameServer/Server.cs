@@ -9,7 +9,7 @@ using System.Threading;
 
 namespace GameServer
 {
-    public class Server
+    public partial class Server
     {
         private readonly TcpListener _listener;
         private readonly List<Session> _sessions = new List<Session>();
@@ -49,16 +49,18 @@ namespace GameServer
         public void Start()
         {
             _patrol = new Timer(Patrol, null, 4000, 4000);
+            _callOut = new Timer(CallOut, null, 20000, 20000);
             _listener.Start();
             Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
             new Thread(AcceptLoop) { IsBackground = true, Name = "accept" }.Start();
         }
 
-        private Timer _patrol;
+        private Timer _patrol, _callOut;
 
         public void Stop()
         {
             _patrol?.Dispose();
+            _callOut?.Dispose();
             _listener.Stop();
             lock (_sessions)
             {

@@ -28,6 +28,8 @@ namespace GameServer
         public Character Character { get; set; }
         /// <summary>What Examine tells of it.</summary>
         public string Description { get; set; }
+        /// <summary>What it calls out now and then, if anything.</summary>
+        public string[] Calls { get; set; }
 
         public void Write(NetworkBufferWriter w)
         {
@@ -89,6 +91,7 @@ namespace GameServer
             _entities[^1].Hp = 5;
             _entities[^1].MaxHp = 5;
             Npc("Merchant", 2, 98f, 36f, "He sells what the boats bring.", InteractionType.Barter, InteractionType.TalkTo, InteractionType.Examine);
+            _entities[^1].Calls = new[] { "Fresh from the boats! Fish, pans and blades!", "Fair prices at the harbour stall!" };
             Npc("Stove", 6, 116f, 30f, "A hot iron stove.", InteractionType.CookOn, InteractionType.Examine);
             Npc("Furnace", 6, 92f, 28f, "Hot enough to melt ore.", InteractionType.SmeltAt, InteractionType.Examine);
             Npc("Anvil", 7, 88f, 44f, "A smith's anvil.", InteractionType.Craft, InteractionType.Examine);

@@ -107,6 +107,24 @@ namespace Tests.Game
         }
 
         [Fact]
+        public void ALoginToAnAccountThatIsInAlreadyIsRefusedAndConnectWorksAgain()
+        {
+            using var other = new TcpClient("127.0.0.1", Server.Port);
+            var writer = new NetworkBufferWriter(new NetworkBuffer());
+            string password = new VelteTo.Utility.EncryptionHelper(Server.Rsa.ToXmlString(false)).Encrypt("lighthouse");
+            new VelteTo.Network.Packets.LoginPacket { Email = "ada@example.com", EncryptedPassword = password }.Serialize(writer);
+            other.GetStream().Write(new byte[] { (byte)(writer.Offset >> 8), (byte)writer.Offset, 1 }.Concat(writer.Buffer.Data.Take(writer.Offset)).ToArray());
+            WaitFor(() => Server.PlayerCount == 1);
+
+            Connect();
+            LogIn("ada@example.com", "lighthouse");
+            WaitFor(() => Show("errorText").Contains("That account is already logged in") && Shown("connectButton"));
+            Assert.Equal(ConnectionState.NotConnected, NetworkManager.Instance.State);
+            Do("click connectButton");
+            WaitFor(() => Shown("loginPanelGameObject/loginButton"));
+        }
+
+        [Fact]
         public void AnAccountWithACharacterGoesToTheGame()
         {
             Connect();

@@ -71,6 +71,7 @@ namespace Tests.Game
         {
             Do("key Escape", "click logOutButton");
             WaitFor(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu" && Shown("connectButton"));
+            WaitFor(() => !Server.World.Entities.Any(e => e.Name == "Ada"));
             EnterWorld();
             Assert.Equal((16, 1, 2), (World.Ents.Count, UnityEngine.Object.FindObjectsOfType<WorldManager>().Length, World.Players.Count));
             Assert.Single(UnityEngine.Object.FindObjectsOfType<PlayerInputComponent>());

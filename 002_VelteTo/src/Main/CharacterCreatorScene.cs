@@ -1,6 +1,7 @@
 /*
  * The CharacterCreator scene: the creation window with its class, stat and body cells, the name
- * field, the buttons and tabs, the character preview, and the listeners of the server's answers.
+ * field, the buttons and tabs, the character preview, a log out button, and the listeners of the
+ * server's answers.
  * The managers come from the MainMenu scene.
  */
 using TMPro;
@@ -48,6 +49,9 @@ namespace VelteTo.Main
             FillOne(creation, "_nameInputField", controls);
             Fill(creation, ("_statusPanelGameObject", new[] { "_errorText" }));
             creation.GetComponentInChildren<TMP_InputField>(true).gameObject.SetActive(false);
+            GameObject logOut = NewUI("logOutButton", canvas.transform);
+            logOut.AddComponent<UnityEngine.UI.Button>();
+            logOut.AddComponent<LogoutButtonUIComponent>();
 
             Listen(canvas.transform, 49, creation.HandleCharacterCreationResponsePacket);
             Listen(canvas.transform, 51, creation.HandleCharacterCreationClassInfoResponsePacket);

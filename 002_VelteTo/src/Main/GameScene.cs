@@ -116,14 +116,26 @@ namespace VelteTo.Main
             Fill(menu);
 
             var chat = Widget<ChatUIComponent>("Chat", canvas, ("messageTextPrefab", Assets.TextLine));
+            foreach ((string tab, UnityEngine.Events.UnityAction select) in new (string, UnityEngine.Events.UnityAction)[]
+                     { ("All", chat.SetChatTabAll), ("Chat", chat.SetChatTabChat), ("System", chat.SetChatTabSystem), ("Combat", chat.SetChatTabCombat) })
+            {
+                var label = Get<TextMeshProUGUI>(chat, $"_{tab.ToLowerInvariant()}TabButtonText");
+                label.text = tab;
+                label.transform.SetParent(WiredButton(tab.ToLowerInvariant() + "TabButton", chat.transform, select).transform, false);
+            }
+
             var bugReport = Widget<BugReportUIComponent>("BugReportWindow", canvas);
             Wire(Get<Button>(bugReport, "_submitButton"), bugReport.OnClickSubmit);
+            var report = Get<TMP_InputField>(bugReport, "_reportInputField");
+            report.characterLimit = 500;
+            EngineHost.AddPersistentListener(report.onValueChanged, (UnityEngine.Events.UnityAction<string>)bugReport.OnReportValueChanged);
             var questLog = Widget<QuestLogUIComponent>("QuestLogWindow", canvas, ("_questLogCellPrefab", Assets.QuestLogCell), ("_questLogLineCellPrefab", Assets.TextLine));
             var escape = Widget<EscapeMenuUIComponent>("EscapeMenu", canvas);
             WiredButton("resumeButton", escape.transform, escape.OnClickResume);
             WiredButton("optionsButton", escape.transform, escape.OnClickOptions);
             WiredButton("logOutButton", escape.transform, escape.OnClickLogOut);
             WiredButton("quitButton", escape.transform, escape.OnClickQuit);
+            Fill(escape.gameObject.AddComponent<SettingsMenuUIComponent>());
 
             Set(ui, ("_mainCanvas", main.GetComponent<Canvas>()),
                 ("_chatBubblePrefab", Assets.ChatBubble), ("_healthbarPrefab", Assets.Healthbar), ("_damageTextPrefab", Assets.DamageText),

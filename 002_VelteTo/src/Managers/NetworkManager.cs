@@ -634,6 +634,11 @@ namespace VelteTo.Managers
                 Debug.LogError($"Server rejected invalid login data!");
                 Stop();
             }
+            else if (packet.Status == LoginResponseStatus.AlreadyLoggedIn)
+            {
+                Debug.LogWarning($"That account is already logged in.");
+                Disconnect();
+            }
             _loginCallback?.Invoke(packet);
             if (!loggedInStatus)
             {

@@ -43,7 +43,8 @@ namespace UnityEngine
                 _ => 0f,
             };
         }
-        public static bool GetButtonDown(string buttonName) => GetAxis(buttonName) != 0f;
+        /// <summary>The frame a button of the project's input settings went down: "Chat" is bound to Return.</summary>
+        public static bool GetButtonDown(string buttonName) => buttonName == "Chat" && GetKeyDown(KeyCode.Return);
 
         internal static void Press(KeyCode key) { s_Held.Add(key); s_Down.Add(key); s_ReleaseNext.Add(key); }
         internal static void Hold(KeyCode key, bool held)
