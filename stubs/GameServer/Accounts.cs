@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using VelteTo.UI;
 
 namespace GameServer
 {
@@ -17,9 +18,30 @@ namespace GameServer
         public byte[] Body { get; set; } = { 1, 0, 0, 0, 0, 1, 2, 2, 2 };
         public float X { get; set; } = 110f;
         public float Z { get; set; } = 40f;
-        /// <summary>Inventory slot to (item id, quantity).</summary>
-        public Dictionary<byte, (long item, uint quantity)> Inventory { get; set; } = new Dictionary<byte, (long, uint)> { [0] = (0, 25), [1] = (3, 2), [2] = (5, 1), [3] = (6, 1) };
-        public Dictionary<VelteTo.ItemSlot, long> Equipped { get; set; } = new Dictionary<VelteTo.ItemSlot, long> { [VelteTo.ItemSlot.MainHand] = 1 };
+        /// <summary>The bag's slots (0 to 15) that hold something.</summary>
+        public Dictionary<byte, ItemStack> Inventory { get; set; } = new Dictionary<byte, ItemStack>
+        {
+            [0] = new ItemStack { Item = 0, Quantity = 25 }, [1] = new ItemStack { Item = 3, Quantity = 2 },
+            [2] = new ItemStack { Item = 5 }, [3] = new ItemStack { Item = 6 }, [4] = new ItemStack { Item = 4 },
+        };
+        public Dictionary<VelteTo.ItemSlot, ItemStack> Equipped { get; set; } = new Dictionary<VelteTo.ItemSlot, ItemStack>
+        {
+            [VelteTo.ItemSlot.MainHand] = new ItemStack { Item = 1, Bag = new ItemPropertyBag { durability = 60, max_durability = 100 } },
+        };
+    }
+
+    /// <summary>Items of one kind in a bag or equipment slot, with their property bag (durability, enchantment...).</summary>
+    public class ItemStack
+    {
+        public long Item { get; set; }
+        public uint Quantity { get; set; } = 1;
+        public ItemPropertyBag Bag { get; set; } = new ItemPropertyBag();
+
+        /// <summary>The property bag as the client reads it (its JsonUtility over the bag's fields).</summary>
+        public string BagJson => JsonSerializer.Serialize(Bag, new JsonSerializerOptions { IncludeFields = true });
+
+        /// <summary>A plain stack (no durability, enchantment or maker) takes more of its item.</summary>
+        public bool IsPlain => Bag.durability < 0 && Bag.enchantment_id < 0 && Bag.creator == null;
     }
 
     public class Account

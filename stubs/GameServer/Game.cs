@@ -4,6 +4,7 @@ using System.Linq;
 using VelteTo;
 using VelteTo.Network;
 using VelteTo.Network.Packets;
+using VelteTo.Resources;
 
 namespace GameServer
 {
@@ -11,6 +12,8 @@ namespace GameServer
     {
         private ServerEntity _entity;
         private bool _isAwaitingLoadAck;
+        /// <summary>Counts the player's moves and interactions: a later one cancels what an earlier one set off.</summary>
+        private int _errand;
 
         private partial bool HandleGame(byte packetId, NetworkBufferReader reader)
         {
@@ -21,7 +24,13 @@ namespace GameServer
                 case 4: HandleMoveRequest(reader.ReadFloat(), reader.ReadFloat()); return true;
                 case 5: HandleChatRequest(reader.ReadString()); return true;
                 case 11: HandleInteract(_server.World.Find(reader.ReadUInt64()), (InteractionType)reader.ReadUInt8()); return true;
+                case 22: Examine(reader.ReadInt64()); return true;
+                case 24: Drop(reader.ReadUInt8(), reader.ReadUInt32()); return true;
+                case 25: Use(reader.ReadUInt8()); return true;
+                case 26: Unequip((ItemSlot)reader.ReadUInt8()); return true;
+                case 72: Combine(reader.ReadUInt8(), reader.ReadUInt8() == 1, reader.ReadUInt8(), (ItemSlot)reader.ReadUInt8()); return true;
                 case 78: HandleBugReport(reader.ReadString()); return true;
+                case 86: Move(reader.ReadUInt8(), reader.ReadUInt8()); return true;
                 default: return false;
             }
         }
@@ -95,19 +104,7 @@ namespace GameServer
                     w.WriteUInt32(100);
                 }
             });
-            Send(18, w =>
-            {
-                var stats = new (Stat, uint)[] { (Stat.Stamina, c.Stats[0]), (Stat.Strength, c.Stats[1]), (Stat.Smarts, c.Stats[2]), (Stat.Speed, c.Stats[3]), (Stat.Armor, 0), (Stat.Damage, 1u + c.Stats[1]) };
-                w.WriteUInt64((ulong)stats.Length);
-                foreach ((Stat stat, uint value) in stats)
-                {
-                    w.WriteUInt8((byte)stat);
-                    w.WriteUInt32(value);
-                }
-                w.WriteUInt32(_entity.MaxHp);
-                foreach (float f in new[] { 0.8f, 0.05f + c.Stats[3] * 0.01f, 0.1f, 0.02f * c.Stats[2], 0.05f * c.Classes[0], 0.05f * c.Classes[1], 0.05f * c.Classes[2] }) w.WriteFloat(f);
-                w.WriteUInt64(0);
-            });
+            SendStats();
             SendInventory();
             Send(93, w =>
             {
@@ -118,22 +115,40 @@ namespace GameServer
             });
         }
 
+        /// <summary>The player's stats (armour and damage with what is worn), bonuses and class bonuses.</summary>
+        private void SendStats() => Send(18, w =>
+        {
+            Character c = Account.Character;
+            uint Worn(System.Func<ItemResource.ItemAttributes, uint> value) => (uint)c.Equipped.Values.Sum(e => value(_server.Content.Items.GetItem(e.Item).Attributes));
+            var stats = new (Stat, uint)[] { (Stat.Stamina, c.Stats[0]), (Stat.Strength, c.Stats[1]), (Stat.Smarts, c.Stats[2]), (Stat.Speed, c.Stats[3]), (Stat.Armor, Worn(a => a.Armor)), (Stat.Damage, 1u + c.Stats[1] + Worn(a => a.Damage)) };
+            w.WriteUInt64((ulong)stats.Length);
+            foreach ((Stat stat, uint value) in stats)
+            {
+                w.WriteUInt8((byte)stat);
+                w.WriteUInt32(value);
+            }
+            w.WriteUInt32(_entity.MaxHp);
+            foreach (float f in new[] { 0.8f, 0.05f + c.Stats[3] * 0.01f, 0.1f, 0.02f * c.Stats[2], 0.05f * c.Classes[0], 0.05f * c.Classes[1], 0.05f * c.Classes[2] }) w.WriteFloat(f);
+            w.WriteUInt64(0);
+        });
+
         private void SendInventory() => Send(19, w =>
         {
-            Dictionary<byte, (long item, uint quantity)> inventory = Account.Character.Inventory;
+            Dictionary<byte, ItemStack> inventory = Account.Character.Inventory;
             w.WriteUInt64((ulong)inventory.Count);
-            foreach (KeyValuePair<byte, (long item, uint quantity)> slot in inventory.OrderBy(s => s.Key))
+            foreach (KeyValuePair<byte, ItemStack> slot in inventory.OrderBy(s => s.Key))
             {
                 w.WriteUInt8(slot.Key);
-                w.WriteInt64(slot.Value.item);
-                w.WriteUInt32(slot.Value.quantity);
-                w.WriteString("");
+                w.WriteInt64(slot.Value.Item);
+                w.WriteUInt32(slot.Value.Quantity);
+                w.WriteString(slot.Value.BagJson);
             }
         });
 
         private void HandleMoveRequest(float x, float z)
         {
             if (_entity == null) return;
+            _errand++;
             (float fromX, float fromZ) = _entity.Position();
             List<(float x, float z)> path = Movement.FindPath(_server.Content.Map, fromX, fromZ, x, z);
             if (path == null)
@@ -172,13 +187,10 @@ namespace GameServer
         {
             if (_entity == null || target == null || !target.Interactions.Contains(interaction)) return;
             Server.Log($"{_entity.Name}: {interaction} {target.Name}");
+            _errand++;
             if (interaction == InteractionType.WalkTo)
             {
-                (float x, float z) = target.Position();
-                (float fromX, float fromZ) = _entity.Position();
-                UnityEngine.Vector2 side = new UnityEngine.Vector2(fromX - x, fromZ - z).normalized * Movement.TileSize;
-                List<(float x, float z)> path = Movement.FindPath(_server.Content.Map, fromX, fromZ, x + side.x, z + side.y);
-                if (path != null) WalkAlong(_entity, path);
+                WalkThen(target, false, null);
                 return;
             }
 
@@ -191,6 +203,42 @@ namespace GameServer
 
             if (interaction == InteractionType.Examine) SendChat(ChatChannel.System, "", target.Description);
             if (interaction == InteractionType.TalkTo) ToAll(s => s.SendSpeak(target, $"Good day, {_entity.Name}!"));
+            if (interaction == InteractionType.PickUp) WalkThen(target, true, () => PickUp(target));
+        }
+
+        /// <summary>Runs the action after that many seconds, unless the player has moved or interacted again since.</summary>
+        private void After(float seconds, System.Action action)
+        {
+            int errand = _errand;
+            System.Threading.Tasks.Task.Delay((int)(seconds * 1000f)).ContinueWith(_ =>
+            {
+                lock (_gate)
+                {
+                    if (errand == _errand && _entity != null) action();
+                }
+            });
+        }
+
+        /// <summary>
+        /// Walks the player onto the target's place, or beside it (a tile away on the player's side),
+        /// then runs the action there; at once when the player is there already.
+        /// </summary>
+        private void WalkThen(ServerEntity target, bool onto, System.Action action)
+        {
+            (float x, float z) = target.Position();
+            (float fromX, float fromZ) = _entity.Position();
+            UnityEngine.Vector2 away = new UnityEngine.Vector2(fromX - x, fromZ - z);
+            if (away.magnitude <= (onto ? 0.5f : 1.5f * Movement.TileSize))
+            {
+                action?.Invoke();
+                return;
+            }
+
+            UnityEngine.Vector2 side = onto ? UnityEngine.Vector2.zero : away.normalized * Movement.TileSize;
+            List<(float x, float z)> path = Movement.FindPath(_server.Content.Map, fromX, fromZ, x + side.x, z + side.y);
+            if (path == null) return;
+            WalkAlong(_entity, path);
+            if (action != null) After(Movement.Length((fromX, fromZ), path) / _entity.MoveSpeed, action);
         }
 
         internal void SendChat(ChatChannel channel, string sender, string message, ulong playerId = 0) => Send(5, w =>

@@ -51,6 +51,18 @@ namespace GameServer
             path.Add((toX, toZ));
             return path;
         }
+
+        /// <summary>How far the path runs from the start.</summary>
+        public static float Length((float x, float z) from, List<(float x, float z)> path)
+        {
+            float length = 0f;
+            foreach ((float x, float z) to in path)
+            {
+                length += Vector2.Distance(new Vector2(from.x, from.z), new Vector2(to.x, to.z));
+                from = to;
+            }
+            return length;
+        }
     }
 
     public partial class ServerEntity

@@ -24,6 +24,8 @@ namespace GameServer
         private readonly NetworkBuffer _out = new NetworkBuffer();
         private readonly Queue<ClientDownloadType> _downloads = new Queue<ClientDownloadType>();
         private byte[] _download;
+        /// <summary>Held while a packet or a delayed action of this session runs.</summary>
+        private readonly object _gate = new object();
 
         public Session(Server server, TcpClient client)
         {
@@ -51,7 +53,7 @@ namespace GameServer
                     if (!ReadExactly(header, 3)) break;
                     int length = header[0] << 8 | header[1];
                     if (!ReadExactly(_in.Data, length)) break;
-                    Handle(header[2], new NetworkBufferReader(_in));
+                    lock (_gate) Handle(header[2], new NetworkBufferReader(_in));
                 }
             }
             catch (IOException) { }

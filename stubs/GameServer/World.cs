@@ -30,8 +30,12 @@ namespace GameServer
         public string Description { get; set; }
         /// <summary>What it calls out now and then, if anything.</summary>
         public string[] Calls { get; set; }
+        /// <summary>For an item on the ground: which item it is, and who dropped it (0 for none).</summary>
+        public long ItemId { get; set; }
+        public ulong DroppedBy { get; set; }
 
-        public void Write(NetworkBufferWriter w)
+        /// <summary>The entity's states, each a type and the writer of its body.</summary>
+        private List<(uint type, System.Action<NetworkBufferWriter> body)> States()
         {
             var states = new List<(uint type, System.Action<NetworkBufferWriter> body)>
             {
@@ -40,7 +44,7 @@ namespace GameServer
             };
             if (MoveSpeed > 0f) states.Add((2, b => { b.WriteUInt64(0); b.WriteUInt8(0); b.WriteFloat(MoveSpeed); }));
             if (Hp.HasValue) states.Add((3, b => { b.WriteUInt32(Hp.Value); b.WriteUInt32(MaxHp); }));
-            if (ItemQuantity.HasValue) states.Add((4, b => { b.WriteUInt32(ItemQuantity.Value); b.WriteUInt64(0); }));
+            if (ItemQuantity.HasValue) states.Add((4, b => { b.WriteUInt32(ItemQuantity.Value); b.WriteUInt64(DroppedBy); }));
             if (Interactions.Count > 0) states.Add((5, b => { b.WriteUInt64((ulong)Interactions.Count); foreach (InteractionType i in Interactions) b.WriteUInt8((byte)i); }));
             if (PlayerId.HasValue) states.Add((6, b => b.WriteUInt64(PlayerId.Value)));
             if (Character != null) states.Add((7, WriteEquipment));
@@ -48,7 +52,13 @@ namespace GameServer
             if (Character != null) states.Add((10, b => { b.WriteString(Session.ClassTitle(Character.Classes)); foreach (byte c in Character.Classes) b.WriteUInt8(c); }));
             if (QuestId.HasValue) states.Add((11, b => b.WriteInt64(QuestId.Value)));
             if (AnimatorController.HasValue) states.Add((13, b => { b.WriteInt64(AnimatorController.Value); b.WriteUInt64(1); b.WriteString("IsOpen"); b.WriteUInt8(0); }));
+            return states;
+        }
 
+        /// <summary>The whole entity: its net id and all its states.</summary>
+        public void Write(NetworkBufferWriter w)
+        {
+            List<(uint type, System.Action<NetworkBufferWriter> body)> states = States();
             w.WriteUInt64(NetId);
             w.WriteUInt64((ulong)states.Count);
             foreach ((uint type, System.Action<NetworkBufferWriter> body) in states)
@@ -58,18 +68,26 @@ namespace GameServer
             }
         }
 
+        /// <summary>One state of the entity, as EntityStatePacket carries it: the net id, the state's type and body.</summary>
+        public void WriteState(NetworkBufferWriter w, uint type)
+        {
+            w.WriteUInt64(NetId);
+            w.WriteUInt32(type);
+            States().Single(s => s.type == type).body(w);
+        }
+
         /// <summary>The equipment state's body values come in another order than the creation request's.</summary>
         private void WriteEquipment(NetworkBufferWriter b)
         {
             byte[] body = Character.Body;
             foreach (int i in new[] { 0, 2, 1, 3, 4, 5, 6, 7, 8 }) b.WriteUInt8(body[i]);
             b.WriteUInt64((ulong)Character.Equipped.Count);
-            foreach (KeyValuePair<ItemSlot, long> item in Character.Equipped)
+            foreach (KeyValuePair<ItemSlot, ItemStack> item in Character.Equipped)
             {
                 b.WriteUInt8((byte)item.Key);
-                b.WriteInt64(item.Value);
-                b.WriteUInt32(1);
-                b.WriteString("");
+                b.WriteInt64(item.Value.Item);
+                b.WriteUInt32(item.Value.Quantity);
+                b.WriteString(item.Value.BagJson);
             }
         }
     }
@@ -102,8 +120,8 @@ namespace GameServer
             Npc("Copper rock", 5, 84f, 34f, "Green streaks of copper.", InteractionType.Mine, InteractionType.Examine);
             Npc("Chest", 3, 130f, 56f, "A sturdy chest.", InteractionType.Open, InteractionType.Examine);
             _entities[^1].AnimatorController = 1;
-            Add(new ServerEntity { Name = "Coins", ModelId = 10, X = 112f, Z = 46f, ItemQuantity = 12, Description = "Shiny coins.", Interactions = { InteractionType.PickUp, InteractionType.Examine } });
-            Add(new ServerEntity { Name = "Raw fish", ModelId = 13, X = 112.4f, Z = 46.2f, ItemQuantity = 1, Description = "A fish, still wet.", Interactions = { InteractionType.PickUp, InteractionType.Examine } });
+            Add(new ServerEntity { Name = "Coins", ModelId = 10, X = 112f, Z = 46f, ItemQuantity = 12, ItemId = 0, Description = "Shiny coins.", Interactions = { InteractionType.PickUp, InteractionType.Examine } });
+            Add(new ServerEntity { Name = "Raw fish", ModelId = 13, X = 112.4f, Z = 46.2f, ItemQuantity = 1, ItemId = 3, Description = "A fish, still wet.", Interactions = { InteractionType.PickUp, InteractionType.Examine } });
             Add(new ServerEntity { Name = "Bram", ModelId = 2, X = 106f, Z = 30f, PlayerId = 2001, MoveSpeed = 4.5f, Hp = 20, MaxHp = 20, Description = "Another player.",
                 Character = new Character { Name = "Bram", Classes = new byte[] { 0, 5, 3, 0 } }, Interactions = { InteractionType.WalkTo, InteractionType.Examine } });
         }

@@ -12,13 +12,18 @@ namespace GameServer
     public class WorldContent
     {
         public const uint MapVersion = 3;
-        public const ulong ItemsVersion = 2;
+        public const ulong ItemsVersion = 3;
         public const ulong EnchantmentsVersion = 1;
         public const int MapSize = 3;
         public const int SeaLevel = 3;
 
+        public WorldContent()
+        {
+            Items = MakeItems();
+        }
+
         public GameTerrainData Map { get; } = MakeMap();
-        public ItemCache Items { get; } = MakeItems();
+        public ItemCache Items { get; }
         public EnchantmentCache Enchantments { get; } = new EnchantmentCache(EnchantmentsVersion, new Dictionary<long, EnchantmentResource>
         {
             [1] = new EnchantmentResource(1, "Sharpness", 0),
@@ -68,20 +73,27 @@ namespace GameServer
             return map;
         }
 
-        private static ItemCache MakeItems()
+        /// <summary>What examining each item tells.</summary>
+        public Dictionary<long, string> Descriptions { get; } = new Dictionary<long, string>();
+
+        private ItemCache MakeItems()
         {
             var items = new Dictionary<long, ItemResource>();
-            void Add(long id, string name, string plural, ItemType type, ushort model, uint value, ItemResource.ItemAttributes attributes)
-                => items[id] = new ItemResource(id, name.ToLowerInvariant().Replace(' ', '_'), name, plural, type, model, model, value, true, 0, attributes);
+            void Add(long id, string name, string plural, ItemType type, ushort model, uint value, ItemResource.ItemAttributes attributes, string description)
+            {
+                items[id] = new ItemResource(id, name.ToLowerInvariant().Replace(' ', '_'), name, plural, type, model, model, value, true, 0, attributes);
+                Descriptions[id] = description;
+            }
 
-            Add(0, "Coins", "Coins", ItemType.Currency, 10, 1, new ItemResource.ItemAttributes());
-            Add(1, "Bronze sword", "Bronze swords", ItemType.Weapon, 11, 20, new ItemResource.ItemAttributes { Damage = 4, EquipmentSlot = ItemSlot.MainHand });
-            Add(2, "Wooden shield", "Wooden shields", ItemType.Armor, 12, 15, new ItemResource.ItemAttributes { Armor = 3, EquipmentSlot = ItemSlot.OffHand, CanBlock = true });
-            Add(3, "Raw fish", "Raw fish", ItemType.Ingredient, 13, 3, new ItemResource.ItemAttributes());
-            Add(4, "Cooked fish", "Cooked fish", ItemType.Consumable, 14, 6, new ItemResource.ItemAttributes { HealAmount = 5 });
-            Add(5, "Frying pan", "Frying pans", ItemType.Tool, 15, 8, new ItemResource.ItemAttributes { IngredientSlots = 2 });
-            Add(6, "Fishing rod", "Fishing rods", ItemType.Weapon | ItemType.Tool, 16, 10, new ItemResource.ItemAttributes { EquipmentSlot = ItemSlot.MainHand, CanFish = true });
-            Add(7, "Copper ore", "Copper ore", ItemType.Ingredient, 17, 4, new ItemResource.ItemAttributes());
+            Add(0, "Coins", "Coins", ItemType.Currency, 10, 1, new ItemResource.ItemAttributes(), "Shiny coins of the harbour's mint.");
+            Add(1, "Bronze sword", "Bronze swords", ItemType.Weapon, 11, 20, new ItemResource.ItemAttributes { Damage = 4, EquipmentSlot = ItemSlot.MainHand }, "A short blade of bronze.");
+            Add(2, "Wooden shield", "Wooden shields", ItemType.Armor, 12, 15, new ItemResource.ItemAttributes { Armor = 3, EquipmentSlot = ItemSlot.OffHand, CanBlock = true }, "Planks bound with iron.");
+            Add(3, "Raw fish", "Raw fish", ItemType.Ingredient, 13, 3, new ItemResource.ItemAttributes(), "A fish, still wet.");
+            Add(4, "Cooked fish", "Cooked fish", ItemType.Consumable, 14, 6, new ItemResource.ItemAttributes { HealAmount = 5 }, "It smells good.");
+            Add(5, "Frying pan", "Frying pans", ItemType.Tool, 15, 8, new ItemResource.ItemAttributes { IngredientSlots = 2 }, "A pan for the stove.");
+            Add(6, "Fishing rod", "Fishing rods", ItemType.Weapon | ItemType.Tool, 16, 10, new ItemResource.ItemAttributes { EquipmentSlot = ItemSlot.MainHand, CanFish = true }, "A rod with a line and a hook.");
+            Add(7, "Copper ore", "Copper ore", ItemType.Ingredient, 17, 4, new ItemResource.ItemAttributes(), "Green-streaked ore.");
+            Add(8, "Fish bait", "Fish bait", ItemType.Ingredient, 13, 1, new ItemResource.ItemAttributes(), "Bits of fish for the hook.");
             return new ItemCache(ItemsVersion, items);
         }
     }

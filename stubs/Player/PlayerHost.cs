@@ -1,7 +1,7 @@
 // Stand-in of the Unity player: runs frames of the project's scenes at a fixed step in real time
 // and turns commands into the player's mouse and keyboard: click, rclick, type, key, worldclick,
 // drag, wait, show and quit. PATH names an object by the names from a root object down, or by
-// the end of that path.
+// the end of that path; of several siblings of one name, each is named with its index, "name[i]".
 using System;
 using System.Linq;
 using System.Text;
@@ -87,7 +87,14 @@ namespace Player
             if (!done) throw new ArgumentException($"{path} can't be reached");
         }
 
-        private static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+        private static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + NameOf(t);
+
+        /// <summary>The object's name, with its index among the siblings of the same name where there are several ("InventoryItem(Clone)[3]").</summary>
+        private static string NameOf(Transform t)
+        {
+            Transform[] same = t.parent.Cast<Transform>().Where(s => s.name == t.name).ToArray();
+            return same.Length > 1 ? $"{t.name}[{Array.IndexOf(same, t)}]" : t.name;
+        }
 
         /// <summary>The active object at the path, or whose path ends with it.</summary>
         public static GameObject Find(string path)

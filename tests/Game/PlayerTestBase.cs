@@ -70,7 +70,7 @@ namespace Tests.Game
         {
             Connect();
             LogIn("ada@example.com", "lighthouse");
-            WaitFor(() => VelteTo.Managers.WorldManager.Instance?.LocalPlayer != null && VelteTo.Managers.UIManager.Instance.InventoryUI.Items.Count == 4);
+            WaitFor(() => VelteTo.Managers.WorldManager.Instance?.LocalPlayer != null && VelteTo.Managers.UIManager.Instance.InventoryUI.Items.Count == 5);
         }
 
         public void Dispose()

@@ -75,7 +75,7 @@ namespace Tests.Game
             EnterWorld();
             Assert.Equal((16, 1, 2), (World.Ents.Count, UnityEngine.Object.FindObjectsOfType<WorldManager>().Length, World.Players.Count));
             Assert.Single(UnityEngine.Object.FindObjectsOfType<PlayerInputComponent>());
-            Assert.Equal(4, UIManager.Instance.InventoryUI.Items.Count);
+            Assert.Equal(5, UIManager.Instance.InventoryUI.Items.Count);
         }
 
         [Fact]
