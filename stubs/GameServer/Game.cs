@@ -43,7 +43,7 @@ namespace GameServer
             _entity = _server.World.Add(new ServerEntity
             {
                 Name = c.Name, ModelId = 2, X = c.X, Z = c.Z, MoveSpeed = 4.5f, Hp = 10u + c.Stats[0] * 2u, MaxHp = 10u + c.Stats[0] * 2u,
-                PlayerId = Account.PlayerId, Character = c, Description = "A fellow adventurer.", Interactions = { InteractionType.WalkTo, InteractionType.Examine },
+                PlayerId = Account.PlayerId, Character = c, AnimatorController = 0, Description = "A fellow adventurer.", Interactions = { InteractionType.WalkTo, InteractionType.Examine },
             });
             Server.Log($"{c.Name} enters the world as entity {_entity.NetId}");
             SendWorldEntities(_server.World.Entities, new List<ulong>(), true);
@@ -78,6 +78,12 @@ namespace GameServer
 
         internal bool IsInWorld => _entity != null && !_isAwaitingLoadAck;
 
+        /// <summary>The world's tick (four a second) for this player: what it is doing over time goes on.</summary>
+        internal void Tick()
+        {
+            TickCombat();
+        }
+
         private void SendPlayerData()
         {
             Character c = Account.Character;
@@ -93,9 +99,10 @@ namespace GameServer
                     w.WriteUInt32(100);
                 }
             });
+            Fighter fighter = Fighter.Of(c, _server.Content.Items);
             Send(18, w =>
             {
-                var stats = new (Stat, uint)[] { (Stat.Stamina, c.Stats[0]), (Stat.Strength, c.Stats[1]), (Stat.Smarts, c.Stats[2]), (Stat.Speed, c.Stats[3]), (Stat.Armor, 0), (Stat.Damage, 1u + c.Stats[1]) };
+                var stats = new (Stat, uint)[] { (Stat.Stamina, c.Stats[0]), (Stat.Strength, c.Stats[1]), (Stat.Smarts, c.Stats[2]), (Stat.Speed, c.Stats[3]), (Stat.Armor, fighter.Armor), (Stat.Damage, fighter.Damage) };
                 w.WriteUInt64((ulong)stats.Length);
                 foreach ((Stat stat, uint value) in stats)
                 {
@@ -103,7 +110,7 @@ namespace GameServer
                     w.WriteUInt32(value);
                 }
                 w.WriteUInt32(_entity.MaxHp);
-                foreach (float f in new[] { 0.8f, 0.05f + c.Stats[3] * 0.01f, 0.1f, 0.02f * c.Stats[2], 0.05f * c.Classes[0], 0.05f * c.Classes[1], 0.05f * c.Classes[2] }) w.WriteFloat(f);
+                foreach (float f in new[] { fighter.Hit, fighter.Dodge, fighter.Block, 0.02f * c.Stats[2], 0.05f * c.Classes[0], 0.05f * c.Classes[1], 0.05f * c.Classes[2] }) w.WriteFloat(f);
                 w.WriteUInt64(0);
             });
             SendInventory();
@@ -132,6 +139,7 @@ namespace GameServer
         private void HandleMoveRequest(float x, float z)
         {
             if (_entity == null) return;
+            StopCombat();
             (float fromX, float fromZ) = _entity.Position();
             List<(float x, float z)> path = Movement.FindPath(_server.Content.Map, fromX, fromZ, x, z);
             if (path == null)
@@ -164,19 +172,17 @@ namespace GameServer
 
         /// <summary>
         /// Walking to an entity walks there; any other interaction first halts a walk. Examine answers
-        /// with the entity's description in the chat.
+        /// with the entity's description in the chat; Attack starts a fight. Any interaction but
+        /// attacking the same target again ends a fight.
         /// </summary>
         private void HandleInteract(ServerEntity target, InteractionType interaction)
         {
             if (_entity == null || target == null || !target.Interactions.Contains(interaction)) return;
             Server.Log($"{_entity.Name}: {interaction} {target.Name}");
+            if (interaction != InteractionType.Attack || target != _combatTarget) StopCombat();
             if (interaction == InteractionType.WalkTo)
             {
-                (float x, float z) = target.Position();
-                (float fromX, float fromZ) = _entity.Position();
-                UnityEngine.Vector2 side = new UnityEngine.Vector2(fromX - x, fromZ - z).normalized * Movement.TileSize;
-                List<(float x, float z)> path = Movement.FindPath(_server.Content.Map, fromX, fromZ, x + side.x, z + side.y);
-                if (path != null) WalkAlong(_entity, path);
+                WalkNextTo(target);
                 return;
             }
 
@@ -188,6 +194,17 @@ namespace GameServer
             }
 
             if (interaction == InteractionType.Examine) SendChat(ChatChannel.System, "", target.Description);
+            if (interaction == InteractionType.Attack) StartCombat(target);
+        }
+
+        /// <summary>Walks the player to the tile beside the entity, on the player's side.</summary>
+        private void WalkNextTo(ServerEntity target)
+        {
+            (float x, float z) = target.Position();
+            (float fromX, float fromZ) = _entity.Position();
+            UnityEngine.Vector2 side = new UnityEngine.Vector2(fromX - x, fromZ - z).normalized * Movement.TileSize;
+            List<(float x, float z)> path = Movement.FindPath(_server.Content.Map, fromX, fromZ, x + side.x, z + side.y);
+            if (path != null) WalkAlong(_entity, path);
         }
 
         internal void SendChat(ChatChannel channel, string sender, string message) => Send(5, w =>

@@ -46,19 +46,34 @@ namespace GameServer
             foreach (Session s in Sessions.Where(s => s.IsInWorld)) s.SendMove(bram, path);
         }
 
+        /// <summary>The world's tick, four a second (NetworkManager.ServerWorldTicksPerSecond): each player in the world takes its turn.</summary>
+        private void Tick(object state)
+        {
+            foreach (Session s in Sessions.Where(s => s.IsInWorld))
+            {
+                try { s.Tick(); }
+                catch (System.IO.IOException) { }
+                catch (ObjectDisposedException) { }
+            }
+        }
+
         public void Start()
         {
             _patrol = new Timer(Patrol, null, 4000, 4000);
+            int tick = 1000 / VelteTo.Managers.NetworkManager.ServerWorldTicksPerSecond;
+            _tick = new Timer(Tick, null, tick, tick);
             _listener.Start();
             Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
             new Thread(AcceptLoop) { IsBackground = true, Name = "accept" }.Start();
         }
 
         private Timer _patrol;
+        private Timer _tick;
 
         public void Stop()
         {
             _patrol?.Dispose();
+            _tick?.Dispose();
             _listener.Stop();
             lock (_sessions)
             {

@@ -45,7 +45,7 @@ namespace GameServer
             if (IsNpc) states.Add((8, b => { }));
             if (Character != null) states.Add((10, b => { b.WriteString(Session.ClassTitle(Character.Classes)); foreach (byte c in Character.Classes) b.WriteUInt8(c); }));
             if (QuestId.HasValue) states.Add((11, b => b.WriteInt64(QuestId.Value)));
-            if (AnimatorController.HasValue) states.Add((13, b => { b.WriteInt64(AnimatorController.Value); b.WriteUInt64(1); b.WriteString("IsOpen"); b.WriteUInt8(0); }));
+            if (AnimatorController.HasValue) states.Add((13, b => { b.WriteInt64(AnimatorController.Value); b.WriteUInt64(1); b.WriteString(AnimatorController == 0 ? CombatFlag : "IsOpen"); b.WriteUInt8(0); }));
 
             w.WriteUInt64(NetId);
             w.WriteUInt64((ulong)states.Count);
@@ -88,6 +88,7 @@ namespace GameServer
             Npc("Rat", 0, 122f, 52f, "A harbour rat.", InteractionType.Attack, InteractionType.Examine);
             _entities[^1].Hp = 5;
             _entities[^1].MaxHp = 5;
+            _entities[^1].Fighter = new Fighter(2, 0, 0.7f, 0.2f, 0.1f, 0.25f);
             Npc("Merchant", 2, 98f, 36f, "He sells what the boats bring.", InteractionType.Barter, InteractionType.TalkTo, InteractionType.Examine);
             Npc("Stove", 6, 116f, 30f, "A hot iron stove.", InteractionType.CookOn, InteractionType.Examine);
             Npc("Furnace", 6, 92f, 28f, "Hot enough to melt ore.", InteractionType.SmeltAt, InteractionType.Examine);

@@ -15,7 +15,7 @@ namespace Tests.Game
 
         private static WorldManager World => WorldManager.Instance;
 
-        private static NetworkBufferReader Bytes(Action<NetworkBufferWriter> write)
+        internal static NetworkBufferReader Bytes(Action<NetworkBufferWriter> write)
         {
             var buffer = new NetworkBuffer();
             write(new NetworkBufferWriter(buffer));
@@ -23,7 +23,7 @@ namespace Tests.Game
         }
 
         /// <summary>An entity with a name and a position (its Info and Transform states).</summary>
-        private static void Entity(NetworkBufferWriter w, ulong id, string name, float x, float z)
+        internal static void Entity(NetworkBufferWriter w, ulong id, string name, float x, float z)
         {
             w.WriteUInt64(id);
             w.WriteUInt64(2);

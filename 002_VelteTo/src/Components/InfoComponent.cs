@@ -16,7 +16,7 @@ namespace VelteTo.Components
         public ushort ModelId { get; private set; }
         public string Name { get; private set; }
         public CharacterMovementComponent Movement { get; private set; }
-        public HealthComponent Health { get; private set; }
+        public HealthComponent Health => GetComponent<HealthComponent>();
         public GameObject RootModelObject { get; private set; }
 
         private TextMeshPro _nameText;
@@ -27,7 +27,6 @@ namespace VelteTo.Components
         private void Start()
         {
             Movement = GetComponent<CharacterMovementComponent>();
-            Health = GetComponent<HealthComponent>();
         }
 
         private void Update()

@@ -128,6 +128,7 @@ namespace VelteTo.Main
             }
 
             EngineHost.RegisterResource("Effects/0-splash", new GameObject("0-splash"));
+            EngineHost.RegisterResource("Effects/1-hit", new GameObject("1-hit"));
             EngineHost.RegisterResource("Icons/0-marker", new Texture2D(16, 16) { name = "0-marker" });
             var ambience = ScriptableObject.CreateInstance<Ambience>();
             ambience.name = "0-clear";
@@ -159,7 +160,7 @@ namespace VelteTo.Main
             return controller;
         }
 
-        private static AudioEvent Sound(string name)
+        internal static AudioEvent Sound(string name)
         {
             var sound = ScriptableObject.CreateInstance<AudioEvent>();
             sound.name = name;

@@ -42,7 +42,7 @@ namespace VelteTo.Main
 
         internal static EventSystem EventSystem() => NewObject("EventSystem").AddComponent<EventSystem>();
 
-        /// <summary>The world manager with its terrain (materials, water plane, entities) and its renderers.</summary>
+        /// <summary>The world manager with its terrain (materials, water plane, entities), its renderers and its sounds.</summary>
         internal static WorldManager WorldManager(params (string field, object value)[] values)
         {
             var world = Set(NewObject("WorldManager").AddComponent<WorldManager>(), values);
@@ -70,6 +70,8 @@ namespace VelteTo.Main
             Fill(icons);
 
             Set(world, ("_terrain", terrain), ("_mapTileRenderer", mapTiles), ("_itemIconRenderer", icons));
+            foreach (string sound in new[] { "eat", "combatAttack", "combatBadAttack", "combatBlock", "combatMiss", "combatDeath" })
+                EngineHost.SetField(world, "_" + sound + "AudioEvent", Assets.Sound(sound));
             return Fill(world);
         }
 
