@@ -3,6 +3,7 @@
 // (a player's as its StatsPacket tells them, an NPC's own). At 0 HP a fighter dies and the fight
 // ends; a dead NPC leaves the world and comes back later.
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using VelteTo.Network.Packets;
@@ -196,10 +197,15 @@ namespace GameServer
             });
         }
 
-        /// <summary>Runs the action for every session whose player is in the world, this one included.</summary>
+        /// <summary>Runs the action for every session whose player is in the world, this one included; a session that is closing is passed over.</summary>
         private void ToWorld(Action<Session> action)
         {
-            foreach (Session s in _server.Sessions.Where(s => s.IsInWorld)) action(s);
+            foreach (Session s in _server.Sessions.Where(s => s.IsInWorld))
+            {
+                try { action(s); }
+                catch (IOException) { }
+                catch (ObjectDisposedException) { }
+            }
         }
     }
 }

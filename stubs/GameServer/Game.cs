@@ -219,6 +219,7 @@ namespace GameServer
         private void LeaveWorld()
         {
             if (_entity == null) return;
+            lock (_combatLock) _combatTarget = null;
             _server.World.Remove(_entity);
             Broadcast(s => s.SendDespawn(_entity));
             _entity = null;
