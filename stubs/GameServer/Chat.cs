@@ -1,7 +1,6 @@
 // Stand-in of the game's server: chat, speech and bug reports. A shout goes to everyone in the world
 // on the All channel; a say on the Local channel, which the client shows as a bubble over the
 // speaker. NPCs speak (SpeakPacket) when talked to and call out now and then.
-using System;
 using System.Linq;
 using VelteTo;
 using VelteTo.Network;
@@ -24,14 +23,7 @@ namespace GameServer
             }
 
             if (message.Trim().Length == 0) return;
-            ToAll(s => s.SendChat(channel, _entity.Name, message, Account.PlayerId));
-        }
-
-        /// <summary>Runs the action for this session and every other whose player is in the world.</summary>
-        private void ToAll(Action<Session> action)
-        {
-            action(this);
-            Broadcast(action);
+            ToWorld(s => s.SendChat(channel, _entity.Name, message, Account.PlayerId));
         }
 
         private void HandleBugReport(string message) => Server.Log($"bug report from {_entity.Name}: {message}");

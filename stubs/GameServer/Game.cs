@@ -54,7 +54,7 @@ namespace GameServer
             _entity = _server.World.Add(new ServerEntity
             {
                 Name = c.Name, ModelId = 2, X = c.X, Z = c.Z, MoveSpeed = 4.5f, Hp = 10u + c.Stats[0] * 2u, MaxHp = 10u + c.Stats[0] * 2u,
-                PlayerId = Account.PlayerId, Character = c, Description = "A fellow adventurer.", Interactions = { InteractionType.WalkTo, InteractionType.Examine },
+                PlayerId = Account.PlayerId, Character = c, AnimatorController = 0, Description = "A fellow adventurer.", Interactions = { InteractionType.WalkTo, InteractionType.Examine },
             });
             Server.Log($"{c.Name} enters the world as entity {_entity.NetId}");
             SendWorldEntities(_server.World.Entities, new List<ulong>(), true);
@@ -89,6 +89,12 @@ namespace GameServer
 
         internal bool IsInWorld => _entity != null && !_isAwaitingLoadAck;
 
+        /// <summary>The world's tick (four a second) for this player: what it is doing over time goes on.</summary>
+        internal void Tick()
+        {
+            TickCombat();
+        }
+
         private void SendPlayerData()
         {
             Character c = Account.Character;
@@ -119,8 +125,8 @@ namespace GameServer
         private void SendStats() => Send(18, w =>
         {
             Character c = Account.Character;
-            uint Worn(System.Func<ItemResource.ItemAttributes, uint> value) => (uint)c.Equipped.Values.Sum(e => value(_server.Content.Items.GetItem(e.Item).Attributes));
-            var stats = new (Stat, uint)[] { (Stat.Stamina, c.Stats[0]), (Stat.Strength, c.Stats[1]), (Stat.Smarts, c.Stats[2]), (Stat.Speed, c.Stats[3]), (Stat.Armor, Worn(a => a.Armor)), (Stat.Damage, 1u + c.Stats[1] + Worn(a => a.Damage)) };
+            Fighter fighter = Fighter.Of(c, _server.Content.Items);
+            var stats = new (Stat, uint)[] { (Stat.Stamina, c.Stats[0]), (Stat.Strength, c.Stats[1]), (Stat.Smarts, c.Stats[2]), (Stat.Speed, c.Stats[3]), (Stat.Armor, fighter.Armor), (Stat.Damage, fighter.Damage) };
             w.WriteUInt64((ulong)stats.Length);
             foreach ((Stat stat, uint value) in stats)
             {
@@ -128,7 +134,7 @@ namespace GameServer
                 w.WriteUInt32(value);
             }
             w.WriteUInt32(_entity.MaxHp);
-            foreach (float f in new[] { 0.8f, 0.05f + c.Stats[3] * 0.01f, 0.1f, 0.02f * c.Stats[2], 0.05f * c.Classes[0], 0.05f * c.Classes[1], 0.05f * c.Classes[2] }) w.WriteFloat(f);
+            foreach (float f in new[] { fighter.Hit, fighter.Dodge, fighter.Block, 0.02f * c.Stats[2], 0.05f * c.Classes[0], 0.05f * c.Classes[1], 0.05f * c.Classes[2] }) w.WriteFloat(f);
             w.WriteUInt64(0);
         });
 
@@ -149,6 +155,7 @@ namespace GameServer
         {
             if (_entity == null) return;
             _errand++;
+            StopCombat();
             (float fromX, float fromZ) = _entity.Position();
             List<(float x, float z)> path = Movement.FindPath(_server.Content.Map, fromX, fromZ, x, z);
             if (path == null)
@@ -181,13 +188,15 @@ namespace GameServer
 
         /// <summary>
         /// Walking to an entity walks there; any other interaction first halts a walk. Examine answers
-        /// with the entity's description in the chat.
+        /// with the entity's description in the chat; Attack starts a fight. Any interaction but
+        /// attacking the same target again ends a fight.
         /// </summary>
         private void HandleInteract(ServerEntity target, InteractionType interaction)
         {
             if (_entity == null || target == null || !target.Interactions.Contains(interaction)) return;
             Server.Log($"{_entity.Name}: {interaction} {target.Name}");
             _errand++;
+            if (interaction != InteractionType.Attack || target != _combatTarget) StopCombat();
             if (interaction == InteractionType.WalkTo)
             {
                 WalkThen(target, false, null);
@@ -202,8 +211,16 @@ namespace GameServer
             }
 
             if (interaction == InteractionType.Examine) SendChat(ChatChannel.System, "", target.Description);
-            if (interaction == InteractionType.TalkTo) ToAll(s => s.SendSpeak(target, $"Good day, {_entity.Name}!"));
+            if (interaction == InteractionType.TalkTo) ToWorld(s => s.SendSpeak(target, $"Good day, {_entity.Name}!"));
             if (interaction == InteractionType.PickUp) WalkThen(target, true, () => PickUp(target));
+            if (interaction == InteractionType.Attack) StartCombat(target);
+        }
+
+        private float DistanceTo(ServerEntity target)
+        {
+            (float x, float z) = target.Position();
+            (float fromX, float fromZ) = _entity.Position();
+            return new UnityEngine.Vector2(x - fromX, z - fromZ).magnitude;
         }
 
         /// <summary>Runs the action after that many seconds, unless the player has moved or interacted again since.</summary>
@@ -225,16 +242,15 @@ namespace GameServer
         /// </summary>
         private void WalkThen(ServerEntity target, bool onto, System.Action action)
         {
-            (float x, float z) = target.Position();
-            (float fromX, float fromZ) = _entity.Position();
-            UnityEngine.Vector2 away = new UnityEngine.Vector2(fromX - x, fromZ - z);
-            if (away.magnitude <= (onto ? 0.5f : 1.5f * Movement.TileSize))
+            if (DistanceTo(target) <= (onto ? 0.5f : Reach))
             {
                 action?.Invoke();
                 return;
             }
 
-            UnityEngine.Vector2 side = onto ? UnityEngine.Vector2.zero : away.normalized * Movement.TileSize;
+            (float x, float z) = target.Position();
+            (float fromX, float fromZ) = _entity.Position();
+            UnityEngine.Vector2 side = onto ? UnityEngine.Vector2.zero : new UnityEngine.Vector2(fromX - x, fromZ - z).normalized * Movement.TileSize;
             List<(float x, float z)> path = Movement.FindPath(_server.Content.Map, fromX, fromZ, x + side.x, z + side.y);
             if (path == null) return;
             WalkAlong(_entity, path);
@@ -253,6 +269,7 @@ namespace GameServer
         private void LeaveWorld()
         {
             if (_entity == null) return;
+            lock (_combatLock) _combatTarget = null;
             _server.World.Remove(_entity);
             Broadcast(s => s.SendDespawn(_entity));
             _entity = null;

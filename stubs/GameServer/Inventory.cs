@@ -76,7 +76,7 @@ namespace GameServer
 
             _server.World.Remove(item);
             AddToBag(new ItemStack { Item = item.ItemId, Quantity = item.ItemQuantity.Value });
-            ToAll(s => s.SendDespawn(item));
+            ToWorld(s => s.SendDespawn(item));
         }
 
         private void Examine(long item) => SendSystemChat(_server.Content.Descriptions.TryGetValue(item, out string text) ? text : "Nothing is known of it.");
@@ -92,7 +92,7 @@ namespace GameServer
                 Name = resource.Name, ModelId = resource.DroppedModelId, X = x, Z = z, ItemId = dropped.Item, ItemQuantity = dropped.Quantity, DroppedBy = _entity.NetId,
                 Description = _server.Content.Descriptions[dropped.Item], Interactions = { InteractionType.PickUp, InteractionType.Examine },
             });
-            ToAll(s => s.SendEntity(8, item));
+            ToWorld(s => s.SendEntity(8, item));
             item.DroppedBy = 0;
         }
 
@@ -119,7 +119,7 @@ namespace GameServer
             {
                 TakeFromBag(slot, 1);
                 _entity.Hp = System.Math.Min(_entity.MaxHp, _entity.Hp.Value + resource.Attributes.HealAmount);
-                ToAll(s => s.Send(28, w =>
+                ToWorld(s => s.Send(28, w =>
                 {
                     w.WriteUInt64(_entity.NetId);
                     w.WriteUInt32(resource.Attributes.HealAmount);
@@ -146,7 +146,7 @@ namespace GameServer
         /// <summary>Everyone sees the player's new equipment; the player gets the stats it gives.</summary>
         private void GearChanged()
         {
-            ToAll(s => s.Send(27, w => _entity.WriteState(w, 7)));
+            ToWorld(s => s.Send(27, w => _entity.WriteState(w, 7)));
             SendStats();
         }
 
