@@ -97,19 +97,7 @@ namespace GameServer
 
         private void SendPlayerData()
         {
-            Character c = Account.Character;
-            Send(17, w =>
-            {
-                w.WriteUInt64((ulong)System.Enum.GetValues(typeof(Skill)).Length);
-                foreach (Skill skill in System.Enum.GetValues(typeof(Skill)))
-                {
-                    w.WriteUInt8((byte)skill);
-                    w.WriteUInt32(1);
-                    w.WriteUInt32(0);
-                    w.WriteUInt32(0);
-                    w.WriteUInt32(100);
-                }
-            });
+            SendSkills();
             SendStats();
             SendInventory();
             Send(93, w =>
