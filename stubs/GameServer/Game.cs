@@ -188,6 +188,7 @@ namespace GameServer
             }
 
             if (interaction == InteractionType.Examine) SendChat(ChatChannel.System, "", target.Description);
+            if (interaction == InteractionType.Open && target.Name == "Map board") Send(89, w => { });
         }
 
         internal void SendChat(ChatChannel channel, string sender, string message) => Send(5, w =>

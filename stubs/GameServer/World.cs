@@ -103,6 +103,7 @@ namespace GameServer
             Add(new ServerEntity { Name = "Raw fish", ModelId = 13, X = 112.4f, Z = 46.2f, ItemQuantity = 1, Description = "A fish, still wet.", Interactions = { InteractionType.PickUp, InteractionType.Examine } });
             Add(new ServerEntity { Name = "Bram", ModelId = 2, X = 106f, Z = 30f, PlayerId = 2001, MoveSpeed = 4.5f, Hp = 20, MaxHp = 20, Description = "Another player.",
                 Character = new Character { Name = "Bram", Classes = new byte[] { 0, 5, 3, 0 } }, Interactions = { InteractionType.WalkTo, InteractionType.Examine } });
+            Npc("Map board", 0, 116f, 40f, "A map of the harbour and the land around it.", InteractionType.Open, InteractionType.Examine);
         }
 
         public IReadOnlyList<ServerEntity> Entities { get { lock (_entities) return _entities.ToList(); } }

@@ -51,6 +51,10 @@ namespace Tests.Game
             Player.Frames(PlayerHost.FrameSeconds);
         }
 
+        /// <summary>A private field of the project's object, as the scene set it or the object keeps it.</summary>
+        protected static T Get<T>(object target, string field)
+            => (T)target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
+
         protected static bool Shown(string path) => Show("MainMenu").Contains(path);
 
         /// <summary>Connects to the server and waits for the login panel (downloading and rendering first when the caches are missing).</summary>

@@ -46,9 +46,9 @@ namespace Tests.Game
         {
             Assert.Equal(new Vector2Int(2, 0), World.Terrain.VisibleRegionChunkCoords);
             Assert.Equal(9, World.Terrain.GetActiveChunks().Count);
-            Assert.Equal(16, World.Ents.Count);
+            Assert.Equal(17, World.Ents.Count);
             Assert.All(World.Ents.Values, e => Assert.Equal(World.Terrain.GetHeightAtPosition(e.transform.position, e.Movement == null), e.transform.position.y, 3));
-            Assert.Equal(16, UIManager.Instance.MinimapUI.transform.Find("blipContainer").childCount);
+            Assert.Equal(17, UIManager.Instance.MinimapUI.transform.Find("blipContainer").childCount);
             string bram = World.Ents.Values.Single(e => e.Info.Name == "Bram").name;
             Assert.Contains($"{bram}/EntityNameText(Clone): \"Bram\"", Show(bram));
 
@@ -63,16 +63,13 @@ namespace Tests.Game
             Assert.Equal(("harbour-theme", true), (music.clip.name, music.isPlaying));
         }
 
-        private static T Get<T>(object target, string field)
-            => (T)target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
-
         [Fact]
         public void ASecondLoginAfterALogoutEntersCleanlyAgain()
         {
             Do("key Escape", "click logOutButton");
             WaitFor(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu" && Shown("connectButton"));
             EnterWorld();
-            Assert.Equal((16, 1, 2), (World.Ents.Count, UnityEngine.Object.FindObjectsOfType<WorldManager>().Length, World.Players.Count));
+            Assert.Equal((17, 1, 2), (World.Ents.Count, UnityEngine.Object.FindObjectsOfType<WorldManager>().Length, World.Players.Count));
             Assert.Single(UnityEngine.Object.FindObjectsOfType<PlayerInputComponent>());
             Assert.Equal(4, UIManager.Instance.InventoryUI.Items.Count);
         }
@@ -95,18 +92,18 @@ namespace Tests.Game
             World.HandleDespawnEntityPacket(DespawnEntityPacket.Deserialize(Bytes(w => w.WriteUInt64(900))));
             Player.Frames(0.1f);
             Assert.Equal((false, true), (World.Ents.ContainsKey(900), gull == null));
-            Assert.Equal(16, World.Ents.Count);
+            Assert.Equal(17, World.Ents.Count);
         }
 
         [Fact]
         public void AFullSyncRemovesTheListedEntitiesOrAllWhenNoneAreListed()
         {
             World.HandleWorldEntitiesPacket(Sync(false, Array.Empty<ulong>(), (901, "Crab")));
-            Assert.Equal(17, World.Ents.Count);
+            Assert.Equal(18, World.Ents.Count);
 
             World.HandleWorldEntitiesPacket(Sync(true, new ulong[] { 901, 101 }, (902, "Heron")));
             WaitFor(() => World.Ents.ContainsKey(902));
-            Assert.Equal((16, false, false), (World.Ents.Count, World.Ents.ContainsKey(901), World.Ents.ContainsKey(101)));
+            Assert.Equal((17, false, false), (World.Ents.Count, World.Ents.ContainsKey(901), World.Ents.ContainsKey(101)));
 
             World.HandleWorldEntitiesPacket(Sync(false, Array.Empty<ulong>()));
             World.HandleWorldEntitiesPacket(Sync(true, Array.Empty<ulong>(), (903, "Seal")));

@@ -61,7 +61,7 @@ namespace VelteTo.Main
                          (20, world.HandleInventoryAddPacket), (21, world.HandleInventoryRemovePacket), (26, world.HandleInventoryUnequipPacket),
                          (28, world.HandleHealPacket), (91, world.HandleDamagePacket), (85, world.HandleMovementFailedPacket), (90, world.HandleSpawnEffectPacket),
                          (92, world.HandleItemPropertyBagDeltaPacket), (93, world.HandleQuestLogPacket), (95, world.HandleQuestPacket), (96, world.HandleAnimatorSetBoolPacket),
-                         (41, ui.HandleSkillGuideOpenPacket),
+                         (41, ui.HandleSkillGuideOpenPacket), (89, ui.HandleMapOpenPacket),
                          (30, cooking.HandleCookingOpenPacket), (32, cooking.HandleCookingClosePacket), (35, cooking.HandleCookingAddItemPacket),
                          (36, cooking.HandleCookingRemoveItemPacket), (38, cooking.HandleCookingBeginPacket), (39, cooking.HandleCookingFinishPacket),
                          (43, barter.HandleBarterOpenPacket), (45, barter.HandleBarterClosePacket), (47, barter.HandleBarterMoveItemPacket),

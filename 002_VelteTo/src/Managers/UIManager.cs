@@ -354,6 +354,11 @@ namespace VelteTo.Managers
             SkillGuideOpenPacket packet = (SkillGuideOpenPacket)pckt;
             _skillGuideUI.UpdateContent(packet.Skill, packet.Level, packet.Experience, packet.Content);
         }
+
+        public void HandleMapOpenPacket(NetworkPacket pckt)
+        {
+            OpenWindow(_mapUI);
+        }
         #endregion
     }
 }
