@@ -114,7 +114,7 @@ namespace VelteTo.Main
             EngineHost.RegisterResource("Prefabs/MapBlip", mapBlip.gameObject);
 
             GameObject audioSource = NewObject("AudioSource");
-            audioSource.AddComponent<AudioSource>();
+            audioSource.AddComponent<AudioSource>().outputAudioMixerGroup = SfxGroup;
             audioSource.AddComponent<ClientAudioSourceComponent>();
             EngineHost.RegisterResource("Prefabs/AudioSource", audioSource);
 

@@ -27,7 +27,9 @@ namespace VelteTo.Main
         {
             var audio = NewObject("AudioManager").AddComponent<AudioManager>();
             Set(audio, ("_sfxAudioMixerGroup", Assets.SfxGroup), ("_musicAudioMixerGroup", Assets.MusicGroup), ("_mainAudioMixerGroup", Assets.MainGroup));
-            return Fill(audio);
+            Fill(audio);
+            foreach (AudioSource music in audio.GetComponentsInChildren<AudioSource>()) music.outputAudioMixerGroup = Assets.MusicGroup;
+            return audio;
         }
 
         internal static Camera MainCamera()

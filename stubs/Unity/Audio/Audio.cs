@@ -1,6 +1,7 @@
 // Stand-in for Unity's audio: there is no sound output. AudioSource keeps its clip, volume and
-// playing state; AudioMixer keeps its parameters.
+// playing state, and reports on the log what it starts playing; AudioMixer keeps its parameters.
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine.Audio;
 
 namespace UnityEngine
@@ -30,7 +31,15 @@ namespace UnityEngine
         public bool isPlaying => m_Playing && (loop || clip == null || Time.time - m_StartTime < clip.length / Mathf.Max(0.01f, Mathf.Abs(pitch)));
         public float time { get => isPlaying ? (Time.time - m_StartTime) % Mathf.Max(0.001f, clip?.length ?? 1f) : 0f; set => m_StartTime = Time.time - value; }
 
-        public void Play() { m_Playing = true; m_StartTime = Time.time; }
+        /// <summary>Starts playing, and reports the clip, volume, position and mixer group, since nothing is heard.</summary>
+        public void Play()
+        {
+            m_Playing = true;
+            m_StartTime = Time.time;
+            Debug.Log(string.Format(CultureInfo.InvariantCulture, "[audio] plays {0} at {1:0.##} {2}{3}", clip?.name, volume, transform.position,
+                outputAudioMixerGroup != null ? " through " + outputAudioMixerGroup.name : ""));
+        }
+
         public void Stop() => m_Playing = false;
     }
 
