@@ -11,7 +11,7 @@ namespace GameServer
 {
     public class WorldContent
     {
-        public const uint MapVersion = 3;
+        public const uint MapVersion = 4;
         public const ulong ItemsVersion = 2;
         public const ulong EnchantmentsVersion = 1;
         public const int MapSize = 3;
@@ -60,7 +60,7 @@ namespace GameServer
                 chunk.ZoneId = chunk.X == 2 ? 1UL : 0UL;
             }
 
-            map.Zones.Entries.Add(new ZoneData.ZoneDataEntry { Id = 1, Name = "Harbour", MusicTrackId = 1, AmbienceId = 0, ColorR = 0.2f, ColorG = 0.4f, ColorB = 0.8f });
+            map.Zones.Entries.Add(new ZoneData.ZoneDataEntry { Id = 1, Name = "Harbour", MusicTrackId = 1, AmbienceId = 1, ColorR = 0.2f, ColorG = 0.4f, ColorB = 0.8f });
             map.Zones.ZoneIdCounter = 2;
             map.Chunks[new Vector2Int(0, 0)].Props.Add(new GamePropData { ModelId = 1, Layer = PropLayer.Flora, PositionX = 9f, PositionY = 7.5f, PositionZ = 9f, ScaleX = 1f, ScaleY = 1f, ScaleZ = 1f });
             map.Chunks[new Vector2Int(1, 1)].MapBlips.Add(new GameMapBlipData { IconId = 0, PositionX = 72f, PositionY = 12f, PositionZ = 72f });

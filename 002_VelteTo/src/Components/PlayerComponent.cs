@@ -44,12 +44,12 @@ namespace VelteTo.Components
         }
 
         /// <summary>
-        /// For the local player: tells when it enters another chunk (the world streams the terrain
-        /// around it) and when that chunk's zone differs from the last one (music, fog).
+        /// For the local player, once Init has set it up: tells when it enters another chunk (the world
+        /// streams the terrain around it) and when that chunk's zone differs from the last one (music, fog).
         /// </summary>
         private void Update()
         {
-            if (!IsLocalPlayer)
+            if (!IsLocalPlayer || _playerFogController == null)
             {
                 return;
             }

@@ -132,6 +132,10 @@ namespace VelteTo.Main
             var ambience = ScriptableObject.CreateInstance<Ambience>();
             ambience.name = "0-clear";
             EngineHost.RegisterResource("Ambiences/0-clear", ambience);
+            var mist = ScriptableObject.CreateInstance<Ambience>();
+            (mist.name, mist.isFogEnabled, mist.fogStartColor, mist.fogRateOverTime) = ("1-harbour-mist", true, new Color(0.7f, 0.75f, 0.8f), 20f);
+            (mist.brightness, mist.saturation, mist.contrast, mist.redOutRedIn, mist.greenOutGreenIn, mist.blueOutBlueIn) = (-5f, -20f, 10f, 90f, 95f, 110f);
+            EngineHost.RegisterResource("Ambiences/1-harbour-mist", mist);
             EngineHost.RegisterResource("AudioClips/0-waves", new AudioClip { name = "0-waves", length = 10f });
         }
 
