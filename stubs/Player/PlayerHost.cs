@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UI;
 using VelteTo.Main;
 
@@ -107,7 +108,7 @@ namespace Player
             EngineHost.PressKey(args.Length > 2 && args[2] == "right" ? KeyCode.Mouse1 : KeyCode.Mouse0);
         }
 
-        /// <summary>The visible widgets under the path (or everywhere) with their texts and values.</summary>
+        /// <summary>The visible widgets under the path (or everywhere) with their texts and values, and the sounds playing, particles and colour grading there.</summary>
         public static string Show(string path)
         {
             var text = new StringBuilder();
@@ -130,6 +131,12 @@ namespace Player
             else if (t.GetComponent<Button>() is Button button) value = button.interactable ? "[button]" : "[button, disabled]";
             else if (t.GetComponent<TMP_Text>() is TMP_Text label && !string.IsNullOrEmpty(label.text)) value = $"\"{label.text}\"";
             else if (t.GetComponent<RawImage>() is RawImage image && image.texture != null) value = $"[image {image.texture.width}x{image.texture.height}]";
+            else if (t.GetComponent<AudioSource>() is AudioSource audio && audio.isPlaying) value = $"[audio] {audio.clip?.name} at {audio.volume:0.##}";
+            else if (t.GetComponent<ParticleSystem>() is ParticleSystem particles)
+                value = $"[particles {(particles.emission.enabled ? $"{particles.emission.rateOverTime.constant:0.##} a second" : "off")}] {particles.main.startColor.color}";
+            else if (t.GetComponent<PostProcessVolume>()?.profile.settings.OfType<ColorGrading>().FirstOrDefault() is ColorGrading grading)
+                value = "[colour grading" + string.Concat(typeof(ColorGrading).GetFields().Where(f => f.GetValue(grading) is FloatParameter p && p.overrideState)
+                    .Select(f => $" {f.Name.Replace("mixer", "")} {((FloatParameter)f.GetValue(grading)).value:0.##}")) + "]";
             else if (t.parent == null && !(t is RectTransform) && t.tag != "Untagged") value = $"[{t.tag} at {t.position}]";
             if (value != null) text.AppendLine($"{PathOf(t)}: {value}");
             foreach (Transform child in t) Describe(child, text);
