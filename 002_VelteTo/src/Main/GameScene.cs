@@ -124,6 +124,7 @@ namespace VelteTo.Main
             WiredButton("optionsButton", escape.transform, escape.OnClickOptions);
             WiredButton("logOutButton", escape.transform, escape.OnClickLogOut);
             WiredButton("quitButton", escape.transform, escape.OnClickQuit);
+            Fill(escape.gameObject.AddComponent<SettingsMenuUIComponent>());
 
             Set(ui, ("_mainCanvas", main.GetComponent<Canvas>()),
                 ("_chatBubblePrefab", Assets.ChatBubble), ("_healthbarPrefab", Assets.Healthbar), ("_damageTextPrefab", Assets.DamageText),
