@@ -2,7 +2,6 @@ using System.Linq;
 using Cinemachine;
 using UnityEngine;
 using VelteTo.Components;
-using VelteTo.Managers;
 using Xunit;
 
 namespace Tests.Game
@@ -12,8 +11,6 @@ namespace Tests.Game
     {
         public PlayerInputTests() => EnterWorld();
 
-        private static WorldManager World => WorldManager.Instance;
-        private static Transform Me => World.LocalPlayer.WorldCharacter.transform;
         private static NetworkEntityComponent Ent(string name) => World.Ents.Values.Single(e => e.Info.Name == name);
         private static GameObject WalkMarker => Object.FindObjectsOfType<PlayerMovementIndicatorComponent>(true).Single().gameObject;
         private static Vector2 Flat(Transform t) => new Vector2(t.position.x, t.position.z);

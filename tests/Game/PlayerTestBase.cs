@@ -51,6 +51,9 @@ namespace Tests.Game
             Player.Frames(PlayerHost.FrameSeconds);
         }
 
+        protected static VelteTo.Managers.WorldManager World => VelteTo.Managers.WorldManager.Instance;
+        protected static Transform Me => World.LocalPlayer.WorldCharacter.transform;
+
         /// <summary>A private field of the project's object, as the scene set it or the object keeps it.</summary>
         protected static T Get<T>(object target, string field)
             => (T)target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);

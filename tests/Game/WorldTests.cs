@@ -13,8 +13,6 @@ namespace Tests.Game
     {
         public WorldTests() => EnterWorld();
 
-        private static WorldManager World => WorldManager.Instance;
-
         private static NetworkBufferReader Bytes(Action<NetworkBufferWriter> write)
         {
             var buffer = new NetworkBuffer();
