@@ -202,6 +202,7 @@ namespace GameServer
             if (interaction == InteractionType.TalkTo) ToWorld(s => s.SendSpeak(target, $"Good day, {_entity.Name}!"));
             if (interaction == InteractionType.PickUp) WalkThen(target, true, () => PickUp(target));
             if (interaction == InteractionType.Attack) StartCombat(target);
+            if (interaction == InteractionType.Open && target.Name == "Map board") Send(89, w => { });
         }
 
         private float DistanceTo(ServerEntity target)

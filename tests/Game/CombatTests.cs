@@ -13,7 +13,6 @@ namespace Tests.Game
     {
         public CombatTests() => EnterWorld();
 
-        private static WorldManager World => WorldManager.Instance;
         private static NetworkEntityComponent Rat => World.Ents.Values.SingleOrDefault(e => e.Info.Name == "Rat");
         /// <summary>Whether the red combat ring is shown (a stopped fight's ring loses its mesh).</summary>
         private static bool Ringed => Object.FindObjectsOfType<MeshFilter>().Any(m => m.name == "CombatTargetIndicator");
