@@ -24,6 +24,8 @@ namespace GameServer
             [0] = new ItemStack { Item = 0, Quantity = 25 }, [1] = new ItemStack { Item = 3, Quantity = 2 },
             [2] = new ItemStack { Item = 5 }, [3] = new ItemStack { Item = 6 }, [4] = new ItemStack { Item = 4 },
         };
+        /// <summary>The bank's slots (0 to Session.BankSize - 1) that hold something.</summary>
+        public Dictionary<byte, ItemStack> Bank { get; set; } = new Dictionary<byte, ItemStack>();
         /// <summary>The experience gained in each skill.</summary>
         public Dictionary<VelteTo.Skill, uint> Exp { get; set; } = new Dictionary<VelteTo.Skill, uint>();
         public Dictionary<VelteTo.ItemSlot, ItemStack> Equipped { get; set; } = new Dictionary<VelteTo.ItemSlot, ItemStack>

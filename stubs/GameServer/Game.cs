@@ -25,6 +25,13 @@ namespace GameServer
                 case 5: HandleChatRequest(reader.ReadString()); return true;
                 case 11: HandleInteract(_server.World.Find(reader.ReadUInt64()), (InteractionType)reader.ReadUInt8()); return true;
                 case 22: Examine(reader.ReadInt64()); return true;
+                case 44: CloseBarter((BarterStatus)reader.ReadUInt8()); return true;
+                case 46: MoveBarterItem((BarterInventoryItemArea)reader.ReadUInt8(), reader.ReadUInt8(), reader.ReadUInt32()); return true;
+                case 67: Deposit(reader.ReadUInt8(), reader.ReadUInt32()); return true;
+                case 69: Withdraw(reader.ReadUInt8(), reader.ReadUInt32()); return true;
+                case 71: CloseBank(); return true;
+                case 79: Deposit(null, 0); return true;
+                case 87: MoveInBank(reader.ReadUInt8(), reader.ReadUInt8()); return true;
                 case 24: Drop(reader.ReadUInt8(), reader.ReadUInt32()); return true;
                 case 25: Use(reader.ReadUInt8()); return true;
                 case 26: Unequip((ItemSlot)reader.ReadUInt8()); return true;
@@ -126,18 +133,20 @@ namespace GameServer
             w.WriteUInt64(0);
         });
 
-        private void SendInventory() => Send(19, w =>
+        private void SendInventory() => Send(19, w => WriteSlots(w, Account.Character.Inventory));
+
+        /// <summary>A bag's or bank's slots as the client reads them: each slot, item, quantity and property bag.</summary>
+        private static void WriteSlots(NetworkBufferWriter w, Dictionary<byte, ItemStack> slots)
         {
-            Dictionary<byte, ItemStack> inventory = Account.Character.Inventory;
-            w.WriteUInt64((ulong)inventory.Count);
-            foreach (KeyValuePair<byte, ItemStack> slot in inventory.OrderBy(s => s.Key))
+            w.WriteUInt64((ulong)slots.Count);
+            foreach (KeyValuePair<byte, ItemStack> slot in slots.OrderBy(s => s.Key))
             {
                 w.WriteUInt8(slot.Key);
                 w.WriteInt64(slot.Value.Item);
                 w.WriteUInt32(slot.Value.Quantity);
                 w.WriteString(slot.Value.BagJson);
             }
-        });
+        }
 
         private void HandleMoveRequest(float x, float z)
         {
@@ -201,6 +210,8 @@ namespace GameServer
             if (interaction == InteractionType.Examine) SendChat(ChatChannel.System, "", target.Description);
             if (interaction == InteractionType.TalkTo) ToWorld(s => s.SendSpeak(target, $"Good day, {_entity.Name}!"));
             if (interaction == InteractionType.PickUp) WalkThen(target, true, () => PickUp(target));
+            if (interaction == InteractionType.AccessVault) WalkThen(target, false, OpenBank);
+            if (interaction == InteractionType.Barter && target.Shop != null) WalkThen(target, false, () => OpenBarter(target.Shop));
             if (interaction == InteractionType.Attack) StartCombat(target);
             if (interaction == InteractionType.Open && target.Name == "Map board") Send(89, w => { });
         }

@@ -111,6 +111,7 @@ namespace GameServer
             _entities[^1].Fighter = new Fighter(2, 0, 0.7f, 0.2f, 0.1f, 0.25f);
             Npc("Merchant", 2, 98f, 36f, "He sells what the boats bring.", InteractionType.Barter, InteractionType.TalkTo, InteractionType.Examine);
             _entities[^1].Calls = new[] { "Fresh from the boats! Fish, pans and blades!", "Fair prices at the harbour stall!" };
+            _entities[^1].Shop = new Shop { Name = "Harbour Stall", Stock = { (4, 8, 10), (2, 30, 2), (5, 12, 3), (6, 15, 3) } };
             Npc("Stove", 6, 116f, 30f, "A hot iron stove.", InteractionType.CookOn, InteractionType.Examine);
             Npc("Furnace", 6, 92f, 28f, "Hot enough to melt ore.", InteractionType.SmeltAt, InteractionType.Examine);
             Npc("Anvil", 7, 88f, 44f, "A smith's anvil.", InteractionType.Craft, InteractionType.Examine);

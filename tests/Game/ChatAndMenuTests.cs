@@ -55,19 +55,7 @@ namespace Tests.Game
             Do("type reportInputField The rat is stuck");
             Assert.Equal("16 / 500 characters", Text("characterCountText"));
 
-            TextWriter console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                Do("click submitButton");
-                WaitFor(() => output.ToString().Contains("bug report from Ada: The rat is stuck"));
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-
+            WaitForOutput("bug report from Ada: The rat is stuck", "click submitButton");
             Assert.Equal("", Show("BugReportWindow"));
             Do("key F5");
             Assert.Equal("\"\"", Show("reportInputField").Split("[input] ")[1].Trim());

@@ -137,19 +137,7 @@ namespace Tests.Game
         public void RegisteringOpensTheRegistrationPage()
         {
             Connect();
-            TextWriter console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                Do("click registerButton");
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-
-            Assert.Contains("[OpenURL] https://register.example", output.ToString());
+            WaitForOutput("[OpenURL] https://register.example", "click registerButton");
         }
 
         [Fact]

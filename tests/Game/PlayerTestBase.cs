@@ -33,6 +33,23 @@ namespace Tests.Game
             foreach (string line in lines) Player.Execute(line);
         }
 
+        /// <summary>Runs the commands, then frames until the output (the game's log and the in-process server's) holds the text.</summary>
+        protected void WaitForOutput(string text, params string[] lines)
+        {
+            TextWriter console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                Do(lines);
+                WaitFor(() => output.ToString().Contains(text));
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+        }
+
         protected static string Text(string path) => Show(path).Split(": ", 2)[1].Trim().Trim('"');
 
         /// <summary>What the player sees under the path, or nothing when it is not shown.</summary>

@@ -102,8 +102,12 @@ namespace VelteTo.Main
                 ("_skillCellPrototype", Widget<SkillCellUIComponent>("skillCellPrototype", skillCells).gameObject));
             Fill(skillGuide);
 
+            var bank = Widget<BankInventoryUIComponent>("BankWindow", canvas, ("_uiInventoryItemPrefab", Assets.InventoryItemCell));
+            Get<GameObject>(bank, "_bankEmptyIndicatorPanel").AddComponent<TextMeshProUGUI>().text = "The vault is empty.";
+
             var barter = Widget<BarterUIComponent>("BarterWindow", canvas, ("_uiInventoryItemPrefab", Assets.InventoryItemCell));
             Wire(Get<Button>(barter, "_confirmButton"), barter.OnClickConfirm);
+            Wire(Get<Button>(barter, "_declineButton"), () => ui.CloseWindow(barter));
 
             GameObject menuObject = NewUI("InteractionMenu", canvas);
             Transform header = NewUI("headerContentRectTransform", menuObject.transform).transform;
@@ -143,7 +147,7 @@ namespace VelteTo.Main
                 ("_minimapUI", Widget<MinimapUIComponent>("Minimap", canvas)), ("_cookingUI", cooking), ("_skillGuideUI", skillGuide),
                 ("_statusHUDUI", Widget<StatusHUDUIComponent>("StatusHUD", canvas)), ("_barterUI", barter),
                 ("_optionsUI", Shared.OptionsWindow(canvas)), ("_interactionUI", menu), ("_chatUI", chat),
-                ("_bankUI", Widget<BankInventoryUIComponent>("BankWindow", canvas, ("_uiInventoryItemPrefab", Assets.InventoryItemCell))),
+                ("_bankUI", bank),
                 ("_bugReportUI", bugReport), ("_questLogUI", questLog), ("_mapUI", Widget<MapUIComponent>("MapWindow", canvas)),
                 ("_escapeMenuUI", escape), ("_tooltipUI", Widget<TooltipUIComponent>("Tooltip", canvas)));
             Fill(ui);
