@@ -28,8 +28,16 @@ namespace GameServer
                 case 24: Drop(reader.ReadUInt8(), reader.ReadUInt32()); return true;
                 case 25: Use(reader.ReadUInt8()); return true;
                 case 26: Unequip((ItemSlot)reader.ReadUInt8()); return true;
+                case 31: CloseCooking(); return true;
+                case 33: AddToCooking((CookingSlotType)reader.ReadUInt8(), reader.ReadUInt8(), reader.ReadUInt8()); return true;
+                case 34: RemoveFromCooking((CookingSlotType)reader.ReadUInt8(), reader.ReadUInt8()); return true;
+                case 37: BeginCooking(reader.ReadUInt32()); return true;
                 case 72: Combine(reader.ReadUInt8(), reader.ReadUInt8() == 1, reader.ReadUInt8(), (ItemSlot)reader.ReadUInt8()); return true;
+                case 74: CloseCrafting(); return true;
+                case 76: Craft(reader.ReadInt64()); return true;
                 case 78: HandleBugReport(reader.ReadString()); return true;
+                case 81: CloseRituals(); return true;
+                case 83: CastRitual(reader.ReadUInt64(), reader.ReadInt64()); return true;
                 case 86: Move(reader.ReadUInt8(), reader.ReadUInt8()); return true;
                 default: return false;
             }
@@ -93,6 +101,8 @@ namespace GameServer
         internal void Tick()
         {
             TickCombat();
+            TickCooking();
+            TickSpellEffects();
         }
 
         private void SendPlayerData()
@@ -109,7 +119,7 @@ namespace GameServer
             });
         }
 
-        /// <summary>The player's stats (armour and damage with what is worn), bonuses and class bonuses.</summary>
+        /// <summary>The player's stats (armour and damage with what is worn), bonuses, class bonuses and spell effects.</summary>
         private void SendStats() => Send(18, w =>
         {
             Character c = Account.Character;
@@ -123,7 +133,7 @@ namespace GameServer
             }
             w.WriteUInt32(_entity.MaxHp);
             foreach (float f in new[] { fighter.Hit, fighter.Dodge, fighter.Block, 0.02f * c.Stats[2], 0.05f * c.Classes[0], 0.05f * c.Classes[1], 0.05f * c.Classes[2] }) w.WriteFloat(f);
-            w.WriteUInt64(0);
+            WriteSpellEffects(w);
         });
 
         private void SendInventory() => Send(19, w =>
@@ -176,8 +186,9 @@ namespace GameServer
 
         /// <summary>
         /// Walking to an entity walks there; any other interaction first halts a walk. Examine answers
-        /// with the entity's description in the chat; Attack starts a fight. Any interaction but
-        /// attacking the same target again ends a fight.
+        /// with the entity's description in the chat; Attack starts a fight; a station's interaction
+        /// walks beside it and opens its window. Any interaction but attacking the same target again
+        /// ends a fight.
         /// </summary>
         private void HandleInteract(ServerEntity target, InteractionType interaction)
         {
@@ -203,6 +214,9 @@ namespace GameServer
             if (interaction == InteractionType.PickUp) WalkThen(target, true, () => PickUp(target));
             if (interaction == InteractionType.Attack) StartCombat(target);
             if (interaction == InteractionType.Open && target.Name == "Map board") Send(89, w => { });
+            if (interaction == InteractionType.CookOn || interaction == InteractionType.SmeltAt) WalkThen(target, false, () => OpenCooking(target, interaction == InteractionType.SmeltAt));
+            if (interaction == InteractionType.Craft) WalkThen(target, false, () => OpenCrafting(target));
+            if (interaction == InteractionType.PerformRitual) WalkThen(target, false, () => OpenRituals(target));
         }
 
         private float DistanceTo(ServerEntity target)

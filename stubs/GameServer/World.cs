@@ -111,7 +111,7 @@ namespace GameServer
             _entities[^1].Fighter = new Fighter(2, 0, 0.7f, 0.2f, 0.1f, 0.25f);
             Npc("Merchant", 2, 98f, 36f, "He sells what the boats bring.", InteractionType.Barter, InteractionType.TalkTo, InteractionType.Examine);
             _entities[^1].Calls = new[] { "Fresh from the boats! Fish, pans and blades!", "Fair prices at the harbour stall!" };
-            Npc("Stove", 6, 116f, 30f, "A hot iron stove.", InteractionType.CookOn, InteractionType.Examine);
+            Npc("Stove", 6, 118f, 46f, "A hot iron stove.", InteractionType.CookOn, InteractionType.Examine);
             Npc("Furnace", 6, 92f, 28f, "Hot enough to melt ore.", InteractionType.SmeltAt, InteractionType.Examine);
             Npc("Anvil", 7, 88f, 44f, "A smith's anvil.", InteractionType.Craft, InteractionType.Examine);
             Npc("Altar", 8, 100f, 60f, "Old stones that hum.", InteractionType.PerformRitual, InteractionType.Examine);
@@ -123,6 +123,7 @@ namespace GameServer
             _entities[^1].AnimatorController = 1;
             Add(new ServerEntity { Name = "Coins", ModelId = 10, X = 112f, Z = 46f, ItemQuantity = 12, ItemId = 0, Description = "Shiny coins.", Interactions = { InteractionType.PickUp, InteractionType.Examine } });
             Add(new ServerEntity { Name = "Raw fish", ModelId = 13, X = 112.4f, Z = 46.2f, ItemQuantity = 1, ItemId = 3, Description = "A fish, still wet.", Interactions = { InteractionType.PickUp, InteractionType.Examine } });
+            Add(new ServerEntity { Name = "Copper ore", ModelId = 17, X = 96f, Z = 32f, ItemQuantity = 4, ItemId = 7, Description = "Green-streaked ore.", Interactions = { InteractionType.PickUp, InteractionType.Examine } });
             Add(new ServerEntity { Name = "Bram", ModelId = 2, X = 106f, Z = 30f, PlayerId = 2001, MoveSpeed = 4.5f, Hp = 20, MaxHp = 20, Description = "Another player.",
                 Character = new Character { Name = "Bram", Classes = new byte[] { 0, 5, 3, 0 } }, Interactions = { InteractionType.WalkTo, InteractionType.Examine } });
             Npc("Map board", 0, 116f, 40f, "A map of the harbour and the land around it.", InteractionType.Open, InteractionType.Examine);

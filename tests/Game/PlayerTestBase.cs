@@ -77,7 +77,7 @@ namespace Tests.Game
         {
             Connect();
             LogIn("ada@example.com", "lighthouse");
-            WaitFor(() => VelteTo.Managers.WorldManager.Instance?.LocalPlayer != null && VelteTo.Managers.UIManager.Instance.InventoryUI.Items.Count == 5);
+            WaitFor(() => VelteTo.Managers.WorldManager.Instance?.LocalPlayer != null && VelteTo.Managers.UIManager.Instance.InventoryUI.Items.Count == Server.Accounts.Find("ada@example.com").Character.Inventory.Count);
         }
 
         public void Dispose()

@@ -44,9 +44,9 @@ namespace Tests.Game
         {
             Assert.Equal(new Vector2Int(2, 0), World.Terrain.VisibleRegionChunkCoords);
             Assert.Equal(9, World.Terrain.GetActiveChunks().Count);
-            Assert.Equal(17, World.Ents.Count);
+            Assert.Equal(18, World.Ents.Count);
             Assert.All(World.Ents.Values, e => Assert.Equal(World.Terrain.GetHeightAtPosition(e.transform.position, e.Movement == null), e.transform.position.y, 3));
-            Assert.Equal(17, UIManager.Instance.MinimapUI.transform.Find("blipContainer").childCount);
+            Assert.Equal(18, UIManager.Instance.MinimapUI.transform.Find("blipContainer").childCount);
             string bram = World.Ents.Values.Single(e => e.Info.Name == "Bram").name;
             Assert.Contains($"{bram}/EntityNameText(Clone): \"Bram\"", Show(bram));
 
@@ -68,7 +68,7 @@ namespace Tests.Game
             WaitFor(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu" && Shown("connectButton"));
             WaitFor(() => !Server.World.Entities.Any(e => e.Name == "Ada"));
             EnterWorld();
-            Assert.Equal((17, 1, 2), (World.Ents.Count, UnityEngine.Object.FindObjectsOfType<WorldManager>().Length, World.Players.Count));
+            Assert.Equal((18, 1, 2), (World.Ents.Count, UnityEngine.Object.FindObjectsOfType<WorldManager>().Length, World.Players.Count));
             Assert.Single(UnityEngine.Object.FindObjectsOfType<PlayerInputComponent>());
             Assert.Equal(5, UIManager.Instance.InventoryUI.Items.Count);
         }
@@ -91,18 +91,18 @@ namespace Tests.Game
             World.HandleDespawnEntityPacket(DespawnEntityPacket.Deserialize(Bytes(w => w.WriteUInt64(900))));
             Player.Frames(0.1f);
             Assert.Equal((false, true), (World.Ents.ContainsKey(900), gull == null));
-            Assert.Equal(17, World.Ents.Count);
+            Assert.Equal(18, World.Ents.Count);
         }
 
         [Fact]
         public void AFullSyncRemovesTheListedEntitiesOrAllWhenNoneAreListed()
         {
             World.HandleWorldEntitiesPacket(Sync(false, Array.Empty<ulong>(), (901, "Crab")));
-            Assert.Equal(18, World.Ents.Count);
+            Assert.Equal(19, World.Ents.Count);
 
             World.HandleWorldEntitiesPacket(Sync(true, new ulong[] { 901, 101 }, (902, "Heron")));
             WaitFor(() => World.Ents.ContainsKey(902));
-            Assert.Equal((17, false, false), (World.Ents.Count, World.Ents.ContainsKey(901), World.Ents.ContainsKey(101)));
+            Assert.Equal((18, false, false), (World.Ents.Count, World.Ents.ContainsKey(901), World.Ents.ContainsKey(101)));
 
             World.HandleWorldEntitiesPacket(Sync(false, Array.Empty<ulong>()));
             World.HandleWorldEntitiesPacket(Sync(true, Array.Empty<ulong>(), (903, "Seal")));

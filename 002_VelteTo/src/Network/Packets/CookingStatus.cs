@@ -7,5 +7,6 @@ namespace VelteTo.Network.Packets
     {
         Burnt,
         Success,
+        Failed,
     }
 }

@@ -6,5 +6,6 @@ namespace VelteTo.Network.Packets
     public enum CraftStatus : byte
     {
         Success,
+        Failed,
     }
 }

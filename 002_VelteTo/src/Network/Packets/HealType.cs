@@ -7,5 +7,6 @@ namespace VelteTo.Network.Packets
     {
         Food,
         Drink,
+        Ritual,
     }
 }
