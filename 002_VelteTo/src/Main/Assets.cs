@@ -32,6 +32,7 @@ namespace VelteTo.Main
         internal static GameObject Healthbar { get; private set; }
         internal static GameObject DamageText { get; private set; }
         internal static GameObject QuestLogCell { get; private set; }
+        internal static GameObject SpellEffectCell { get; private set; }
         internal static GameObject TextLine { get; private set; }
         internal static AudioMixerGroup SfxGroup { get; private set; }
         internal static AudioMixerGroup MusicGroup { get; private set; }
@@ -98,6 +99,7 @@ namespace VelteTo.Main
             Healthbar = Widget<UI.HealthbarUIComponent>("Healthbar", null).gameObject;
             DamageText = Widget<UI.DamageTextUIComponent>("DamageText", null).gameObject;
             QuestLogCell = Widget<UI.QuestLogCellUIComponent>("QuestLogCell", null).gameObject;
+            SpellEffectCell = Widget<UI.SpellEffectCellUIComponent>("SpellEffectCell", null).gameObject;
             TextLine = NewUI("TextLine");
             TextLine.AddComponent<TMPro.TextMeshProUGUI>();
         }
@@ -129,7 +131,9 @@ namespace VelteTo.Main
 
             EngineHost.RegisterResource("Effects/0-splash", new GameObject("0-splash"));
             EngineHost.RegisterResource("Effects/1-hit", new GameObject("1-hit"));
+            EngineHost.RegisterResource("Effects/2-ritual", new GameObject("2-ritual"));
             EngineHost.RegisterResource("Icons/0-marker", new Texture2D(16, 16) { name = "0-marker" });
+            EngineHost.RegisterResource("Icons/1-ritual", new Texture2D(16, 16) { name = "1-ritual" });
             var ambience = ScriptableObject.CreateInstance<Ambience>();
             ambience.name = "0-clear";
             EngineHost.RegisterResource("Ambiences/0-clear", ambience);

@@ -37,10 +37,10 @@ namespace VelteTo.Main
 
             Transform canvas = Get<Canvas>(ui, "_mainCanvas").transform;
             var crafting = Stations<CraftingUIComponent>("CraftingWindow", canvas);
-            WiredButton("craftButton", crafting.transform, crafting.OnClickCraft);
+            Wire(Get<Button>(crafting, "_craftButton"), crafting.OnClickCraft);
             var ritual = Stations<RitualUIComponent>("RitualWindow", canvas);
-            WiredButton("targetModeButton", ritual.transform, ritual.OnClickTargetMode);
-            WiredButton("performRitualButton", ritual.transform, ritual.OnClickPerformRitual);
+            Get<TextMeshProUGUI>(ritual, "_castTargetButtonText").transform.SetParent(WiredButton("targetModeButton", ritual.transform, ritual.OnClickTargetMode).transform, false);
+            Wire(Get<Button>(ritual, "_performRitualButton"), ritual.OnClickPerformRitual);
             Widget<ItemComboInputUIComponent>("ItemComboInput", canvas);
             Widget<FocusUIComponent>("FocusText", canvas, ("_interactionMenu", ui.InteractionUI), ("_interactionsMenuTransform", ui.InteractionUI.transform));
 
@@ -141,7 +141,7 @@ namespace VelteTo.Main
                 ("_chatBubblePrefab", Assets.ChatBubble), ("_healthbarPrefab", Assets.Healthbar), ("_damageTextPrefab", Assets.DamageText),
                 ("_characterUI", Widget<CharacterUIComponent>("CharacterWindow", canvas)), ("_inventoryUI", inventory),
                 ("_minimapUI", Widget<MinimapUIComponent>("Minimap", canvas)), ("_cookingUI", cooking), ("_skillGuideUI", skillGuide),
-                ("_statusHUDUI", Widget<StatusHUDUIComponent>("StatusHUD", canvas)), ("_barterUI", barter),
+                ("_statusHUDUI", Widget<StatusHUDUIComponent>("StatusHUD", canvas, ("_spellEffectCellPrefab", Assets.SpellEffectCell))), ("_barterUI", barter),
                 ("_optionsUI", Shared.OptionsWindow(canvas)), ("_interactionUI", menu), ("_chatUI", chat),
                 ("_bankUI", Widget<BankInventoryUIComponent>("BankWindow", canvas, ("_uiInventoryItemPrefab", Assets.InventoryItemCell))),
                 ("_bugReportUI", bugReport), ("_questLogUI", questLog), ("_mapUI", Widget<MapUIComponent>("MapWindow", canvas)),
@@ -154,14 +154,16 @@ namespace VelteTo.Main
         private static List<InteractionMenuItemUIComponent> Cells(Transform parent, string name, int count)
             => Enumerable.Range(0, count).Select(i => Widget<InteractionMenuItemUIComponent>($"{name}{i}", parent)).ToList();
 
-        /// <summary>A crafting or ritual window, whose recipe and material prototypes stand in its lists.</summary>
+        /// <summary>A crafting or ritual window, whose recipe and material prototypes stand in its lists; a recipe cell's button selects it.</summary>
         private static T Stations<T>(string name, Transform canvas) where T : Component
         {
             GameObject window = NewUI(name, canvas);
             Transform recipes = NewUI("recipeContentRect", window.transform).transform;
             Transform materials = NewUI("recipeMaterialsContentRect", window.transform).transform;
+            var recipe = Widget<RecipeCellUIComponent>("recipeCellPrototype", recipes);
+            Wire(recipe.GetComponent<Button>(), recipe.OnClick);
             var station = Set(window.AddComponent<T>(), ("_recipeContentRect", recipes), ("_recipeMaterialsContentRect", materials),
-                ("_recipeCellPrototype", Widget<RecipeCellUIComponent>("recipeCellPrototype", recipes).gameObject),
+                ("_recipeCellPrototype", recipe.gameObject),
                 ("_recipeMaterialItemCellPrototype", Widget<RecipeMaterialCellUIComponent>("recipeMaterialItemCellPrototype", materials).gameObject));
             return Fill(station);
         }
