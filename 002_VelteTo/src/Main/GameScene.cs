@@ -38,6 +38,7 @@ namespace VelteTo.Main
             Transform canvas = Get<Canvas>(ui, "_mainCanvas").transform;
             var crafting = Stations<CraftingUIComponent>("CraftingWindow", canvas);
             Wire(Get<Button>(crafting, "_craftButton"), crafting.OnClickCraft);
+            Set(crafting, ("_beginCraftSound", Assets.Sound("craftBegin")), ("_completeCraftSound", Assets.Sound("craftComplete")), ("_failCraftSound", Assets.Sound("craftFail")));
             var ritual = Stations<RitualUIComponent>("RitualWindow", canvas);
             Get<TextMeshProUGUI>(ritual, "_castTargetButtonText").transform.SetParent(WiredButton("targetModeButton", ritual.transform, ritual.OnClickTargetMode).transform, false);
             Wire(Get<Button>(ritual, "_performRitualButton"), ritual.OnClickPerformRitual);

@@ -309,6 +309,7 @@ namespace VelteTo.UI
 
         public void OnInventoryRefreshed(OnLocalPlayerInventoryRefreshedEvent ev) {
             Debug.Log("Inventory refreshed, reconstructing");
+            if (_selectedRecipe != null) _doesInventoryContainAllMaterials = IsRequiredMaterialsInInventory(_selectedRecipe);
             ConstructRecipeList();
             ConstructMaterialList();
         }
