@@ -16,12 +16,6 @@ namespace Tests.Game
             Do("key I");
         }
 
-        private Character Ada => Server.Accounts.Find("ada@example.com").Character;
-
-        private static string Slot(int i) => $"InventoryWindow/contentRect/InventoryItem(Clone)[{i}]";
-
-        private static string Name(int i) => Show(Slot(i) + "/nameText") == "" ? "" : Text(Slot(i) + "/nameText");
-
         [Fact]
         public void PickingUpWalksThereStacksTheItemAndItLeavesTheWorld()
         {

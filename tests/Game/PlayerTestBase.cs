@@ -60,6 +60,13 @@ namespace Tests.Game
 
         protected static bool Shown(string path) => Show("MainMenu").Contains(path);
 
+        protected Character Ada => Server.Accounts.Find("ada@example.com").Character;
+
+        /// <summary>A bag slot by its path, and the name it shows ("" for an empty slot).</summary>
+        protected static string Slot(int i) => $"InventoryWindow/contentRect/InventoryItem(Clone)[{i}]";
+
+        protected static string Name(int i) => Show(Slot(i) + "/nameText") == "" ? "" : Text(Slot(i) + "/nameText");
+
         /// <summary>Connects to the server and waits for the login panel (downloading and rendering first when the caches are missing).</summary>
         protected void Connect()
         {
@@ -77,7 +84,7 @@ namespace Tests.Game
         {
             Connect();
             LogIn("ada@example.com", "lighthouse");
-            WaitFor(() => VelteTo.Managers.WorldManager.Instance?.LocalPlayer != null && VelteTo.Managers.UIManager.Instance.InventoryUI.Items.Count == Server.Accounts.Find("ada@example.com").Character.Inventory.Count);
+            WaitFor(() => VelteTo.Managers.WorldManager.Instance?.LocalPlayer != null && VelteTo.Managers.UIManager.Instance.InventoryUI.Items.Count == Ada.Inventory.Count);
         }
 
         public void Dispose()
