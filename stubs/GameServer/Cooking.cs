@@ -126,7 +126,7 @@ namespace GameServer
             lock (_gate)
             {
                 CookingStation station = _station;
-                if (station == null || station.Target == 0 || ++station.Ticks % CookTicks != 0) return;
+                if (station == null || _entity == null || station.Target == 0 || ++station.Ticks % CookTicks != 0) return;
                 CookingRecipe recipe = station.Recipe;
                 if (recipe.Ingredients.Any(i => CountInBag(i) == 0) || !HasRoomFor(recipe.Output))
                 {

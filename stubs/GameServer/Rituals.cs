@@ -125,8 +125,10 @@ namespace GameServer
         /// <summary>On the world's tick: the player's spell effects that have worn off leave, and the player gets its stats without them.</summary>
         private void TickSpellEffects()
         {
+            ServerEntity me = _entity;
+            if (me == null) return;
             int worn;
-            lock (_entity.SpellEffects) worn = _entity.SpellEffects.RemoveAll(e => e.until <= DateTime.UtcNow);
+            lock (me.SpellEffects) worn = me.SpellEffects.RemoveAll(e => e.until <= DateTime.UtcNow);
             if (worn > 0) SendStats();
         }
     }

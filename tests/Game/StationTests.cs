@@ -33,9 +33,10 @@ namespace Tests.Game
             WaitFor(() => Show(title).Contains("titleText"));
         }
 
-        private void AddToCooking(int slot, int ingredientSlots)
+        /// <summary>Adds to the cooking window (a click or a drag) and waits for the server's answer, which tells the ingredient slots.</summary>
+        private void AddToCooking(string command, int ingredientSlots)
         {
-            Do($"click {Slot(slot)}");
+            Do(command);
             WaitFor(() => Get<int>(UIManager.Instance.CookingUI, "_currentIngredientSlots") == ingredientSlots);
         }
 
@@ -46,7 +47,7 @@ namespace Tests.Game
             Assert.Equal(("Cooking (Level 1)", "Cook"), (Text("CookingWindow/titleText"), Text("cookButtonText")));
             Do($"click {Slot(1)}");
             Assert.True(Played("errorBoop"));
-            AddToCooking(2, 2);
+            AddToCooking($"click {Slot(2)}", 2);
             Do($"click {Slot(1)}");
             WaitFor(() => Show("quantityIncreaseButton").Contains("[button]"));
 
@@ -63,7 +64,7 @@ namespace Tests.Game
             Ada.Exp[Skill.Mining] = 80;
             OpenAt("92 28", "CookingWindow");
             Assert.Equal("Smelt", Text("cookButtonText"));
-            AddToCooking(8, 1);
+            AddToCooking($"click {Slot(8)}", 1);
             Do($"click {Slot(1)}", "click cookButton");
             Assert.DoesNotContain("Raw fish", Show("CookingWindow/ingredientsContentRect"));
             WaitFor(() => Name(7) == "<b>4</b> Copper bars" && Show("Chat").Contains("Your Mining skill has leveled up to 2!"));
@@ -75,7 +76,7 @@ namespace Tests.Game
         {
             Server.CookingRecipes[0] = Server.CookingRecipes[0] with { Level = 2 };
             OpenAt("118 46", "CookingWindow");
-            AddToCooking(2, 2);
+            AddToCooking($"drag {Slot(2)} cookwareContentRect/InventoryItem(Clone)[0]", 2);
             Do($"click {Slot(1)}", $"click {Slot(6)}");
             Assert.True(Played("errorBoop"));
             Assert.Single(Show("CookingWindow/ingredientsContentRect").Split('\n'), l => l.Contains("Raw fish"));
