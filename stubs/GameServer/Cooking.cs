@@ -34,7 +34,6 @@ namespace GameServer
         /// <summary>The station in use, what its slots hold (each the bag slot and item it came from) and the job under way (Target 0: none).</summary>
         private class CookingStation
         {
-            public ServerEntity Entity;
             public Skill Skill;
             public byte CookwareSlots, IngredientSlots;
             public readonly Dictionary<(CookingSlotType type, byte slot), (byte bagSlot, long item)> Slots = new Dictionary<(CookingSlotType, byte), (byte, long)>();
@@ -49,8 +48,8 @@ namespace GameServer
         private void OpenCooking(ServerEntity entity, bool smelting)
         {
             _station = smelting
-                ? new CookingStation { Entity = entity, Skill = Skill.Mining, IngredientSlots = 1 }
-                : new CookingStation { Entity = entity, Skill = Skill.Cooking, CookwareSlots = 1 };
+                ? new CookingStation { Skill = Skill.Mining, IngredientSlots = 1 }
+                : new CookingStation { Skill = Skill.Cooking, CookwareSlots = 1 };
             Send(30, w =>
             {
                 w.WriteUInt64(entity.NetId);
