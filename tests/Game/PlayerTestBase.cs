@@ -77,6 +77,15 @@ namespace Tests.Game
 
         protected static bool Shown(string path) => Show("MainMenu").Contains(path);
 
+        protected Character Ada => Server.Accounts.Find("ada@example.com").Character;
+
+        /// <summary>A bag slot by its path, and the name it shows ("" for an empty slot).</summary>
+        protected static string Slot(int i) => $"InventoryWindow/contentRect/InventoryItem(Clone)[{i}]";
+
+        protected static string Name(int i) => Name(Slot(i));
+
+        protected static string Name(string slot) => Show(slot + "/nameText") == "" ? "" : Text(slot + "/nameText");
+
         /// <summary>Connects to the server and waits for the login panel (downloading and rendering first when the caches are missing).</summary>
         protected void Connect()
         {
@@ -94,7 +103,7 @@ namespace Tests.Game
         {
             Connect();
             LogIn("ada@example.com", "lighthouse");
-            WaitFor(() => VelteTo.Managers.WorldManager.Instance?.LocalPlayer != null && VelteTo.Managers.UIManager.Instance.InventoryUI.Items.Count == 5);
+            WaitFor(() => VelteTo.Managers.WorldManager.Instance?.LocalPlayer != null && VelteTo.Managers.UIManager.Instance.InventoryUI.Items.Count == Ada.Inventory.Count);
         }
 
         public void Dispose()

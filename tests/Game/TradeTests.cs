@@ -10,12 +10,6 @@ namespace Tests.Game
     {
         public TradeTests() => EnterWorld();
 
-        private Character Ada => Server.Accounts.Find("ada@example.com").Character;
-
-        private static string Bag(int i) => $"InventoryWindow/contentRect/InventoryItem(Clone)[{i}]";
-
-        private static string Name(string slot) => Show(slot + "/nameText") == "" ? "" : Text(slot + "/nameText");
-
         private void OpenVault()
         {
             Do("worldclick 126 44");
@@ -35,16 +29,16 @@ namespace Tests.Game
             Assert.Equal(("Vault of Galrevia", "0 / 24", "The vault is empty."), (Text("BankWindow/titleText"), Text("capacityText"), Text("bankEmptyIndicatorPanel")));
             Assert.Equal(InventoryLockType.Bank, UIManager.Instance.InventoryUI.WindowLockType);
 
-            Do($"click {Bag(2)}", $"rclick {Bag(0)}", "rclick interaction0", "click dropTenCell");
-            WaitFor(() => Name("BankWindow/contentRect/InventoryItem(Clone)[1]") == "<b>10</b> Coins");
-            Assert.Equal(("Frying pan", "", "<b>15</b> Coins", "2 / 24"), (Name("BankWindow/contentRect/InventoryItem(Clone)[0]"), Name(Bag(2)), Name(Bag(0)), Text("capacityText")));
+            Do($"click {Slot(2)}", $"rclick {Slot(0)}", "rclick interaction0", "click dropTenCell");
+            WaitFor(() => Name("BankWindow/contentRect/InventoryItem(Clone)[1]") == "<b>10</b> Coins" && Name(Slot(0)) == "<b>15</b> Coins");
+            Assert.Equal(("Frying pan", "", "2 / 24"), (Name("BankWindow/contentRect/InventoryItem(Clone)[0]"), Name(Slot(2)), Text("capacityText")));
 
             Do("click BankWindow/contentRect/InventoryItem(Clone)[1]");
-            WaitFor(() => Name(Bag(0)) == "<b>16</b> Coins");
+            WaitFor(() => Name(Slot(0)) == "<b>16</b> Coins");
             Assert.Equal("<b>9</b> Coins", Name("BankWindow/contentRect/InventoryItem(Clone)[1]"));
 
             Do("click depositAllButton");
-            WaitFor(() => Ada.Inventory.Count == 0 && Name(Bag(0)) == "");
+            WaitFor(() => Ada.Inventory.Count == 0 && Name(Slot(0)) == "");
             Assert.Equal(("<b>25</b> Coins", "5 / 24"), (Name("BankWindow/contentRect/InventoryItem(Clone)[1]"), Text("capacityText")));
 
             Do("key Escape");
@@ -56,9 +50,9 @@ namespace Tests.Game
         {
             for (byte i = 0; i < Session.BankSize; i++) Ada.Bank[i] = new ItemStack { Item = 2 };
             OpenVault();
-            Do($"click {Bag(2)}");
+            Do($"click {Slot(2)}");
             WaitFor(() => Show("Chat").Contains("Your bank is full."));
-            Assert.Equal("Frying pan", Name(Bag(2)));
+            Assert.Equal("Frying pan", Name(Slot(2)));
 
             Ada.Bank[0] = new ItemStack { Item = 7 };
             for (byte i = 5; i < Session.BagSlots; i++) Ada.Inventory[i] = new ItemStack { Item = 2 };
@@ -82,7 +76,7 @@ namespace Tests.Game
             Do("click confirmButton");
             WaitFor(() => !UIManager.Instance.BarterUI.IsOpen);
             Do("key I");
-            Assert.Equal(("<b>27</b> Coins", "", "<b>2</b> Cooked fish"), (Name(Bag(0)), Name(Bag(3)), Name(Bag(4))));
+            Assert.Equal(("<b>27</b> Coins", "", "<b>2</b> Cooked fish"), (Name(Slot(0)), Name(Slot(3)), Name(Slot(4))));
         }
 
         [Fact]
