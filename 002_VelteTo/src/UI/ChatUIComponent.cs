@@ -204,10 +204,9 @@ namespace VelteTo.UI
         {
             m_hideTimer = Time.time;
 
-            _canvasGroup.DOKill();
-
             if (!m_isHidden) return;
 
+            _canvasGroup.DOKill();
             m_isHidden = false;
             _canvasGroup.DOFade(1.0f, 0.1f);
         }
