@@ -26,6 +26,8 @@ namespace GameServer
         };
         /// <summary>The experience gained in each skill.</summary>
         public Dictionary<VelteTo.Skill, uint> Exp { get; set; } = new Dictionary<VelteTo.Skill, uint>();
+        /// <summary>The state of each quest started.</summary>
+        public Dictionary<long, VelteTo.Network.Packets.QuestCompletionState> Quests { get; set; } = new Dictionary<long, VelteTo.Network.Packets.QuestCompletionState>();
         public Dictionary<VelteTo.ItemSlot, ItemStack> Equipped { get; set; } = new Dictionary<VelteTo.ItemSlot, ItemStack>
         {
             [VelteTo.ItemSlot.MainHand] = new ItemStack { Item = 1, Bag = new ItemPropertyBag { durability = 60, max_durability = 100 } },

@@ -28,9 +28,12 @@ namespace GameServer
                 case 24: Drop(reader.ReadUInt8(), reader.ReadUInt32()); return true;
                 case 25: Use(reader.ReadUInt8()); return true;
                 case 26: Unequip((ItemSlot)reader.ReadUInt8()); return true;
+                case 40: SendSkillGuide((Skill)reader.ReadUInt8()); return true;
+                case 59: HandleDialogOption(reader.ReadUInt8()); return true;
                 case 72: Combine(reader.ReadUInt8(), reader.ReadUInt8() == 1, reader.ReadUInt8(), (ItemSlot)reader.ReadUInt8()); return true;
                 case 78: HandleBugReport(reader.ReadString()); return true;
                 case 86: Move(reader.ReadUInt8(), reader.ReadUInt8()); return true;
+                case 94: SendQuest(reader.ReadInt64()); return true;
                 default: return false;
             }
         }
@@ -100,13 +103,7 @@ namespace GameServer
             SendSkills();
             SendStats();
             SendInventory();
-            Send(93, w =>
-            {
-                w.WriteUInt64(1);
-                w.WriteInt64(1);
-                w.WriteString("A Helping Hand");
-                w.WriteUInt8((byte)QuestCompletionState.NotStarted);
-            });
+            SendQuestLog(QuestBook.Keys);
         }
 
         /// <summary>The player's stats (armour and damage with what is worn), bonuses and class bonuses.</summary>
@@ -144,6 +141,7 @@ namespace GameServer
             if (_entity == null) return;
             _errand++;
             StopCombat();
+            StopGathering();
             (float fromX, float fromZ) = _entity.Position();
             List<(float x, float z)> path = Movement.FindPath(_server.Content.Map, fromX, fromZ, x, z);
             if (path == null)
@@ -177,7 +175,7 @@ namespace GameServer
         /// <summary>
         /// Walking to an entity walks there; any other interaction first halts a walk. Examine answers
         /// with the entity's description in the chat; Attack starts a fight. Any interaction but
-        /// attacking the same target again ends a fight.
+        /// attacking the same target again ends a fight; any interaction ends fishing, mining and a dialog.
         /// </summary>
         private void HandleInteract(ServerEntity target, InteractionType interaction)
         {
@@ -185,6 +183,7 @@ namespace GameServer
             Server.Log($"{_entity.Name}: {interaction} {target.Name}");
             _errand++;
             if (interaction != InteractionType.Attack || target != _combatTarget) StopCombat();
+            StopGathering();
             if (interaction == InteractionType.WalkTo)
             {
                 WalkThen(target, false, null);
@@ -200,6 +199,11 @@ namespace GameServer
 
             if (interaction == InteractionType.Examine) SendChat(ChatChannel.System, "", target.Description);
             if (interaction == InteractionType.TalkTo) ToWorld(s => s.SendSpeak(target, $"Good day, {_entity.Name}!"));
+            if (interaction == InteractionType.TalkTo) WalkThen(target, false, () => Talk(target));
+            if (interaction == InteractionType.Fish) Fish(target);
+            if (interaction == InteractionType.Mine) WalkThen(target, false, () => Mine(target));
+            if (interaction == InteractionType.Forage) WalkThen(target, false, Forage);
+            if (interaction == InteractionType.Open && target.Contents != null) WalkThen(target, false, () => OpenChest(target));
             if (interaction == InteractionType.PickUp) WalkThen(target, true, () => PickUp(target));
             if (interaction == InteractionType.Attack) StartCombat(target);
             if (interaction == InteractionType.Open && target.Name == "Map board") Send(89, w => { });
@@ -240,7 +244,14 @@ namespace GameServer
             (float x, float z) = target.Position();
             (float fromX, float fromZ) = _entity.Position();
             UnityEngine.Vector2 side = onto ? UnityEngine.Vector2.zero : new UnityEngine.Vector2(fromX - x, fromZ - z).normalized * Movement.TileSize;
-            List<(float x, float z)> path = Movement.FindPath(_server.Content.Map, fromX, fromZ, x + side.x, z + side.y);
+            WalkThen((x + side.x, z + side.y), action);
+        }
+
+        /// <summary>Walks the player to the point, then runs the action on arrival.</summary>
+        private void WalkThen((float x, float z) to, System.Action action)
+        {
+            (float fromX, float fromZ) = _entity.Position();
+            List<(float x, float z)> path = Movement.FindPath(_server.Content.Map, fromX, fromZ, to.x, to.z);
             if (path == null) return;
             WalkAlong(_entity, path);
             if (action != null) After(Movement.Length((fromX, fromZ), path) / _entity.MoveSpeed, action);

@@ -51,7 +51,8 @@ namespace GameServer
             if (IsNpc) states.Add((8, b => { }));
             if (Character != null) states.Add((10, b => { b.WriteString(Session.ClassTitle(Character.Classes)); foreach (byte c in Character.Classes) b.WriteUInt8(c); }));
             if (QuestId.HasValue) states.Add((11, b => b.WriteInt64(QuestId.Value)));
-            if (AnimatorController.HasValue) states.Add((13, b => { b.WriteInt64(AnimatorController.Value); b.WriteUInt64(1); b.WriteString(AnimatorController == 0 ? CombatFlag : "IsOpen"); b.WriteUInt8(0); }));
+            if (AnimatorController.HasValue) states.Add((13, b => { b.WriteInt64(AnimatorController.Value); b.WriteUInt64(1); b.WriteString(AnimatorController == 0 ? CombatFlag : "IsOpen"); b.WriteUInt8((byte)(IsOpen ? 1 : 0)); }));
+            if (Character != null) states.AddRange(GathererStates());
             return states;
         }
 
@@ -121,6 +122,7 @@ namespace GameServer
             Npc("Copper rock", 5, 84f, 34f, "Green streaks of copper.", InteractionType.Mine, InteractionType.Examine);
             Npc("Chest", 3, 130f, 56f, "A sturdy chest.", InteractionType.Open, InteractionType.Examine);
             _entities[^1].AnimatorController = 1;
+            _entities[^1].Contents = new List<ItemStack> { new ItemStack { Item = 0, Quantity = 20 }, new ItemStack { Item = 2 } };
             Add(new ServerEntity { Name = "Coins", ModelId = 10, X = 112f, Z = 46f, ItemQuantity = 12, ItemId = 0, Description = "Shiny coins.", Interactions = { InteractionType.PickUp, InteractionType.Examine } });
             Add(new ServerEntity { Name = "Raw fish", ModelId = 13, X = 112.4f, Z = 46.2f, ItemQuantity = 1, ItemId = 3, Description = "A fish, still wet.", Interactions = { InteractionType.PickUp, InteractionType.Examine } });
             Add(new ServerEntity { Name = "Bram", ModelId = 2, X = 106f, Z = 30f, PlayerId = 2001, MoveSpeed = 4.5f, Hp = 20, MaxHp = 20, Description = "Another player.",

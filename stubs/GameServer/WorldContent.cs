@@ -12,7 +12,7 @@ namespace GameServer
     public class WorldContent
     {
         public const uint MapVersion = 4;
-        public const ulong ItemsVersion = 3;
+        public const ulong ItemsVersion = 4;
         public const ulong EnchantmentsVersion = 1;
         public const int MapSize = 3;
         public const int SeaLevel = 3;
@@ -94,6 +94,7 @@ namespace GameServer
             Add(6, "Fishing rod", "Fishing rods", ItemType.Weapon | ItemType.Tool, 16, 10, new ItemResource.ItemAttributes { EquipmentSlot = ItemSlot.MainHand, CanFish = true }, "A rod with a line and a hook.");
             Add(7, "Copper ore", "Copper ore", ItemType.Ingredient, 17, 4, new ItemResource.ItemAttributes(), "Green-streaked ore.");
             Add(8, "Fish bait", "Fish bait", ItemType.Ingredient, 13, 1, new ItemResource.ItemAttributes(), "Bits of fish for the hook.");
+            Add(20, "Berries", "Berries", ItemType.Consumable, 0, 2, new ItemResource.ItemAttributes { HealAmount = 2 }, "Sweet and a little sour.");
             return new ItemCache(ItemsVersion, items);
         }
     }

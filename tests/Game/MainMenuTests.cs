@@ -70,7 +70,7 @@ namespace Tests.Game
 
             Player.Quit();
             StartPlayer();
-            Assert.Equal((4u, 3UL, 1UL), (ResourceManager.Instance.WorldData.Version, ResourceManager.Instance.ItemCache.Version, ResourceManager.Instance.EnchantmentCache.Version));
+            Assert.Equal((4u, 4UL, 1UL), (ResourceManager.Instance.WorldData.Version, ResourceManager.Instance.ItemCache.Version, ResourceManager.Instance.EnchantmentCache.Version));
             Connect();
             Assert.Equal(written, files.Select(f => File.GetLastWriteTimeUtc(Path.Combine(Cache, f))));
             Assert.Equal(ConnectionState.Accepted, NetworkManager.Instance.State);
@@ -84,7 +84,7 @@ namespace Tests.Game
             Assert.Equal(10, Directory.GetFiles(maps).Length);
             Assert.Equal((256, 256, (byte)2), Png(Path.Combine(maps, "4-2-1.png")));
             Assert.Equal((768, 768, (byte)2), Png(Path.Combine(maps, "4-map.png")));
-            Assert.Equal(Enumerable.Range(0, 9).Select(i => $"{i}.png"), Directory.GetFiles(Path.Combine(Cache, "item-images")).Select(Path.GetFileName).OrderBy(f => f));
+            Assert.Equal(Enumerable.Range(0, 9).Append(20).Select(i => $"{i}.png").OrderBy(f => f), Directory.GetFiles(Path.Combine(Cache, "item-images")).Select(Path.GetFileName).OrderBy(f => f));
             Assert.Equal((256, 256, (byte)6), Png(Path.Combine(Cache, "item-images", "4.png")));
             Assert.Equal(768, ResourceManager.Instance.MapTexture.width);
             Assert.False(ResourceManager.Instance.MinimapTilesRequireRender || ResourceManager.Instance.ItemIconsRequireRender);

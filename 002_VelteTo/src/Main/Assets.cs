@@ -97,7 +97,9 @@ namespace VelteTo.Main
             ChatBubble = Widget<UI.ChatBubbleUIComponent>("ChatBubble", null).gameObject;
             Healthbar = Widget<UI.HealthbarUIComponent>("Healthbar", null).gameObject;
             DamageText = Widget<UI.DamageTextUIComponent>("DamageText", null).gameObject;
-            QuestLogCell = Widget<UI.QuestLogCellUIComponent>("QuestLogCell", null).gameObject;
+            var questLogCell = Widget<UI.QuestLogCellUIComponent>("QuestLogCell", null);
+            Wire(questLogCell.GetComponent<UnityEngine.UI.Button>(), questLogCell.OnClick);
+            QuestLogCell = questLogCell.gameObject;
             TextLine = NewUI("TextLine");
             TextLine.AddComponent<TMPro.TextMeshProUGUI>();
         }
@@ -124,6 +126,7 @@ namespace VelteTo.Main
                 model.name = $"{id}-{ModelNames[id]}";
                 model.layer = LayerMask.NameToLayer(TerrainComponent.EntityLayerName);
                 if (id == 2) CharacterBody(model.transform);
+                if (id == 16) NewObject("socket-fishing-line", model.transform);
                 EngineHost.RegisterResource("Models/" + model.name, model);
             }
 
