@@ -18,9 +18,9 @@ namespace Tests.Game
 
         private Character Ada => Server.Accounts.Find("ada@example.com").Character;
 
-        private static string Slot(int i) => $"InventoryWindow/contentRect/InventoryItem(Clone)[{i}]";
+        internal static string Slot(int i) => $"InventoryWindow/contentRect/InventoryItem(Clone)[{i}]";
 
-        private static string Name(int i) => Show(Slot(i) + "/nameText") == "" ? "" : Text(Slot(i) + "/nameText");
+        internal static string Name(int i) => Show(Slot(i) + "/nameText") == "" ? "" : Text(Slot(i) + "/nameText");
 
         [Fact]
         public void PickingUpWalksThereStacksTheItemAndItLeavesTheWorld()
