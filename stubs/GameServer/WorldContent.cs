@@ -12,7 +12,7 @@ namespace GameServer
     public class WorldContent
     {
         public const uint MapVersion = 4;
-        public const ulong ItemsVersion = 4;
+        public const ulong ItemsVersion = 5;
         public const ulong EnchantmentsVersion = 1;
         public const int MapSize = 3;
         public const int SeaLevel = 3;
@@ -97,6 +97,7 @@ namespace GameServer
             Add(9, "Copper bar", "Copper bars", ItemType.Ingredient, 17, 10, new ItemResource.ItemAttributes(), "A bar of smelted copper.");
             Add(10, "Copper dagger", "Copper daggers", ItemType.Weapon, 11, 30, new ItemResource.ItemAttributes { Damage = 3, EquipmentSlot = ItemSlot.MainHand }, "A short copper blade.");
             Add(11, "Copper helm", "Copper helms", ItemType.Armor, 12, 40, new ItemResource.ItemAttributes { Armor = 2, EquipmentSlot = ItemSlot.Head }, "A helm hammered from copper.");
+            Add(20, "Berries", "Berries", ItemType.Consumable, 0, 2, new ItemResource.ItemAttributes { HealAmount = 2 }, "Sweet and a little sour.");
             return new ItemCache(ItemsVersion, items);
         }
     }
