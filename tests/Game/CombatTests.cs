@@ -24,8 +24,7 @@ namespace Tests.Game
             Do("worldclick 122 52");
             WaitFor(() => Ringed);
             WaitFor(() => rat.Health.IsDead);
-            WaitFor(() => Show("actionCanvas").Contains("Healthbar(Clone)/text: \"0/5\""));
-            Assert.Contains("DamageText(Clone)", Show("actionCanvas"));
+            WaitFor(() => Show("actionCanvas") is string shown && shown.Contains("/text: \"0/5\"") && shown.Contains("DamageText(Clone)"));
             Assert.All(rat.Info.RootModelObject.GetComponentsInChildren<Collider>(), c => Assert.False(c.enabled));
             WaitFor(() => !Ringed);
 

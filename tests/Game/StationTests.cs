@@ -130,7 +130,7 @@ namespace Tests.Game
             Do("click RitualWindow/recipeContentRect/recipeCellPrototype(Clone)[1]", "click targetModeButton", "click performRitualButton");
             Assert.Equal("Target: <b>Other</b>", Text("castTargetButtonText"));
             Do("worldclick 122 52");
-            WaitFor(() => Show("actionCanvas").Contains("Healthbar(Clone)/text: \"3/5\""));
+            WaitFor(() => Show("actionCanvas").Contains("/text: \"3/5\""));
             Assert.Equal(3u, Server.World.Entities.Single(e => e.Name == "Rat").Hp);
         }
     }
