@@ -3,7 +3,6 @@
 // the player picks leads to another node, or ends the dialog, and may start or complete a quest.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using VelteTo.Network.Packets;
 
 namespace GameServer
@@ -37,7 +36,7 @@ namespace GameServer
             "Harbourmaster" => QuestState(HelpingHand) switch
             {
                 QuestCompletionState.NotStarted => "harbourmaster",
-                QuestCompletionState.InProgress => Bag.Values.Any(s => s.Item == CookedFish) ? "harbourmaster-fish" : "harbourmaster-waiting",
+                QuestCompletionState.InProgress => CountInBag(CookedFish) > 0 ? "harbourmaster-fish" : "harbourmaster-waiting",
                 _ => "harbourmaster-done",
             },
             "Merchant" => "merchant",

@@ -59,9 +59,8 @@ namespace GameServer
         /// <summary>Hands a cooked fish to the harbourmaster, which completes her quest; without one she waits.</summary>
         private string HandInFish()
         {
-            byte? slot = Bag.Where(s => s.Value.Item == CookedFish).Select(s => (byte?)s.Key).FirstOrDefault();
-            if (slot == null) return "harbourmaster-waiting";
-            TakeFromBag(slot.Value, 1);
+            if (CountInBag(CookedFish) == 0) return "harbourmaster-waiting";
+            TakeMaterials(new[] { (CookedFish, 1u) });
             return SetQuest(HelpingHand, QuestCompletionState.Completed, "harbourmaster-thanks");
         }
     }

@@ -39,6 +39,10 @@ namespace GameServer
 
         private Dictionary<byte, ItemStack> Bank => Account.Character.Bank;
 
+        /// <summary>The slot, then the other slots that hold its item, in order.</summary>
+        private static List<byte> SlotFirst(Dictionary<byte, ItemStack> slots, byte slot)
+            => slots.Where(s => s.Value.Item == slots[slot].Item).Select(s => s.Key).OrderBy(s => s != slot).ThenBy(s => s).ToList();
+
         private void OpenBank()
         {
             _isBankOpen = true;
@@ -62,7 +66,7 @@ namespace GameServer
         {
             if (!_isBankOpen) return;
             IEnumerable<byte> from = slot == null ? Bag.Keys.OrderBy(s => s).ToList()
-                : Bag.ContainsKey(slot.Value) ? Bag.Where(s => s.Value.Item == Bag[slot.Value].Item).Select(s => s.Key).OrderBy(s => s != slot).ThenBy(s => s).ToList() : new List<byte>();
+                : Bag.ContainsKey(slot.Value) ? SlotFirst(Bag, slot.Value) : new List<byte>();
             var deposits = new List<(byte from, byte to, uint quantity)>();
             foreach (byte bagSlot in from)
             {
@@ -99,8 +103,8 @@ namespace GameServer
         /// <summary>Withdraws that many of the bank slot's item (from its other stacks too when it holds fewer) into the bag.</summary>
         private void Withdraw(byte slot, uint quantity)
         {
-            if (!_isBankOpen || !Bank.TryGetValue(slot, out ItemStack first)) return;
-            foreach (byte bankSlot in Bank.Where(s => s.Value.Item == first.Item).Select(s => s.Key).OrderBy(s => s != slot).ThenBy(s => s).ToList())
+            if (!_isBankOpen || !Bank.ContainsKey(slot)) return;
+            foreach (byte bankSlot in SlotFirst(Bank, slot))
             {
                 if (quantity == 0) return;
                 ItemStack stack = Bank[bankSlot];
@@ -182,7 +186,7 @@ namespace GameServer
                 bool isPlayers = area == BarterInventoryItemArea.ShopperInventory;
                 if (isPlayers ? !_shop.Buys || !Bag.ContainsKey(slot) : !_shop.Sells || slot >= _shop.Stock.Count) return;
                 (byte from, uint quantity)?[] offer = isPlayers ? _playerOffer : _shopOffer;
-                IEnumerable<byte> sources = isPlayers ? Bag.Where(s => s.Value.Item == Bag[slot].Item).Select(s => s.Key).OrderBy(s => s != slot).ThenBy(s => s).ToList() : new List<byte> { slot };
+                IEnumerable<byte> sources = isPlayers ? SlotFirst(Bag, slot) : new List<byte> { slot };
                 foreach (byte from in sources)
                 {
                     uint count = System.Math.Min(quantity, (isPlayers ? Bag[from].Quantity : _shop.Stock[from].quantity) - Offered(offer, from));
@@ -207,8 +211,8 @@ namespace GameServer
             if (moves.Count == 0) return;
             Send(47, w =>
             {
-                w.WriteUInt32(CoinOffer(_shopOffer, o => _shop.Stock[o.from].price));
-                w.WriteUInt32(CoinOffer(_playerOffer, o => Price(Bag[o.from].Item)));
+                w.WriteUInt32(CoinOffer(true));
+                w.WriteUInt32(CoinOffer(false));
                 w.WriteUInt8((byte)area);
                 w.WriteUInt64((ulong)moves.Count);
                 foreach ((byte from, byte to, uint count) in moves)
@@ -221,8 +225,8 @@ namespace GameServer
         }
 
         /// <summary>What an offer's items are worth: the player pays for the shop's, the shop for the player's.</summary>
-        private static uint CoinOffer((byte from, uint quantity)?[] offer, System.Func<(byte from, uint quantity), uint> price)
-            => (uint)offer.Where(o => o != null).Sum(o => price(o.Value) * o.Value.quantity);
+        private uint CoinOffer(bool shops) => (uint)(shops ? _shopOffer : _playerOffer).Where(o => o != null)
+            .Sum(o => (shops ? _shop.Stock[o.Value.from].price : Price(Bag[o.Value.from].Item)) * o.Value.quantity);
 
         /// <summary>
         /// Declined, the barter ends. Accepted, the offers are swapped and the coins settled, unless the
@@ -237,7 +241,7 @@ namespace GameServer
                 return;
             }
 
-            uint pay = CoinOffer(_shopOffer, o => _shop.Stock[o.from].price), paid = CoinOffer(_playerOffer, o => Price(Bag[o.from].Item));
+            uint pay = CoinOffer(true), paid = CoinOffer(false);
             List<(byte slot, uint quantity)> given = _playerOffer.Where(o => o != null).Select(o => o.Value).ToList();
             uint coins = (uint)Bag.Where(s => s.Value.Item == 0).Sum(s => s.Value.Quantity - given.Where(g => g.slot == s.Key).Sum(g => g.quantity));
             List<ItemStack> kept = Bag.Where(s => given.All(g => g.slot != s.Key || g.quantity < s.Value.Quantity)).Select(s => s.Value).ToList();
@@ -264,11 +268,7 @@ namespace GameServer
             }
 
             if (paid > pay) AddToBag(new ItemStack { Item = 0, Quantity = paid - pay });
-            foreach (byte slot in Bag.Where(s => s.Value.Item == 0).Select(s => s.Key).ToList())
-            {
-                if (pay <= paid) break;
-                pay -= TakeFromBag(slot, pay - paid).Quantity;
-            }
+            if (pay > paid) TakeMaterials(new[] { (0L, pay - paid) });
 
             Server.Log($"{_entity.Name} bartered with {_shop.Name}");
             _shop = null;
