@@ -206,16 +206,16 @@ namespace Galrevia.World {
         }
 
         public Vector2Int TileCoordsToChunkCoords(Vector2Int tileCoords) {
-            var chunkX = Mathf.FloorToInt(tileCoords.x / 16);
-            var chunkY = Mathf.FloorToInt(tileCoords.y / 16);
+            var chunkX = Mathf.FloorToInt(tileCoords.x / 16.0f);
+            var chunkY = Mathf.FloorToInt(tileCoords.y / 16.0f);
             return new Vector2Int(chunkX, chunkY);
         }
 
         /// <param name="worldTileCoords">Global, world-position tile coords</param>
         /// <param name="walkability"></param>
         public void WriteToWalkmap(Vector2Int worldTileCoords, byte walkability) {
-            var chunkX = Mathf.FloorToInt(worldTileCoords.x / 16);
-            var chunkY = Mathf.FloorToInt(worldTileCoords.y / 16);
+            var chunkX = Mathf.FloorToInt(worldTileCoords.x / 16.0f);
+            var chunkY = Mathf.FloorToInt(worldTileCoords.y / 16.0f);
             var chunkCoords = new Vector2Int(chunkX, chunkY);
             var chunk = GetChunk(chunkCoords);
             if (chunk == null) {
@@ -231,8 +231,8 @@ namespace Galrevia.World {
         /// <param name="worldTileCoords">Global, world-position tile coords</param>
         /// <param name="tileId"></param>
         public void WriteToPaintmap(Vector2Int worldTileCoords, byte tileId) {
-            var chunkX = Mathf.FloorToInt(worldTileCoords.x / 16);
-            var chunkY = Mathf.FloorToInt(worldTileCoords.y / 16);
+            var chunkX = Mathf.FloorToInt(worldTileCoords.x / 16.0f);
+            var chunkY = Mathf.FloorToInt(worldTileCoords.y / 16.0f);
             var chunkCoords = new Vector2Int(chunkX, chunkY);
             var chunk = GetChunk(chunkCoords);
             if (chunk == null) {
@@ -248,8 +248,8 @@ namespace Galrevia.World {
         /// <param name="tileCoords">Global world coords</param>
         /// <returns></returns>
         public TerrainTile GetTile(Vector2Int tileCoords) {
-            var chunkX = Mathf.FloorToInt(tileCoords.x / 16);
-            var chunkY = Mathf.FloorToInt(tileCoords.y / 16);
+            var chunkX = Mathf.FloorToInt(tileCoords.x / 16.0f);
+            var chunkY = Mathf.FloorToInt(tileCoords.y / 16.0f);
             var chunkCoords = new Vector2Int(chunkX, chunkY);
             var chunk = GetChunk(chunkCoords);
             if (chunk == null) {
@@ -287,8 +287,6 @@ namespace Galrevia.World {
                 foreach (var tile in chunk.Tiles) {
                     SmoothTile(tile.worldCoords);
                 }
-
-                chunk.IsDirty = false;
             }
         }
 
@@ -417,8 +415,8 @@ namespace Galrevia.World {
         /// <param name="tileWorldCoords"></param>
         /// <param name="height"></param>
         public void SetTileHeight(Vector2Int tileWorldCoords, int height) {
-            var chunkX = Mathf.FloorToInt(tileWorldCoords.x / 16);
-            var chunkY = Mathf.FloorToInt(tileWorldCoords.y / 16);
+            var chunkX = Mathf.FloorToInt(tileWorldCoords.x / 16.0f);
+            var chunkY = Mathf.FloorToInt(tileWorldCoords.y / 16.0f);
             var chunkCoords = new Vector2Int(chunkX, chunkY);
             var chunk = GetChunk(chunkCoords);
             if (chunk == null) {
@@ -432,8 +430,8 @@ namespace Galrevia.World {
         }
 
         public void AddTileHeight(Vector2Int tileWorldCoords, TileSelectionArea area, int amount) {
-            var chunkX = Mathf.FloorToInt(tileWorldCoords.x / 16);
-            var chunkY = Mathf.FloorToInt(tileWorldCoords.y / 16);
+            var chunkX = Mathf.FloorToInt(tileWorldCoords.x / 16.0f);
+            var chunkY = Mathf.FloorToInt(tileWorldCoords.y / 16.0f);
             var chunkCoords = new Vector2Int(chunkX, chunkY);
             var chunk = GetChunk(chunkCoords);
             if (chunk == null) {

@@ -49,7 +49,6 @@ namespace WorldMap
             terrain.WriteToPaintmap(new Vector2Int(8, 8), 2);
             terrain.GetChunk(1, 1).SetZoneId(1);
             terrain.GenerateWalkmap();
-            terrain.GetChunk(0, 0).IsDirty = true;
             terrain.ReconstructDirtyChunks();
             tile = terrain.GetTile(new Vector2Int(9, 8));
             Console.WriteLine($"After editing: height at {centre} is {terrain.GetHeightAtPosition(centre)}; tile (9, 8) corners {tile.bl} {tile.br} {tile.tl} {tile.tr}; " +

@@ -53,6 +53,9 @@ namespace Tests.World
             Assert.Equal(6, Heights(15, 8).br);
             Assert.Equal(6, Heights(17, 7).tl);
             Assert.Equal((5, 5, 5, 5), Corners(Heights(12, 8)));
+
+            Terrain.ReconstructDirtyChunks();
+            Assert.Equal(9 * 1.5f, Terrain.GetChunk(1, 0).TileMesh.vertices.Max(v => v.y));
         }
 
         [Fact]
@@ -63,7 +66,7 @@ namespace Tests.World
             Terrain.WriteToWalkmap(new Vector2Int(-1, 1), 0);
             Terrain.GenerateWalkmap();
             TerrainChunk chunk = Terrain.GetChunk(0, 0);
-            Assert.Equal((0, 0, 1), (chunk.GetTileWalkability(1, 1), chunk.GetTileWalkability(3, 1), chunk.GetTileWalkability(2, 1)));
+            Assert.Equal((0, 0, 1, 1), (chunk.GetTileWalkability(1, 1), chunk.GetTileWalkability(3, 1), chunk.GetTileWalkability(2, 1), chunk.GetTileWalkability(15, 0)));
 
             Terrain.SetSeaLevel(6, true);
             Assert.Equal(9.75f, Terrain.WaterPlane.transform.position.y);
