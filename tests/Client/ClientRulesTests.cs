@@ -158,6 +158,30 @@ namespace Tests.Client
             events.TriggerEvent(new LoggedInEvent());
 
             Assert.Equal(new[] { "first a", "second a", "second b" }, got);
+
+            Guid once = Guid.Empty;
+            once = events.AddEventListener<DisconnectedEvent>(e => { got.Add("once"); events.RemoveEventListener<DisconnectedEvent>(once); });
+            events.AddEventListener<DisconnectedEvent>(e => got.Add("every time"));
+            events.TriggerEvent(new DisconnectedEvent());
+            events.TriggerEvent(new DisconnectedEvent());
+            Assert.Equal(new[] { "once", "every time", "every time" }, got.Skip(3));
+        }
+
+        [Fact]
+        public void EquipmentIsWornByABodyWithoutAHairSocket()
+        {
+            VelteTo.Main.ProjectStart.Install();
+            ResourceManager.Instance.Resources.Initialize();
+            ResourceManager.Instance.LoadItemDataFromBytes(Serialized(Items()));
+            var model = new GameObject("model");
+            new GameObject("skeleton").transform.SetParent(model.transform, false);
+            Transform head = new GameObject("socket-head").transform;
+            head.SetParent(model.transform, false);
+            var equipment = model.AddComponent<EquipmentComponent>();
+            equipment.InitWithoutEntity();
+            var helm = new InventoryItem { Resource = ResourceManager.Instance.GetItem(7), Quantity = 1, PropertyBag = new ItemPropertyBag() };
+            equipment.RestoreState(new EquipmentState { Hair = 1, FacialHair = 1, Equipped = new Dictionary<ItemSlot, InventoryItem> { [ItemSlot.Head] = helm } });
+            Assert.Equal(1, head.childCount);
         }
 
         [Fact]

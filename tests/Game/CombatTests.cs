@@ -14,7 +14,7 @@ namespace Tests.Game
         public CombatTests() => EnterWorld();
 
         private static NetworkEntityComponent Rat => World.Ents.Values.SingleOrDefault(e => e.Info.Name == "Rat");
-        /// <summary>Whether the red combat ring is shown (a stopped fight's ring loses its mesh).</summary>
+        /// <summary>Whether the red combat ring is shown.</summary>
         private static bool Ringed => Object.FindObjectsOfType<MeshFilter>().Any(m => m.name == "CombatTargetIndicator");
 
         [Fact]
@@ -40,6 +40,7 @@ namespace Tests.Game
             WaitFor(() => Ringed);
             Do("worldclick 110 44");
             WaitFor(() => !Ringed);
+            Assert.Null(GameObject.Find("CombatTargetIndicator"));
 
             Do("worldclick 122 52");
             WaitFor(() => Ringed);
@@ -81,6 +82,9 @@ namespace Tests.Game
 
             World.HandleDamagePacket(DamagePacket.Deserialize(Bytes(w => { w.WriteUInt64(900); w.WriteUInt32(1); w.WriteUInt8((byte)DamageType.Poison); })));
             Assert.Equal(("1", 6u), (DamageText(), gull.Health.Hp));
+
+            World.HandleDamagePacket(DamagePacket.Deserialize(Bytes(w => { w.WriteUInt64(900); w.WriteUInt32(9); w.WriteUInt8((byte)DamageType.Poison); })));
+            Assert.Equal(("9", 0u), (DamageText(), gull.Health.Hp));
 
             Assert.Equal("8", Attack(8, 0, false, false));
             Assert.True(gull.Health.IsDead);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -28,7 +29,8 @@ namespace Tests.Game
             GameObject marker = World.Ents.Values.Single(e => e.Info.Name == "Harbourmaster").GetComponentInChildren<QuestMarkerComponent>().gameObject;
             Assert.Equal(Color.yellow, marker.GetComponent<TextMeshPro>().color);
             Do("worldclick 104 48");
-            Do($"click {Option("Can I help?")}");
+            string goodDay = Option("Good day to you.");
+            Do($"click {Option("Can I help?")}", $"click {goodDay}");
             Assert.Equal(("Ada", "Harbourmaster", "Welcome to the harbour."), (Text("playerNameText"), Text("npcNameText"), Text("npcLinePrototype(Clone)[0]/text")));
             Assert.Equal(new Vector3(0f, 8f, -10f), Get<Vector3>(World.LocalPlayerController, "_currentOrbitalFollowOffset"));
             Assert.Equal(0f, UIManager.Instance.ChatUI.contentCanvas.alpha);
@@ -52,6 +54,15 @@ namespace Tests.Game
             Do("key Q");
             WaitFor(() => Show("questLogLineContent").Contains("<s>The harbourmaster asked me to bring her a cooked fish.</s>"));
             Assert.Contains("I brought the harbourmaster a cooked fish.", Show("questLogLineContent"));
+
+            UIManager.Instance.QuestLogUI.HandleQuestLogPacket(new QuestLogPacket { Quests = new List<(long, string, QuestCompletionState)> { (2, "Salt and Rope", QuestCompletionState.InProgress) } });
+            Do("key Q", "key Q");
+            Assert.Contains("Salt and Rope", Show("QuestLogWindow"));
+
+            NetworkEntityComponent harbourmaster = World.Ents.Values.Single(e => e.Info.Name == "Harbourmaster");
+            harbourmaster.Info.CreateQuestMarker();
+            Player.Frames(0.1f);
+            Assert.Single(harbourmaster.transform.Cast<Transform>(), t => t.name.StartsWith("QuestMarker"));
         }
     }
 }

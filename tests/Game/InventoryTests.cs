@@ -55,6 +55,10 @@ namespace Tests.Game
             Do($"drag {Slot(0)} {Slot(5)}");
             Assert.Equal(("", "<b>15</b> Coins"), (Name(0), Name(5)));
             WaitFor(() => Ada.Inventory.TryGetValue(5, out ItemStack coins) && coins.Item == 0 && !Ada.Inventory.ContainsKey(0));
+
+            // Typing an amount and leaving it gives the chat its Return key back.
+            Do($"rclick {Slot(5)}", "rclick interaction2", "click dropXCell", "click StatusHUD", "wait 0.1", "key Return");
+            Assert.True(UIManager.Instance.ChatUI.IsChatInputOpen);
         }
 
         [Fact]

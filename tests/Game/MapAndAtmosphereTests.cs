@@ -68,6 +68,18 @@ namespace Tests.Game
             Do("key Escape", "click optionsButton", "click musicVolumeSlider", "key LeftArrow");
             var mixer = Get<Dictionary<string, float>>(b.outputAudioMixerGroup.audioMixer, "m_Params");
             Assert.Equal((1f - Mathf.Sqrt(0.65f)) * -80f, mixer["MusicVolume"], 3);
+
+            // Two more zone changes within the fade: B's fade-out no longer stops its new track.
+            AudioManager.Instance.StartBackgroundMusic(1);
+            Player.Frames(1f);
+            AudioManager.Instance.StartBackgroundMusic(0);
+            Player.Frames(1f);
+            Assert.Equal(("menu-theme", true), (b.clip.name, b.isPlaying));
+
+            // Five seconds before its end the track fades out and starts again.
+            b.time = b.clip.length - 5f;
+            Player.Frames(5.5f);
+            Assert.Equal(("menu-theme", true), (a.clip.name, a.isPlaying));
         }
 
         [Fact]
@@ -79,6 +91,14 @@ namespace Tests.Game
             World.HandleLvlUpPacket(new LvlUpPacket { Skill = 0, Level = 2, ExperienceToNextLevel = 200 });
             AudioSource levelUp = GameObject.Find("AudioEvent (levelUp)").GetComponent<AudioSource>();
             Assert.Equal((true, "Sfx"), (levelUp.isPlaying, levelUp.outputAudioMixerGroup.name));
+            Player.Frames(0.6f);
+            Assert.Null(GameObject.Find("AudioEvent (levelUp)"));
+
+            // At half pitch the clip lasts twice as long, and so does its holder.
+            ResourceManager.Instance.LevelUpAudioEvent.pitch = new VelteTo.Utility.RangedFloat { rangeStart = 0.5f, rangeEnd = 0.5f };
+            World.HandleLvlUpPacket(new LvlUpPacket { Skill = 0, Level = 3, ExperienceToNextLevel = 300 });
+            Player.Frames(0.6f);
+            Assert.True(GameObject.Find("AudioEvent (levelUp)").GetComponent<AudioSource>().isPlaying);
             Player.Frames(0.6f);
             Assert.Null(GameObject.Find("AudioEvent (levelUp)"));
         }

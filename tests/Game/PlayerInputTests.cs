@@ -15,6 +15,8 @@ namespace Tests.Game
         private static GameObject WalkMarker => Object.FindObjectsOfType<PlayerMovementIndicatorComponent>(true).Single().gameObject;
         private static Vector2 Flat(Transform t) => new Vector2(t.position.x, t.position.z);
 
+        private static int Rings => Object.FindObjectsOfType<MeshFilter>().Count(m => m.name == "FocusTargetIndicator");
+
         private void MouseOver(Vector3 world)
         {
             EngineHost.SetMousePosition(Camera.main.WorldToScreenPoint(world));
@@ -104,6 +106,14 @@ namespace Tests.Game
 
             MouseOver(Ent("Coins").transform.position);
             Assert.Contains("(1 other thing here)", Text("FocusText"));
+            Assert.Equal(2, Rings);
+
+            // With the coins' menu open, hovering them again rings the fish beside them.
+            Do("worldclick 112 46 right");
+            MouseOver(harbourmaster);
+            MouseOver(Ent("Coins").transform.position);
+            Assert.Equal(1, Rings);
+            Do("click cancelCell");
 
             EngineHost.PointerEnter(GameObject.Find("StatusHUD"));
             Player.Frames(0.1f);

@@ -24,6 +24,8 @@ namespace Tests.Game
 
         private static RecipeCellUIComponent Recipe(int i) => global::Player.PlayerHost.Find($"CraftingWindow/recipeContentRect/recipeCellPrototype(Clone)[{i}]").GetComponent<RecipeCellUIComponent>();
 
+        private static InventoryItemUIComponent Bag(int i) => global::Player.PlayerHost.Find(Slot(i)).GetComponent<InventoryItemUIComponent>();
+
         private static bool Played(string sound) => GameObject.Find($"AudioEvent ({sound})") != null;
 
         /// <summary>Walks to the station at the point and waits for its window.</summary>
@@ -54,6 +56,14 @@ namespace Tests.Game
             Do("click cookButton");
             WaitFor(() => Name(4) == "<b>2</b> Cooked fish" && Show("Chat").Contains("+30 Cooking exp"));
             Assert.Equal(("Raw fish", ""), (Name(1), Show("CookingWindow/ingredientsContentRect")));
+
+            // Taking the pan away closes its ingredient slots: the fish in them goes back to the bag.
+            Do($"click {Slot(1)}");
+            WaitFor(() => Bag(1).IsLocked);
+            Do("click cookwareContentRect/InventoryItem(Clone)[0]");
+            WaitFor(() => Get<int>(UIManager.Instance.CookingUI, "_currentIngredientSlots") == 0);
+            Assert.False(Bag(1).IsLocked);
+            Assert.Contains("cookButton: [button, disabled]", Show("CookingWindow"));
             Do("click CookingWindow/closeButton");
             Assert.Equal("", Show("CookingWindow"));
         }
@@ -76,10 +86,14 @@ namespace Tests.Game
         {
             Server.CookingRecipes[0] = Server.CookingRecipes[0] with { Level = 2 };
             OpenAt("118 46", "CookingWindow");
+            Do($"drag {Slot(1)} cookwareContentRect/InventoryItem(Clone)[0]");
+            Assert.DoesNotContain("Raw fish", Show("cookwareContentRect"));
             AddToCooking($"drag {Slot(2)} cookwareContentRect/InventoryItem(Clone)[0]", 2);
             Do($"click {Slot(1)}", $"click {Slot(6)}");
             Assert.True(Played("errorBoop"));
+            Do($"drag {Slot(8)} ingredientsContentRect/InventoryItem(Clone)[0]");
             Assert.Single(Show("CookingWindow/ingredientsContentRect").Split('\n'), l => l.Contains("Raw fish"));
+            Assert.DoesNotContain("Copper ore", Show("CookingWindow/ingredientsContentRect"));
 
             Do("click cookButton");
             WaitFor(() => Played("cookingBurnt") && Name(1) == "Raw fish");

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using VelteTo.Components;
@@ -61,16 +62,31 @@ namespace Tests.Game
             Assert.Equal(("harbour-theme", true), (music.clip.name, music.isPlaying));
         }
 
+        /// <summary>The event listeners of the objects alive.</summary>
+        private static int Listeners => Get<Dictionary<Type, Dictionary<Guid, EventManager.GameEventDelegate>>>(EventManager.Instance, "_events").Values.Sum(l => l.Count);
+
         [Fact]
         public void ASecondLoginAfterALogoutEntersCleanlyAgain()
         {
+            int listeners = Listeners;
             Do("key Escape", "click logOutButton");
             WaitFor(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "MainMenu" && Shown("connectButton"));
             WaitFor(() => !Server.World.Entities.Any(e => e.Name == "Ada"));
-            EnterWorld();
+
+            // The quest log opened before the server's quests arrive lists them when opened again.
+            Connect();
+            LogIn("ada@example.com", "lighthouse");
+            WaitFor(() => World?.LocalPlayerController != null);
+            Do("key Q");
+            Assert.True(UIManager.Instance.QuestLogUI.IsOpen);
+            WaitFor(() => UIManager.Instance.InventoryUI.Items.Count == Ada.Inventory.Count);
+            Do("key Q", "key Q");
+            Assert.Contains("A Helping Hand", Show("QuestLogWindow"));
+
             Assert.Equal((18, 1, 2), (World.Ents.Count, UnityEngine.Object.FindObjectsOfType<WorldManager>().Length, World.Players.Count));
             Assert.Single(UnityEngine.Object.FindObjectsOfType<PlayerInputComponent>());
             Assert.Equal(5, UIManager.Instance.InventoryUI.Items.Count);
+            Assert.Equal(listeners, Listeners);
         }
 
         [Fact]

@@ -181,7 +181,7 @@ namespace VelteTo.Components
             if (EquipmentState.Hair > 0)
             {
                 var hairModel = resourceFactory.GetHairModel(EquipmentState.Hair);
-                if (hairModel != null)
+                if (hairModel != null && _hairSocket != null)
                 {
                     hairObject = InstantiateEquipment(hairModel, null, _hairSocket);
                     _hairMaterial = hairObject.GetComponent<MeshRenderer>().material;
@@ -193,7 +193,7 @@ namespace VelteTo.Components
             if (EquipmentState.FacialHair > 0)
             {
                 var facialHairModel = resourceFactory.GetFacialHairModel(EquipmentState.FacialHair);
-                if (facialHairModel != null)
+                if (facialHairModel != null && _hairSocket != null)
                 {
                     var facialHairObj = InstantiateEquipment(facialHairModel, null, _hairSocket);
                     _facialHairMaterial = facialHairObj.GetComponent<MeshRenderer>().material;

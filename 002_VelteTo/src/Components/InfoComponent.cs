@@ -107,7 +107,7 @@ namespace VelteTo.Components
             // For now, destroy the existing quest marker and create a new one each time we want this
             if (_questMarker != null)
             {
-                Destroy(_questMarker);
+                Destroy(_questMarker.gameObject);
                 _questMarker = null;
             }
 

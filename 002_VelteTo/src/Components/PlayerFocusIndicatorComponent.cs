@@ -30,6 +30,14 @@ namespace VelteTo.Components {
 
         private MeshFilter _interactingTargetIndicator;
 
+        private System.Guid _beginFocusEventListenerGuid;
+        private System.Guid _endFocusEventListenerGuid;
+        private System.Guid _openInteractionMenuEventListenerGuid;
+        private System.Guid _onInteractionMenuEntityChangedEventListenerGuid;
+        private System.Guid _onInteractionMenuClosedEventListenerGuid;
+        private System.Guid _onCombatStartEventListenerGuid;
+        private System.Guid _onCombatStopEventListenerGuid;
+
         #region Unity Functions
 
         private void Awake() {
@@ -48,15 +56,28 @@ namespace VelteTo.Components {
 
         private void Start() {
             var eventManager = UnitySingleton<EventManager>.Instance;
-            eventManager.AddEventListener<BeginFocusEvent>(OnBeginFocus);
-            eventManager.AddEventListener<EndFocusEvent>(OnEndFocus);
-            eventManager.AddEventListener<OpenInteractionMenuEvent>(OnOpenInteractionMenu);
-            eventManager.AddEventListener<OnInteractionMenuEntityChangedEvent>(OnInteractionMenuEntityChanged);
-            eventManager.AddEventListener<OnInteractionMenuClosedEvent>(OnInteractionMenuClosed);
-            eventManager.AddEventListener<OnCombatStartEvent>(OnCombatStart);
-            eventManager.AddEventListener<OnCombatStopEvent>(OnCombatStop);
+            _beginFocusEventListenerGuid = eventManager.AddEventListener<BeginFocusEvent>(OnBeginFocus);
+            _endFocusEventListenerGuid = eventManager.AddEventListener<EndFocusEvent>(OnEndFocus);
+            _openInteractionMenuEventListenerGuid = eventManager.AddEventListener<OpenInteractionMenuEvent>(OnOpenInteractionMenu);
+            _onInteractionMenuEntityChangedEventListenerGuid = eventManager.AddEventListener<OnInteractionMenuEntityChangedEvent>(OnInteractionMenuEntityChanged);
+            _onInteractionMenuClosedEventListenerGuid = eventManager.AddEventListener<OnInteractionMenuClosedEvent>(OnInteractionMenuClosed);
+            _onCombatStartEventListenerGuid = eventManager.AddEventListener<OnCombatStartEvent>(OnCombatStart);
+            _onCombatStopEventListenerGuid = eventManager.AddEventListener<OnCombatStopEvent>(OnCombatStop);
 
             _interactingTargetIndicator.gameObject.SetActive(false);
+        }
+
+        private void OnDestroy() {
+            // Removal is skipped when the manager no longer exists.
+            if (UnitySingleton<EventManager>.InstanceExists) {
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<BeginFocusEvent>(_beginFocusEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<EndFocusEvent>(_endFocusEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<OpenInteractionMenuEvent>(_openInteractionMenuEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<OnInteractionMenuEntityChangedEvent>(_onInteractionMenuEntityChangedEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<OnInteractionMenuClosedEvent>(_onInteractionMenuClosedEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<OnCombatStartEvent>(_onCombatStartEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<OnCombatStopEvent>(_onCombatStopEventListenerGuid);
+            }
         }
 
         private void LateUpdate() {
@@ -113,7 +134,7 @@ namespace VelteTo.Components {
             }
 
             foreach (var key in removingCombatInds) {
-                Destroy(_combatTargets[key]);
+                Destroy(_combatTargets[key].gameObject);
                 _combatTargets.Remove(key);
             }
         }
@@ -176,15 +197,15 @@ namespace VelteTo.Components {
 
             foreach (var ent in e.FocusedEnts) {
                 if (ent == null) {
-                    return;
+                    continue;
                 }
 
                 if (_interactingTargetEnt != null && _interactingTargetEnt == ent) {
-                    return;
+                    continue;
                 }
 
                 if (ent.Interactable == null) {
-                    return;
+                    continue;
                 }
 
                 if (_primaryFocusTargetTransform == null) {
@@ -249,7 +270,7 @@ namespace VelteTo.Components {
                 return;
             }
 
-            Destroy(_combatTargets[e.TargetEnt]);
+            Destroy(_combatTargets[e.TargetEnt].gameObject);
             _combatTargets.Remove(e.TargetEnt);
         }
 

@@ -99,6 +99,25 @@ namespace VelteTo.Components
 
         
 
+        private Guid _itemComboInputBeginEventListenerGuid;
+        private Guid _itemComboInputHoverEventListenerGuid;
+        private Guid _itemComboInputCompleteEventListenerGuid;
+        private Guid _targetInputBeginEventListenerGuid;
+        private Guid _targetInputCompleteEventListenerGuid;
+
+        private void OnDestroy()
+        {
+            // Removal is skipped when the manager no longer exists.
+            if (_isInitialized && UnitySingleton<EventManager>.InstanceExists)
+            {
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<ItemComboInputBeginEvent>(_itemComboInputBeginEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<ItemComboInputHoverEvent>(_itemComboInputHoverEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<ItemComboInputCompleteEvent>(_itemComboInputCompleteEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<TargetInputBeginEvent>(_targetInputBeginEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<TargetInputCompleteEvent>(_targetInputCompleteEventListenerGuid);
+            }
+        }
+
         private void Start()
         {
             _mainCamera = Camera.main;
@@ -493,12 +512,12 @@ namespace VelteTo.Components
                 if (!_isInitialized)
                 {
                     EventManager _eventManager = UnitySingleton<EventManager>.Instance;
-                    _eventManager.AddEventListener<ItemComboInputBeginEvent>(OnItemComboInputBegin);
-                    _eventManager.AddEventListener<ItemComboInputHoverEvent>(OnItemComboInputHover);
-                    _eventManager.AddEventListener<ItemComboInputCompleteEvent>(OnItemComboInputComplete);
+                    _itemComboInputBeginEventListenerGuid = _eventManager.AddEventListener<ItemComboInputBeginEvent>(OnItemComboInputBegin);
+                    _itemComboInputHoverEventListenerGuid = _eventManager.AddEventListener<ItemComboInputHoverEvent>(OnItemComboInputHover);
+                    _itemComboInputCompleteEventListenerGuid = _eventManager.AddEventListener<ItemComboInputCompleteEvent>(OnItemComboInputComplete);
 
-                    _eventManager.AddEventListener<TargetInputBeginEvent>(OnTargetInputBegin);
-                    _eventManager.AddEventListener<TargetInputCompleteEvent>(OnTargetInputComplete);
+                    _targetInputBeginEventListenerGuid = _eventManager.AddEventListener<TargetInputBeginEvent>(OnTargetInputBegin);
+                    _targetInputCompleteEventListenerGuid = _eventManager.AddEventListener<TargetInputCompleteEvent>(OnTargetInputComplete);
                 }
             }
 

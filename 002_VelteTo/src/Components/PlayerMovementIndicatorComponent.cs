@@ -35,6 +35,10 @@ namespace VelteTo.Components
         private bool _isMeshCreated;
         private Vector2 _movementDestination;
 
+        private System.Guid _movementInputEventListenerGuid;
+        private System.Guid _endPlayerMovementEventListenerGuid;
+        private System.Guid _hideMovementIndicatorEventListenerGuid;
+
         private void Start()
         {
             _meshFilter = GetComponent<MeshFilter>();
@@ -47,12 +51,23 @@ namespace VelteTo.Components
                 _isMeshCreated = true;
             }
 
-            UnitySingleton<EventManager>.Instance.AddEventListener<MovementInputEvent>(OnMovementInput);
-            UnitySingleton<EventManager>.Instance.AddEventListener<EndPlayerMovementEvent>(OnEndMovement);
-            UnitySingleton<EventManager>.Instance.AddEventListener<HideMovementIndicatorEvent>(OnHide);
+            _movementInputEventListenerGuid = UnitySingleton<EventManager>.Instance.AddEventListener<MovementInputEvent>(OnMovementInput);
+            _endPlayerMovementEventListenerGuid = UnitySingleton<EventManager>.Instance.AddEventListener<EndPlayerMovementEvent>(OnEndMovement);
+            _hideMovementIndicatorEventListenerGuid = UnitySingleton<EventManager>.Instance.AddEventListener<HideMovementIndicatorEvent>(OnHide);
             // Deactivation comes after subscribing; Start runs only once, so the subscriptions are
             // not repeated when the marker is shown again.
             gameObject.SetActive(false);
+        }
+
+        private void OnDestroy()
+        {
+            // Removal is skipped when the manager no longer exists.
+            if (UnitySingleton<EventManager>.InstanceExists)
+            {
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<MovementInputEvent>(_movementInputEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<EndPlayerMovementEvent>(_endPlayerMovementEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<HideMovementIndicatorEvent>(_hideMovementIndicatorEventListenerGuid);
+            }
         }
 
         private void OnMovementInput(MovementInputEvent e)

@@ -111,10 +111,13 @@ namespace VelteTo.Main
             Wire(Get<Button>(barter, "_declineButton"), () => ui.CloseWindow(barter));
 
             GameObject menuObject = NewUI("InteractionMenu", canvas);
+            // The amount panel sits beside the menu, hidden until a cell opens it; it closes itself once the menu is hidden.
+            var quantityInput = Widget<InteractionQuantityInputUIComponent>("quantityInput", canvas);
+            quantityInput.gameObject.SetActive(false);
             Transform header = NewUI("headerContentRectTransform", menuObject.transform).transform;
             Transform content = NewUI("contentRectTransform", menuObject.transform).transform;
             var menu = Set(menuObject.AddComponent<InteractionMenuUIComponent>(),
-                ("_headerContentRectTransform", header), ("_contentRectTransform", content),
+                ("_headerContentRectTransform", header), ("_contentRectTransform", content), ("_quantityInput", quantityInput),
                 ("_uiEntityItemPrototype", Widget<InteractionMenuEntityItemUIComponent>("entityItemPrototype", header).gameObject),
                 ("_interactionItems", Cells(content, "interaction", System.Enum.GetValues(typeof(InteractionType)).Length)),
                 ("_itemInteractionCells", Cells(content, "itemInteraction", System.Enum.GetValues(typeof(ItemInteractionType)).Length)));

@@ -37,6 +37,8 @@ namespace VelteTo.Managers
         private byte _musicTrackIdCurrent;
         private bool _isFadingOutTrack;
 
+        private Guid _localPlayerZoneChangedEventListenerGuid;
+
         void Update()
         {
             // Fade to the next looping track if we're not already, and the current track is almost over
@@ -45,10 +47,10 @@ namespace VelteTo.Managers
                 _isFadingOutTrack = true;
                 _bgmSourceCurrent.DOFade(0.0f, 4.9f).OnComplete(() =>
                 {
-                    // We already know the new track will be an existing track, since we are looping, so we know the new track will always fade up immediately after this fades out.
-                    // So, just set some flags to true since we'll be switching the current audio source within a second or two once the new track fades in.
+                    // We are looping, so the new track is the same track: clear the flags and start it again, which fades it up right after this fades out.
                     _isFadingOutTrack = false;
                     _bgmSourceCurrent = null;
+                    StartBackgroundMusic(_musicTrackIdCurrent);
                 });
             }
         }
@@ -58,9 +60,18 @@ namespace VelteTo.Managers
             _resourceManager = UnitySingleton<ResourceManager>.Instance;
             
             // Listen for the local player changing zones, so we can play new music
-            UnitySingleton<EventManager>.Instance.AddEventListener<LocalPlayerZoneChangedEvent>(OnLocalPlayerZoneChanged);
+            _localPlayerZoneChangedEventListenerGuid = UnitySingleton<EventManager>.Instance.AddEventListener<LocalPlayerZoneChangedEvent>(OnLocalPlayerZoneChanged);
         }
     
+        private void OnDestroy()
+        {
+            // Removal is skipped when the manager no longer exists.
+            if (UnitySingleton<EventManager>.InstanceExists)
+            {
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<LocalPlayerZoneChangedEvent>(_localPlayerZoneChangedEventListenerGuid);
+            }
+        }
+
         public void OnLocalPlayerZoneChanged(LocalPlayerZoneChangedEvent e)
         {
             var zone = _resourceManager.GetZoneFromId(e.ZoneId);
@@ -113,7 +124,7 @@ namespace VelteTo.Managers
                 _bgmSourceB.clip = musicTrack;
                 _bgmSourceB.Play();
                 
-                _bgmSourceB.DOKill(complete: true);
+                _bgmSourceB.DOKill();
                 _bgmSourceB.DOFade(MusicTrackAudioSourceVolume, MusicTrackFadeInDurationSeconds);
                 
                 _bgmSourceCurrent = _bgmSourceB;

@@ -2,6 +2,7 @@ using System;
 using VelteTo.Attributes;
 using VelteTo.Events;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace VelteTo.Managers
@@ -74,7 +75,7 @@ namespace VelteTo.Managers
                 return;
             }
             
-            foreach (var x in _events[e.GetType()])
+            foreach (var x in _events[e.GetType()].ToList())
             {
                 foreach (var del in x.Value.GetInvocationList())
                 {

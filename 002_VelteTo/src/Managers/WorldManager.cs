@@ -160,9 +160,11 @@ namespace VelteTo.Managers
             }
         }
 
+        private Guid _localPlayerChunkChangedEventListenerGuid;
+
         public override void Initialize()
         {
-            EventManager.Instance.AddEventListener<LocalPlayerChunkChangedEvent>(OnLocalPlayerChunkChanged);
+            _localPlayerChunkChangedEventListenerGuid = EventManager.Instance.AddEventListener<LocalPlayerChunkChangedEvent>(OnLocalPlayerChunkChanged);
             
             _playerController = Instantiate(_playerControllerPrefab, Vector3.zero, Quaternion.identity).GetComponent<PlayerInputComponent>();
 
@@ -173,6 +175,10 @@ namespace VelteTo.Managers
         }
 
         private bool _didAddWorldRenderCallbacks;
+        private Guid _itemIconFinishedRenderingEventListenerGuid;
+        private Guid _allItemIconsFinishedRenderingEventListenerGuid;
+        private Guid _mapTileFinishedRenderingEventListenerGuid;
+        private Guid _allMapTilesFinishedRenderingEventListenerGuid;
         
         public void InitializeMenuWorld()
         {
@@ -180,17 +186,39 @@ namespace VelteTo.Managers
             {
                 _didAddWorldRenderCallbacks = true;
                 
-                EventManager.Instance.AddEventListener<ItemIconFinishedRenderingEvent>(OnItemIconFinishedRendering);
-                EventManager.Instance.AddEventListener<AllItemIconsFinishedRenderingEvent>(OnAllItemIconsFinishedRendering);
+                _itemIconFinishedRenderingEventListenerGuid = EventManager.Instance.AddEventListener<ItemIconFinishedRenderingEvent>(OnItemIconFinishedRendering);
+                _allItemIconsFinishedRenderingEventListenerGuid = EventManager.Instance.AddEventListener<AllItemIconsFinishedRenderingEvent>(OnAllItemIconsFinishedRendering);
             
-                EventManager.Instance.AddEventListener<MapTileFinishedRenderingEvent>(OnMapTileFinishedRendering);
-                EventManager.Instance.AddEventListener<AllMapTilesFinishedRenderingEvent>(OnAllMapTilesFinishedRendering);
+                _mapTileFinishedRenderingEventListenerGuid = EventManager.Instance.AddEventListener<MapTileFinishedRenderingEvent>(OnMapTileFinishedRendering);
+                _allMapTilesFinishedRenderingEventListenerGuid = EventManager.Instance.AddEventListener<AllMapTilesFinishedRenderingEvent>(OnAllMapTilesFinishedRendering);
             }
 
             _prefsManager = UnitySingleton<PreferencesManager>.Instance;
             
             ResourceManager resourceManager = UnitySingleton<ResourceManager>.Instance;
             _terrain.Initialize(resourceManager.WorldData, resourceManager.Resources, _prefsManager.Preferences.ChunkViewDistance);
+        }
+
+        private void OnDestroy()
+        {
+            // Removal is skipped when the manager no longer exists.
+            if (!EventManager.InstanceExists)
+            {
+                return;
+            }
+
+            if (_localPlayerChunkChangedEventListenerGuid != Guid.Empty)
+            {
+                EventManager.Instance.RemoveEventListener<LocalPlayerChunkChangedEvent>(_localPlayerChunkChangedEventListenerGuid);
+            }
+
+            if (_didAddWorldRenderCallbacks)
+            {
+                EventManager.Instance.RemoveEventListener<ItemIconFinishedRenderingEvent>(_itemIconFinishedRenderingEventListenerGuid);
+                EventManager.Instance.RemoveEventListener<AllItemIconsFinishedRenderingEvent>(_allItemIconsFinishedRenderingEventListenerGuid);
+                EventManager.Instance.RemoveEventListener<MapTileFinishedRenderingEvent>(_mapTileFinishedRenderingEventListenerGuid);
+                EventManager.Instance.RemoveEventListener<AllMapTilesFinishedRenderingEvent>(_allMapTilesFinishedRenderingEventListenerGuid);
+            }
         }
 
         public void RenderMapTiles()
@@ -653,7 +681,7 @@ namespace VelteTo.Managers
             }
             catch (OverflowException)
             {
-                return;
+                hp = 0;
             }
             
             infoComponent.Health.RestoreState(new HealthState { Hp = hp, MaxHp = infoComponent.Health.MaxHp });

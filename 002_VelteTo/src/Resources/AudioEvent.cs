@@ -2,7 +2,7 @@
  * Describes a sound as a Unity asset: a set of clips, volume and pitch ranges, 3D settings and a
  * mixer group. Play picks a random clip and creates a temporary GameObject with an AudioSource at
  * the given position. It then applies the asset's settings and schedules the object's destruction
- * after the clip's length. The static Spawn overloads do the same for a single clip without an
+ * after the clip's length at its pitch. The static Spawn overloads do the same for a single clip without an
  * asset, always routing it to the AudioManager's SFX mixer group. Every call creates its own
  * GameObject, so overlapping sounds do not cut each other off.
  */
@@ -76,7 +76,7 @@ namespace VelteTo.Resources {
             }
 
             // destroy the audioholder gameobject once the audio clip has completed
-            Destroy(audioHolder, currentAudioClip.length);
+            Destroy(audioHolder, currentAudioClip.length / audioSource.pitch);
 
             audioSource.minDistance = this.minDistance;
             audioSource.maxDistance = this.maxDistance;

@@ -146,6 +146,19 @@ namespace VelteTo.UI
             base.Close();
         }
 
+        private System.Guid _onLocalPlayerStatsUpdatedEventListenerGuid;
+        private System.Guid _onLocalPlayerEquipmentRestoredEventListenerGuid;
+
+        private void OnDestroy()
+        {
+            // Removal is skipped when the manager no longer exists.
+            if (_isInitialized && UnitySingleton<EventManager>.InstanceExists)
+            {
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<OnLocalPlayerStatsUpdatedEvent>(_onLocalPlayerStatsUpdatedEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<OnLocalPlayerEquipmentRestoredEvent>(_onLocalPlayerEquipmentRestoredEventListenerGuid);
+            }
+        }
+
         public void Init(
             InfoComponent localPlayerInfo, 
             EquipmentComponent localPlayerEquipment, 
@@ -153,8 +166,8 @@ namespace VelteTo.UI
         {
             if (!_isInitialized)
             {
-                UnitySingleton<EventManager>.Instance.AddEventListener<OnLocalPlayerStatsUpdatedEvent>(OnLocalPlayerStatsUpdated);
-                UnitySingleton<EventManager>.Instance.AddEventListener<OnLocalPlayerEquipmentRestoredEvent>(OnLocalPlayerEquipmentRestored);
+                _onLocalPlayerStatsUpdatedEventListenerGuid = UnitySingleton<EventManager>.Instance.AddEventListener<OnLocalPlayerStatsUpdatedEvent>(OnLocalPlayerStatsUpdated);
+                _onLocalPlayerEquipmentRestoredEventListenerGuid = UnitySingleton<EventManager>.Instance.AddEventListener<OnLocalPlayerEquipmentRestoredEvent>(OnLocalPlayerEquipmentRestored);
 
                 _mainhandSlot?.InitializeEquipmentItem(this, ItemSlot.MainHand);
                 _offhandSlot?.InitializeEquipmentItem(this, ItemSlot.OffHand);

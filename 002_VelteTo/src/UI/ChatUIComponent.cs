@@ -324,13 +324,24 @@ namespace VelteTo.UI
             }
         }
 
+        private Guid _chatMessageEventListenerGuid;
+
+        private void OnDestroy()
+        {
+            // Removal is skipped when the manager no longer exists.
+            if (UnitySingleton<EventManager>.InstanceExists)
+            {
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<ChatMessageEvent>(_chatMessageEventListenerGuid);
+            }
+        }
+
         private void Start()
         {
             SetChatTabAll();
             _canvasGroup = GetComponent<CanvasGroup>();
             _dialogManager = UnitySingleton<DialogManager>.Instance;
             _networkManager = UnitySingleton<NetworkManager>.Instance;
-            UnitySingleton<EventManager>.Instance.AddEventListener<ChatMessageEvent>(OnChatMessage);
+            _chatMessageEventListenerGuid = UnitySingleton<EventManager>.Instance.AddEventListener<ChatMessageEvent>(OnChatMessage);
             ClearContent();
 
             foreach (var message in _messages) //Restore messages.

@@ -66,17 +66,34 @@ namespace VelteTo.UI
             _titleText.text = $"{Enum.GetName(typeof(Skill), _skill)} (Level {skillLevel})";
         }
 
+        private Guid _onSkillLevelGainedEventListenerGuid;
+        private Guid _cookingAddItemInputEventListenerGuid;
+        private Guid _cookingRemoveItemInputEventListenerGuid;
+        private Guid _onLocalPlayerInventoryRefreshedEventListenerGuid;
+
         private void Start()
         {
             _resourceManager = UnitySingleton<ResourceManager>.Instance;
 
             var evtMgr = UnitySingleton<EventManager>.Instance;
-            evtMgr.AddEventListener<OnSkillLevelGainedEvent>(OnSkillLevelGained);
-            evtMgr.AddEventListener<CookingAddItemInputEvent>(OnCookingAddItemInput);
-            evtMgr.AddEventListener<CookingRemoveItemInputEvent>(OnCookingRemoveItemInput);
-            evtMgr.AddEventListener<OnLocalPlayerInventoryRefreshedEvent>(OnLocalPlayerInventoryRefreshed);
+            _onSkillLevelGainedEventListenerGuid = evtMgr.AddEventListener<OnSkillLevelGainedEvent>(OnSkillLevelGained);
+            _cookingAddItemInputEventListenerGuid = evtMgr.AddEventListener<CookingAddItemInputEvent>(OnCookingAddItemInput);
+            _cookingRemoveItemInputEventListenerGuid = evtMgr.AddEventListener<CookingRemoveItemInputEvent>(OnCookingRemoveItemInput);
+            _onLocalPlayerInventoryRefreshedEventListenerGuid = evtMgr.AddEventListener<OnLocalPlayerInventoryRefreshedEvent>(OnLocalPlayerInventoryRefreshed);
 
             _durationSliderCanvasGroup = _durationSlider.gameObject.GetComponent<CanvasGroup>();
+        }
+
+        private void OnDestroy()
+        {
+            // Removal is skipped when the manager no longer exists.
+            if (UnitySingleton<EventManager>.InstanceExists)
+            {
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<OnSkillLevelGainedEvent>(_onSkillLevelGainedEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<CookingAddItemInputEvent>(_cookingAddItemInputEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<CookingRemoveItemInputEvent>(_cookingRemoveItemInputEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<OnLocalPlayerInventoryRefreshedEvent>(_onLocalPlayerInventoryRefreshedEventListenerGuid);
+            }
         }
 
         private void Construct()
@@ -145,6 +162,13 @@ namespace VelteTo.UI
                     if (itemUi.Item.Resource != null)
                     {
                         itemUi.Clear();
+                        _ingredientCount--;
+                        if (_bagSlotMap.TryGetValue(itemUi, out byte bagSlot))
+                        {
+                            _lockedBagSlots[bagSlot] = false;
+                            _lockedIngredientBagSlots[bagSlot] = false;
+                            UnitySingleton<UIManager>.Instance.InventoryUI.UnlockSlot(bagSlot);
+                        }
                         _bagSlotMap.Remove(itemUi);
                     }
                 }
@@ -235,14 +259,21 @@ namespace VelteTo.UI
 
         public void HandleDroppedItem(InventoryItemUIComponent sourceItemUI, InventoryItemUIComponent targetItemUI)
         {
+            // A slot that holds an item takes no other
+            if (targetItemUI.Item.Resource != null)
+            {
+                _resourceManager.ErrorBoopAudioEvent.Play(_stationEntity.transform.position);
+                return;
+            }
+
             // Cookware slots take tools
-            if (sourceItemUI.Item.Resource.ItemType.HasFlag(ItemType.Tool))
+            if (targetItemUI.CookingSlot == CookingSlotType.Cookware && sourceItemUI.Item.Resource.ItemType.HasFlag(ItemType.Tool))
             {
                 AddItemToSlot(CookingSlotType.Cookware, sourceItemUI.Slot, targetItemUI.Slot, targetItemUI, sourceItemUI.Item.Resource);
             }
 
             // Ingredient slots take ingredients
-            if (sourceItemUI.Item.Resource.ItemType.HasFlag(ItemType.Ingredient))
+            if (targetItemUI.CookingSlot == CookingSlotType.Ingredient && sourceItemUI.Item.Resource.ItemType.HasFlag(ItemType.Ingredient))
             {
                 AddItemToSlot(CookingSlotType.Ingredient, sourceItemUI.Slot, targetItemUI.Slot, targetItemUI, sourceItemUI.Item.Resource);
             }
@@ -542,6 +573,7 @@ namespace VelteTo.UI
             while (itemsToRemove.Count > 0)
             {
                 maxCookQuantity++;
+                bool isIngredientInSlots = false;
 
                 foreach (var itemUi in _ingredientItemSlots)
                 {
@@ -549,6 +581,8 @@ namespace VelteTo.UI
                     {
                         continue;
                     }
+
+                    isIngredientInSlots = true;
 
                     bool itemFound = false;
                     byte slotToRemove = 0;
@@ -593,6 +627,11 @@ namespace VelteTo.UI
                     {
                         itemsToRemove.Remove(slotToRemove);
                     }
+                }
+
+                if (!isIngredientInSlots)
+                {
+                    itemsToRemove.Clear();
                 }
             }
 

@@ -62,10 +62,21 @@ namespace VelteTo.UI
 
         private const string ItemPreviewLayerName = "ItemIconRender";
 
+        private Guid _onSkillLevelGainedEventListenerGuid;
+        private Guid _onLocalPlayerInventoryRefreshedEventListenerGuid;
+
         private void Start() {
             EventManager eventManager = EventManager.Instance;
-            eventManager.AddEventListener<OnSkillLevelGainedEvent>(OnSkillLevelGained);
-            eventManager.AddEventListener<OnLocalPlayerInventoryRefreshedEvent>(OnInventoryRefreshed);
+            _onSkillLevelGainedEventListenerGuid = eventManager.AddEventListener<OnSkillLevelGainedEvent>(OnSkillLevelGained);
+            _onLocalPlayerInventoryRefreshedEventListenerGuid = eventManager.AddEventListener<OnLocalPlayerInventoryRefreshedEvent>(OnInventoryRefreshed);
+        }
+
+        private void OnDestroy() {
+            // Removal is skipped when the manager no longer exists.
+            if (EventManager.InstanceExists) {
+                EventManager.Instance.RemoveEventListener<OnSkillLevelGainedEvent>(_onSkillLevelGainedEventListenerGuid);
+                EventManager.Instance.RemoveEventListener<OnLocalPlayerInventoryRefreshedEvent>(_onLocalPlayerInventoryRefreshedEventListenerGuid);
+            }
         }
 
         private void RefreshTitle() {
@@ -308,6 +319,8 @@ namespace VelteTo.UI
         }
 
         public void OnInventoryRefreshed(OnLocalPlayerInventoryRefreshedEvent ev) {
+            if (!IsOpen) return;
+
             Debug.Log("Inventory refreshed, reconstructing");
             if (_selectedRecipe != null) _doesInventoryContainAllMaterials = IsRequiredMaterialsInInventory(_selectedRecipe);
             ConstructRecipeList();

@@ -154,9 +154,17 @@ namespace VelteTo.UI
 
         private void Update()
         {
-            if (_updateContentSequenceQueue.Count == 0 || (_updateContentSequence != null && _updateContentSequence.IsActive()))
+            if (_updateContentSequence != null && _updateContentSequence.IsActive())
             {
-                IsBusy = false;
+                return;
+            }
+
+            if (_updateContentSequenceQueue.Count == 0)
+            {
+                // Busy until the content has played; a sent response stays busy until the answer to it has played
+                if (_updateContentSequence != null)
+                    IsBusy = false;
+                _updateContentSequence = null;
                 return;
             }
 

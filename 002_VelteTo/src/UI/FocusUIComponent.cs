@@ -21,6 +21,11 @@ namespace VelteTo.UI
 
         private UIManager _uiManager = null!;
 
+        private System.Guid _beginFocusEventListenerGuid;
+        private System.Guid _endFocusEventListenerGuid;
+        private System.Guid _openInteractionMenuEventListenerGuid;
+        private System.Guid _closeInteractionMenuEventListenerGuid;
+
         private void Awake()
         {
             _text = GetComponent<TextMeshProUGUI>();
@@ -30,14 +35,26 @@ namespace VelteTo.UI
         private void Start()
         {
             EventManager eventManager = UnitySingleton<EventManager>.Instance;
-            eventManager.AddEventListener<BeginFocusEvent>(OnBeginFocus);
-            eventManager.AddEventListener<EndFocusEvent>(OnEndFocus);
-            eventManager.AddEventListener<OpenInteractionMenuEvent>(OnOpenInteractionMenu);
-            eventManager.AddEventListener<CloseInteractionMenuEvent>(OnCloseInteractionMenu);
+            _beginFocusEventListenerGuid = eventManager.AddEventListener<BeginFocusEvent>(OnBeginFocus);
+            _endFocusEventListenerGuid = eventManager.AddEventListener<EndFocusEvent>(OnEndFocus);
+            _openInteractionMenuEventListenerGuid = eventManager.AddEventListener<OpenInteractionMenuEvent>(OnOpenInteractionMenu);
+            _closeInteractionMenuEventListenerGuid = eventManager.AddEventListener<CloseInteractionMenuEvent>(OnCloseInteractionMenu);
 
             _uiManager = UnitySingleton<UIManager>.Instance;
 
             gameObject.SetActive(false);
+        }
+
+        private void OnDestroy()
+        {
+            // Removal is skipped when the manager no longer exists.
+            if (UnitySingleton<EventManager>.InstanceExists)
+            {
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<BeginFocusEvent>(_beginFocusEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<EndFocusEvent>(_endFocusEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<OpenInteractionMenuEvent>(_openInteractionMenuEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<CloseInteractionMenuEvent>(_closeInteractionMenuEventListenerGuid);
+            }
         }
 
         private void LateUpdate()

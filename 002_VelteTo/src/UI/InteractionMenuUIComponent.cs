@@ -215,17 +215,22 @@ namespace VelteTo.UI
 
         private void OpenForWorldInteraction(Vector2 focusedPosition)
         {
+            _uiEntityItemPool.DestroyAll();
             DisableAllMenuCells();
         }
 
         /// <summary>
-        /// Returns without changes when the item has no Resource. The calling Open still moves and
+        /// Only empties the menu when the item has no Resource. The calling Open still moves and
         /// shows the menu in that case.
         /// </summary>
         private void OpenForItemInteraction(InventoryItemUIComponent itemUi)
         {
             if (itemUi.Item.Resource == null)
+            {
+                _uiEntityItemPool.DestroyAll();
+                DisableAllMenuCells();
                 return;
+            }
 
             _uiEntityItemPool.DestroyAll();
             _hostInventoryItemUi = itemUi;

@@ -311,10 +311,12 @@ namespace VelteTo.UI
         }
 
         /// <summary>
-        /// Only hides the panel. The host references and _maxQuantity remain until the next Open.
+        /// Hides the panel and gives the chat back the input that the typed-amount field took. The
+        /// host references and _maxQuantity remain until the next Open.
         /// </summary>
         public void Close()
         {
+            UnitySingleton<UIManager>.Instance.ChatUI.IsChatInputEnabled = true;
             gameObject.SetActive(false);
         }
 

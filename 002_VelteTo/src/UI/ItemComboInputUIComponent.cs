@@ -20,6 +20,10 @@ namespace VelteTo.UI
         private InventoryItemUIComponent _sourceItemSlot;
         private InventoryItemUIComponent _targetItemSlot;
 
+        private System.Guid _itemComboInputBeginEventListenerGuid;
+        private System.Guid _itemComboInputHoverEventListenerGuid;
+        private System.Guid _itemComboInputCompleteEventListenerGuid;
+
         protected override void Awake()
         {
             base.Awake();
@@ -27,9 +31,20 @@ namespace VelteTo.UI
             // Listeners are registered once in Awake, so the prompt reacts to events even while
             // the window is closed.
             var evtMgr = Utility.UnitySingleton<EventManager>.Instance;
-            evtMgr.AddEventListener<ItemComboInputBeginEvent>(OnItemComboInputBegin);
-            evtMgr.AddEventListener<ItemComboInputHoverEvent>(OnItemComboInputHover);
-            evtMgr.AddEventListener<ItemComboInputCompleteEvent>(OnItemComboInputComplete);
+            _itemComboInputBeginEventListenerGuid = evtMgr.AddEventListener<ItemComboInputBeginEvent>(OnItemComboInputBegin);
+            _itemComboInputHoverEventListenerGuid = evtMgr.AddEventListener<ItemComboInputHoverEvent>(OnItemComboInputHover);
+            _itemComboInputCompleteEventListenerGuid = evtMgr.AddEventListener<ItemComboInputCompleteEvent>(OnItemComboInputComplete);
+        }
+
+        private void OnDestroy()
+        {
+            // Removal is skipped when the manager no longer exists.
+            if (Utility.UnitySingleton<EventManager>.InstanceExists)
+            {
+                Utility.UnitySingleton<EventManager>.Instance.RemoveEventListener<ItemComboInputBeginEvent>(_itemComboInputBeginEventListenerGuid);
+                Utility.UnitySingleton<EventManager>.Instance.RemoveEventListener<ItemComboInputHoverEvent>(_itemComboInputHoverEventListenerGuid);
+                Utility.UnitySingleton<EventManager>.Instance.RemoveEventListener<ItemComboInputCompleteEvent>(_itemComboInputCompleteEventListenerGuid);
+            }
         }
 
         public override void Open()

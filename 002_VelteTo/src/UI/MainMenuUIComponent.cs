@@ -74,18 +74,45 @@ namespace VelteTo.UI
         private bool _isWaitingForRenderMapTiles;
         private bool _isWaitingForRenderItemIcons;
 
+        private System.Guid _loggedInEventListenerGuid;
+        private System.Guid _worldResourceLoadedEventListenerGuid;
+        private System.Guid _itemCacheLoadedEventListenerGuid;
+        private System.Guid _mapTileFinishedRenderingEventListenerGuid;
+        private System.Guid _allMapTilesFinishedRenderingEventListenerGuid;
+        private System.Guid _itemIconFinishedRenderingEventListenerGuid;
+        private System.Guid _allItemIconsFinishedRenderingEventListenerGuid;
+        private System.Guid _disconnectedEventListenerGuid;
+        private System.Guid _downloadDoneEventListenerGuid;
+
         private void OnEnable()
         {
             EventManager eventManager = UnitySingleton<EventManager>.Instance;
-            eventManager.AddEventListener(new System.Action<LoggedInEvent>(OnLoggedIn));
-            eventManager.AddEventListener(new System.Action<WorldResourceLoadedEvent>(OnWorldResourceLoaded));
-            eventManager.AddEventListener(new System.Action<ItemCacheLoadedEvent>(OnItemCacheLoaded));
-            eventManager.AddEventListener(new System.Action<MapTileFinishedRenderingEvent>(OnMapTileFinishedRenderingEvent));
-            eventManager.AddEventListener(new System.Action<AllMapTilesFinishedRenderingEvent>(OnAllMapTilesFinishedRendering));
-            eventManager.AddEventListener(new System.Action<ItemIconFinishedRenderingEvent>(OnItemIconFinishedRendering));
-            eventManager.AddEventListener(new System.Action<AllItemIconsFinishedRenderingEvent>(OnAllItemIconsFinishedRendering));
-            eventManager.AddEventListener(new System.Action<DisconnectedEvent>(OnDisconnected));
-            eventManager.AddEventListener(new System.Action<DownloadDoneEvent>(OnDownloadDone));
+            _loggedInEventListenerGuid = eventManager.AddEventListener(new System.Action<LoggedInEvent>(OnLoggedIn));
+            _worldResourceLoadedEventListenerGuid = eventManager.AddEventListener(new System.Action<WorldResourceLoadedEvent>(OnWorldResourceLoaded));
+            _itemCacheLoadedEventListenerGuid = eventManager.AddEventListener(new System.Action<ItemCacheLoadedEvent>(OnItemCacheLoaded));
+            _mapTileFinishedRenderingEventListenerGuid = eventManager.AddEventListener(new System.Action<MapTileFinishedRenderingEvent>(OnMapTileFinishedRenderingEvent));
+            _allMapTilesFinishedRenderingEventListenerGuid = eventManager.AddEventListener(new System.Action<AllMapTilesFinishedRenderingEvent>(OnAllMapTilesFinishedRendering));
+            _itemIconFinishedRenderingEventListenerGuid = eventManager.AddEventListener(new System.Action<ItemIconFinishedRenderingEvent>(OnItemIconFinishedRendering));
+            _allItemIconsFinishedRenderingEventListenerGuid = eventManager.AddEventListener(new System.Action<AllItemIconsFinishedRenderingEvent>(OnAllItemIconsFinishedRendering));
+            _disconnectedEventListenerGuid = eventManager.AddEventListener(new System.Action<DisconnectedEvent>(OnDisconnected));
+            _downloadDoneEventListenerGuid = eventManager.AddEventListener(new System.Action<DownloadDoneEvent>(OnDownloadDone));
+        }
+
+        private void OnDisable()
+        {
+            // Removal is skipped when the manager no longer exists.
+            if (UnitySingleton<EventManager>.InstanceExists)
+            {
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<LoggedInEvent>(_loggedInEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<WorldResourceLoadedEvent>(_worldResourceLoadedEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<ItemCacheLoadedEvent>(_itemCacheLoadedEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<MapTileFinishedRenderingEvent>(_mapTileFinishedRenderingEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<AllMapTilesFinishedRenderingEvent>(_allMapTilesFinishedRenderingEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<ItemIconFinishedRenderingEvent>(_itemIconFinishedRenderingEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<AllItemIconsFinishedRenderingEvent>(_allItemIconsFinishedRenderingEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<DisconnectedEvent>(_disconnectedEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<DownloadDoneEvent>(_downloadDoneEventListenerGuid);
+            }
         }
 
         private void Start()
@@ -504,6 +531,7 @@ namespace VelteTo.UI
                     }
                     else
                     {
+                        _isConnecting = false;
                         return;
                     }
 

@@ -42,7 +42,7 @@ namespace VelteTo.UI {
         #endregion
 
         private void Construct() {
-            if (_isConstructed) {
+            if (_isConstructed || Quests == null) {
                 return;
             }
             _isConstructed = true;
@@ -171,6 +171,7 @@ namespace VelteTo.UI {
         public void HandleQuestLogPacket(QuestLogPacket packet) {
             if (Quests == null || Quests.Count == 0) {
                 Quests = new Dictionary<long, (string questName, QuestCompletionState questCompletionState)>();
+                _isConstructed = false;
                 foreach (var (questResId, questName, questCompletionState) in packet.Quests) {
                     Quests.Add(questResId, (questName, questCompletionState));
                 }
@@ -181,6 +182,7 @@ namespace VelteTo.UI {
                 foreach (var (questResId, questName, questCompletionState) in packet.Quests) {
                     if (!Quests.ContainsKey(questResId)) {
                         Quests.Add(questResId, (questName, questCompletionState));
+                        _isConstructed = false;
                     } else {
                         var questEntry = Quests[questResId];
                         questEntry.questCompletionState = questCompletionState;

@@ -48,12 +48,27 @@ namespace VelteTo.UI
         private bool _isCastingOnSelf;
         private bool _isWaitingForTargetSelection;
 
+        private Guid _onSkillLevelGainedEventListenerGuid;
+        private Guid _targetInputCompleteEventListenerGuid;
+        private Guid _onLocalPlayerInventoryRefreshedEventListenerGuid;
+
         private void Start()
         {
             _eventManager = UnitySingleton<EventManager>.Instance;
-            _eventManager.AddEventListener<OnSkillLevelGainedEvent>(OnSkillLevelGained);
-            _eventManager.AddEventListener<TargetInputCompleteEvent>(OnTargetInputComplete);
-            _eventManager.AddEventListener<OnLocalPlayerInventoryRefreshedEvent>(OnInventoryRefreshed);
+            _onSkillLevelGainedEventListenerGuid = _eventManager.AddEventListener<OnSkillLevelGainedEvent>(OnSkillLevelGained);
+            _targetInputCompleteEventListenerGuid = _eventManager.AddEventListener<TargetInputCompleteEvent>(OnTargetInputComplete);
+            _onLocalPlayerInventoryRefreshedEventListenerGuid = _eventManager.AddEventListener<OnLocalPlayerInventoryRefreshedEvent>(OnInventoryRefreshed);
+        }
+
+        private void OnDestroy()
+        {
+            // Removal is skipped when the manager no longer exists.
+            if (UnitySingleton<EventManager>.InstanceExists)
+            {
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<OnSkillLevelGainedEvent>(_onSkillLevelGainedEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<TargetInputCompleteEvent>(_targetInputCompleteEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<OnLocalPlayerInventoryRefreshedEvent>(_onLocalPlayerInventoryRefreshedEventListenerGuid);
+            }
         }
 
         private void Update()

@@ -27,11 +27,24 @@ namespace VelteTo.UI
         private bool _isConstructed;
         private Skill _selectedSkill;
 
+        private Guid _onSkillLevelGainedEventListenerGuid;
+        private Guid _onLocalPlayerSkillsUpdatedEventListenerGuid;
+
         private void Start()
         {
             EventManager eventManager = UnitySingleton<EventManager>.Instance;
-            eventManager.AddEventListener<OnSkillLevelGainedEvent>(OnSkillLevelGained);
-            eventManager.AddEventListener<OnLocalPlayerSkillsUpdatedEvent>(OnLocalPlayerSkillsUpdated);
+            _onSkillLevelGainedEventListenerGuid = eventManager.AddEventListener<OnSkillLevelGainedEvent>(OnSkillLevelGained);
+            _onLocalPlayerSkillsUpdatedEventListenerGuid = eventManager.AddEventListener<OnLocalPlayerSkillsUpdatedEvent>(OnLocalPlayerSkillsUpdated);
+        }
+
+        private void OnDestroy()
+        {
+            // Removal is skipped when the manager no longer exists.
+            if (UnitySingleton<EventManager>.InstanceExists)
+            {
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<OnSkillLevelGainedEvent>(_onSkillLevelGainedEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<OnLocalPlayerSkillsUpdatedEvent>(_onLocalPlayerSkillsUpdatedEventListenerGuid);
+            }
         }
 
         private void OnSkillLevelGained(OnSkillLevelGainedEvent e)

@@ -24,12 +24,27 @@ namespace VelteTo.UI
         private uint _selectedSkillExpToCurrentLevel;
         private uint _selectedSkillExpToNextLevel;
 
+        private System.Guid _onSkillExpGainedEventListenerGuid;
+        private System.Guid _onSkillLevelGainedEventListenerGuid;
+        private System.Guid _onLocalPlayerSkillsUpdatedEventListenerGuid;
+
         private void Start()
         {
             EventManager eventManager = UnitySingleton<EventManager>.Instance;
-            eventManager.AddEventListener<OnSkillExpGainedEvent>(OnSkillExpGained);
-            eventManager.AddEventListener<OnSkillLevelGainedEvent>(OnSkillLevelGained);
-            eventManager.AddEventListener<OnLocalPlayerSkillsUpdatedEvent>(OnLocalPlayerSkillsUpdated);
+            _onSkillExpGainedEventListenerGuid = eventManager.AddEventListener<OnSkillExpGainedEvent>(OnSkillExpGained);
+            _onSkillLevelGainedEventListenerGuid = eventManager.AddEventListener<OnSkillLevelGainedEvent>(OnSkillLevelGained);
+            _onLocalPlayerSkillsUpdatedEventListenerGuid = eventManager.AddEventListener<OnLocalPlayerSkillsUpdatedEvent>(OnLocalPlayerSkillsUpdated);
+        }
+
+        private void OnDestroy()
+        {
+            // Removal is skipped when the manager no longer exists.
+            if (UnitySingleton<EventManager>.InstanceExists)
+            {
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<OnSkillExpGainedEvent>(_onSkillExpGainedEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<OnSkillLevelGainedEvent>(_onSkillLevelGainedEventListenerGuid);
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<OnLocalPlayerSkillsUpdatedEvent>(_onLocalPlayerSkillsUpdatedEventListenerGuid);
+            }
         }
 
         private void OnEnable()

@@ -22,9 +22,20 @@ namespace VelteTo.UI
 
         private InfoComponent _character;
 
+        private System.Guid _onLocalPlayerSpellEffectsUpdatedEventListenerGuid;
+
         private void Start()
         {
-            UnitySingleton<EventManager>.Instance.AddEventListener<OnLocalPlayerSpellEffectsUpdatedEvent>(OnSpellEffectsUpdated);
+            _onLocalPlayerSpellEffectsUpdatedEventListenerGuid = UnitySingleton<EventManager>.Instance.AddEventListener<OnLocalPlayerSpellEffectsUpdatedEvent>(OnSpellEffectsUpdated);
+        }
+
+        private void OnDestroy()
+        {
+            // Removal is skipped when the manager no longer exists.
+            if (UnitySingleton<EventManager>.InstanceExists)
+            {
+                UnitySingleton<EventManager>.Instance.RemoveEventListener<OnLocalPlayerSpellEffectsUpdatedEvent>(_onLocalPlayerSpellEffectsUpdatedEventListenerGuid);
+            }
         }
 
         public void Init(InfoComponent character)
