@@ -159,12 +159,15 @@ namespace Tests.Client
 
             Assert.Equal(new[] { "first a", "second a", "second b" }, got);
 
-            Guid once = Guid.Empty;
-            once = events.AddEventListener<DisconnectedEvent>(e => { got.Add("once"); events.RemoveEventListener<DisconnectedEvent>(once); });
-            events.AddEventListener<DisconnectedEvent>(e => got.Add("every time"));
+            // A listener added while the event is dispatched hears the next one.
+            events.AddEventListener<DisconnectedEvent>(e =>
+            {
+                if (!got.Contains("adds")) events.AddEventListener<DisconnectedEvent>(_ => got.Add("added"));
+                got.Add("adds");
+            });
             events.TriggerEvent(new DisconnectedEvent());
             events.TriggerEvent(new DisconnectedEvent());
-            Assert.Equal(new[] { "once", "every time", "every time" }, got.Skip(3));
+            Assert.Equal(new[] { "adds", "adds", "added" }, got.Skip(3));
         }
 
         [Fact]

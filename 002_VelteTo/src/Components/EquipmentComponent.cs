@@ -184,6 +184,7 @@ namespace VelteTo.Components
                 if (hairModel != null && _hairSocket != null)
                 {
                     hairObject = InstantiateEquipment(hairModel, null, _hairSocket);
+                    Destroy(_hairMaterial);
                     _hairMaterial = hairObject.GetComponent<MeshRenderer>().material;
                     _hairMaterial.color = resourceFactory.GetHairColor(EquipmentState.HairColor);
                 }
@@ -196,6 +197,7 @@ namespace VelteTo.Components
                 if (facialHairModel != null && _hairSocket != null)
                 {
                     var facialHairObj = InstantiateEquipment(facialHairModel, null, _hairSocket);
+                    Destroy(_facialHairMaterial);
                     _facialHairMaterial = facialHairObj.GetComponent<MeshRenderer>().material;
                     _facialHairMaterial.color = resourceFactory.GetHairColor(EquipmentState.FacialHairColor);
                 }

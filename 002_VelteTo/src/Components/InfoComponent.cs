@@ -39,6 +39,11 @@ namespace VelteTo.Components
             if (Health.IsDead && !_isDead)
             {
                 _isDead = true;
+                if (RootModelObject == null)
+                {
+                    return;
+                }
+
                 var colliders = RootModelObject.GetComponentsInChildren<Collider>();
                 foreach(var col in colliders)
                 {

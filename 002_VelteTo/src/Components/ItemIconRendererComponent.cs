@@ -80,6 +80,11 @@ namespace VelteTo.Components
                 yield return new WaitForSeconds(0.025f);
             }
 
+            if (_currentItemModel != null)
+            {
+                Destroy(_currentItemModel);
+            }
+
             _renderCamera.targetTexture = _originalTargetTexture;
             Destroy(_renderTexture);
 

@@ -330,7 +330,7 @@ namespace VelteTo.Components
                 _currentOrbitalFollowOffset.y = Mathf.Clamp(_currentOrbitalFollowOffset.y, 6.5f, 30f);
             }
 
-            _lastMousePosition = new Vector2(Input.mousePosition.x / Screen.width, Input.mousePosition.y / Screen.height);
+            _lastMousePosition = Input.mousePosition;
         }
 
         private bool IsCurrentlyUsingInputField()

@@ -22,8 +22,7 @@ namespace VelteTo.Managers
         public Guid AddEventListener<T>(Action<T> listener) where T : IGameEvent
         {
             var guid = Guid.NewGuid();
-            // A listener of a destroyed object (a window of a scene left behind) is no longer called.
-            GameEventDelegate del = e => { if (!(listener.Target is UnityEngine.Object o) || o != null) listener((T)e); };
+            GameEventDelegate del = e => listener((T)e);
             
             if (_events.ContainsKey(typeof(T)))
             {

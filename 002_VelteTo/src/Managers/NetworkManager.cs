@@ -398,12 +398,17 @@ namespace VelteTo.Managers
                     return;
                 }
                 _buffer.Offset += received;
-                NetworkPacket packet = DeserializePacket(_buffer);
-                while (packet != null)
+                int offset;
+                do
                 {
-                    QueueIncomingPacket(packet);
-                    packet = DeserializePacket(_buffer);
-                }
+                    // A frame whose id is ignored gives no packet but is taken off, and the frames after it are read too
+                    offset = _buffer.Offset;
+                    NetworkPacket packet = DeserializePacket(_buffer);
+                    if (packet != null)
+                    {
+                        QueueIncomingPacket(packet);
+                    }
+                } while (_buffer.Offset != offset);
                 BeginReceive(s);
             }
             catch (Exception e)

@@ -62,7 +62,7 @@ namespace VelteTo.Managers {
             Preferences.ResolutionWidth = width;
             Preferences.ResolutionHeight = height;
             Preferences.ResolutionRefreshRate = refreshRate;
-            Screen.SetResolution(width, height, Preferences.FullScreenMode);
+            Screen.SetResolution(width, height, Preferences.FullScreenMode, refreshRate);
         }
 
         public void SetFullScreenMode(FullScreenMode val) {

@@ -97,6 +97,8 @@ namespace VelteTo.UI
 
         private bool                                         _isWaitingForClassInfoResponse;
         private bool                                         _isWaitingForStatInfoResponse;
+        private bool                                         _isClassInfoRequestPending;
+        private bool                                         _isStatInfoRequestPending;
         private bool                                         _isWaitingForCreationResponse;
         private bool                                         _gotCreationSuccessResponse;
 
@@ -244,6 +246,7 @@ namespace VelteTo.UI
         {
             if(_isWaitingForClassInfoResponse)
             {
+                _isClassInfoRequestPending = true;
                 return;
             }
 
@@ -263,6 +266,7 @@ namespace VelteTo.UI
         {
             if(_isWaitingForStatInfoResponse)
             {
+                _isStatInfoRequestPending = true;
                 return;
             }
 
@@ -286,7 +290,7 @@ namespace VelteTo.UI
             }
 
             _networkManager.QueueOutgoingPacket(new CharacterCreationRequestPacket() {
-                                                    Name = _nameInputField.text,
+                                                    Name = _nameText.text,
                                                     ClassArtisan = (byte)_artisanStatEditUi.Value,
                                                     ClassExplorer = (byte)_explorerStatEditUi.Value,
                                                     ClassWarrior = (byte)_warriorStatEditUi.Value,
@@ -646,6 +650,11 @@ namespace VelteTo.UI
             _classText.text = packet.ClassTitle;
             _classDescriptionText.text = packet.ClassBonuses;
             _isWaitingForClassInfoResponse = false;
+            if (_isClassInfoRequestPending)
+            {
+                _isClassInfoRequestPending = false;
+                SendClassInfoRequest();
+            }
         }
 
 
@@ -654,6 +663,11 @@ namespace VelteTo.UI
             var packet = (CharacterCreationStatInfoResponsePacket)pckt;
             _statsDescriptionText.text = packet.StatBonuses;
             _isWaitingForStatInfoResponse = false;
+            if (_isStatInfoRequestPending)
+            {
+                _isStatInfoRequestPending = false;
+                SendStatInfoRequest();
+            }
         }
     }
 }

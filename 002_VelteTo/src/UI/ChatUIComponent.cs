@@ -285,7 +285,7 @@ namespace VelteTo.UI
             else
             {
                 contentCanvas.alpha = 1f;
-                inputCanvas.alpha = 1f;
+                inputCanvas.alpha = IsChatInputOpen ? 1f : 0.4f;
             }
 
             if (isHideEnabled && !m_isHidden && Time.time - m_hideTimer >= hideTimeSeconds)

@@ -496,6 +496,8 @@ namespace VelteTo.UI
                     if (_lockedIngredientBagSlots[i])
                     {
                         UnitySingleton<UIManager>.Instance.InventoryUI.UnlockSlot(i);
+                        _lockedIngredientBagSlots[i] = false;
+                        _lockedBagSlots[i] = false;
                     }
                 }
 
@@ -611,6 +613,7 @@ namespace VelteTo.UI
 
                     if (!itemFound)
                     {
+                        maxCookQuantity--;
                         itemsToRemove.Clear();
                         break;
                     }
@@ -631,11 +634,12 @@ namespace VelteTo.UI
 
                 if (!isIngredientInSlots)
                 {
+                    maxCookQuantity--;
                     itemsToRemove.Clear();
                 }
             }
 
-            SetMaxCookQuantity(maxCookQuantity - 1);
+            SetMaxCookQuantity(maxCookQuantity);
         }
 
         public override void OnDrop(PointerEventData eventData) { }

@@ -201,7 +201,7 @@ namespace VelteTo.UI
 
         private void ConstructItemPreview() {
             ItemResource itemResource = _resourceManager.GetItem(_selectedRecipe.OutputItemResId);
-            _itemInfoText.text = $"{itemResource.Name}\n<size=75%>{Enum.GetName(typeof(ItemType), itemResource.ItemType)}, {itemResource.Attributes.EquipmentSlot.ToUIString()}</size>";
+            _itemInfoText.text = $"{itemResource.Name}\n<size=75%>{itemResource.ItemType}, {itemResource.Attributes.EquipmentSlot.ToUIString()}</size>";
             _itemDescriptionText.text = string.Empty;
             string attributeStr = string.Empty;
             if (itemResource.Attributes.Armor > 0) {
@@ -250,6 +250,7 @@ namespace VelteTo.UI
             _skillProgressUi.SetSkill(_craftingSkill);
             
             _recipes.Clear();
+            _selectedRecipe = null;
             
             _recipes = recipes
                 .OrderBy(r => r.ReqSkillLevel)
@@ -314,6 +315,7 @@ namespace VelteTo.UI
             if (!IsOpen) return;
 
             RefreshTitle();
+            if (_selectedRecipe != null) SelectRecipe(_selectedRecipe);
             ConstructRecipeList();
             ConstructMaterialList();
         }

@@ -191,6 +191,8 @@ namespace VelteTo.UI
                     _updateContentSequence.Kill();
                 _updateContentSequence = null;
             }
+            foreach (var queuedSequence in _updateContentSequenceQueue)
+                queuedSequence.Kill();
             _updateContentSequenceQueue.Clear();
 
             _playerNameText.text = playerName;

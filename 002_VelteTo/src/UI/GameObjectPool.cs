@@ -24,6 +24,7 @@ namespace VelteTo.UI
             {
                 instance = _inactive[^1];
                 _inactive.RemoveAt(_inactive.Count - 1);
+                instance.transform.SetParent(parent, false);
             }
 
             instance.gameObject.SetActive(true);

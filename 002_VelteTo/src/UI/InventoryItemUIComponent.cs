@@ -301,6 +301,8 @@ namespace VelteTo.UI
         {
             Item = item;
             BarterValue = barterValue;
+            _durabilityFactor = 1f;
+            _lastDurability = -1;
             _canvasGroup.interactable = true;
             _canvasGroup.alpha = 1f;
             _supportedInteractions.Clear();
@@ -853,7 +855,7 @@ namespace VelteTo.UI
             string returnStr = string.Empty;
 
             returnStr += $"<b>{GetItemQuantityAndNameString()}</b>\n";
-            returnStr += $"{Enum.GetName(typeof(ItemType), Item.Resource.ItemType)}\n";
+            returnStr += $"{Item.Resource.ItemType}\n";
 
             if (Item.Resource.IsEquippable)
             {

@@ -151,7 +151,7 @@ namespace VelteTo.UI
                 var invItem = Items[index];
                 if (invItem.Resource.Id == resourceId)
                 {
-                    var newQuantity = invItem.Quantity + quantity;
+                    var newQuantity = (long)invItem.Quantity + quantity;
                     if (newQuantity >= uint.MaxValue)
                         newQuantity = uint.MaxValue;
                     invItem.Quantity = (uint)newQuantity;

@@ -79,6 +79,7 @@ namespace VelteTo.UI {
                 _prefsManager.SetFullScreenMode(fsMode);
             });
 
+            int customAntiAliasing = QualitySettings.antiAliasing;
             if (QualitySettings.antiAliasing == 0) {
                 _aaDropdown.value = 0;
             } else if (QualitySettings.antiAliasing == 2) { // x2
@@ -93,7 +94,7 @@ namespace VelteTo.UI {
                     text = $"Other ({QualitySettings.antiAliasing})",
                     image = null
                 });
-                _aaDropdown.value = 3;
+                _aaDropdown.value = _aaDropdown.options.Count - 1;
             }
             _aaDropdown.onValueChanged.AddListener((val) => {
                 int aa = 0;
@@ -103,6 +104,8 @@ namespace VelteTo.UI {
                     aa = 4;
                 } else if (val == 3) { // x8
                     aa = 8;
+                } else if (val == 4) { // Other
+                    aa = customAntiAliasing;
                 }
                 _prefsManager.SetAntiAliasing(aa);
             });

@@ -238,6 +238,7 @@ namespace VelteTo.UI
             UnitySingleton<UIManager>.Instance.OpenWindow(_inventoryUi);
 
             _recipes.Clear();
+            _selectedRecipe = null;
 
             if (recipes.Count > 0)
             {
@@ -251,6 +252,13 @@ namespace VelteTo.UI
             if (_recipes.Count > 0)
             {
                 SelectRecipe(_recipes[0]);
+            }
+            else
+            {
+                _nameText.text = string.Empty;
+                _descriptionText.text = string.Empty;
+                _skillRequirementText.text = string.Empty;
+                ConstructMaterialList();
             }
 
             RefreshTitle();
@@ -343,6 +351,7 @@ namespace VelteTo.UI
             }
 
             RefreshTitle();
+            if (_selectedRecipe != null) SelectRecipe(_selectedRecipe);
             ConstructRecipeList();
             ConstructMaterialList();
         }

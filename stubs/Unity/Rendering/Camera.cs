@@ -74,16 +74,18 @@ namespace UnityEngine
         public static int height { get; private set; } = 720;
         public static bool fullScreen { get; set; }
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
+        static int s_RefreshRate = 60;
+        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = s_RefreshRate };
         public static Resolution[] resolutions => new[]
         {
             new Resolution { width = 1280, height = 720, refreshRate = 60 },
             new Resolution { width = 1600, height = 900, refreshRate = 60 },
             new Resolution { width = 1920, height = 1080, refreshRate = 60 },
         };
-        public static void SetResolution(int w, int h, FullScreenMode mode)
+        public static void SetResolution(int w, int h, FullScreenMode mode, int preferredRefreshRate = 0)
         {
             if (w > 0 && h > 0) { width = w; height = h; }
+            if (preferredRefreshRate > 0) s_RefreshRate = preferredRefreshRate;
             fullScreenMode = mode; fullScreen = mode != FullScreenMode.Windowed;
         }
     }
