@@ -26,7 +26,8 @@ namespace Tests.Game
         [Fact]
         public void TalkingToTheHarbourmasterStartsHerQuestAndACookedFishCompletesIt()
         {
-            GameObject marker = World.Ents.Values.Single(e => e.Info.Name == "Harbourmaster").GetComponentInChildren<QuestMarkerComponent>().gameObject;
+            NetworkEntityComponent harbourmaster = World.Ents.Values.Single(e => e.Info.Name == "Harbourmaster");
+            GameObject marker = harbourmaster.GetComponentInChildren<QuestMarkerComponent>().gameObject;
             Assert.Equal(Color.yellow, marker.GetComponent<TextMeshPro>().color);
             Do("worldclick 104 48");
             string goodDay = Option("Good day to you.");
@@ -59,7 +60,6 @@ namespace Tests.Game
             Do("key Q", "key Q");
             Assert.Contains("Salt and Rope", Show("QuestLogWindow"));
 
-            NetworkEntityComponent harbourmaster = World.Ents.Values.Single(e => e.Info.Name == "Harbourmaster");
             harbourmaster.Info.CreateQuestMarker();
             Player.Frames(0.1f);
             Assert.Single(harbourmaster.transform.Cast<Transform>(), t => t.name.StartsWith("QuestMarker"));
