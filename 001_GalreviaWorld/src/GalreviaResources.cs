@@ -52,19 +52,19 @@ namespace Galrevia.World
             foreach (GameObject obj in UnityEngine.Resources.LoadAll<GameObject>("Effects"))
             {
                 string[] split = obj.name.Split(new[] { '-' }, 2);
-                ushort modelID;
-                if (!ushort.TryParse(split[0], out modelID))
+                ushort effectID;
+                if (!ushort.TryParse(split[0], out effectID))
                 {
                     Debug.LogWarning("[GalreviaResources] Effect object " + obj.name + " did not have an id as the first part of its name. Skipping it.");
                     continue;
                 }
 
-                if (_effects.ContainsKey(modelID))
+                if (_effects.ContainsKey(effectID))
                 {
-                    Debug.LogWarning(string.Format("[GalreviaResources] Effect object {0} tried to take id {1} but it was already in use by {2}. Skipping it.", obj.name, modelID, _effects[modelID].name));
+                    Debug.LogWarning(string.Format("[GalreviaResources] Effect object {0} tried to take id {1} but it was already in use by {2}. Skipping it.", obj.name, effectID, _effects[effectID].name));
                     continue;
                 }
-                _effects.Add(modelID, obj);
+                _effects.Add(effectID, obj);
             }
             Debug.Log(string.Format("Loaded {0} effects.", _effects.Count));
 
@@ -73,19 +73,19 @@ namespace Galrevia.World
             foreach (Texture2D obj in UnityEngine.Resources.LoadAll<Texture2D>("Icons"))
             {
                 string[] split = obj.name.Split(new[] { '-' }, 2);
-                long modelID;
-                if (!long.TryParse(split[0], out modelID))
+                long iconID;
+                if (!long.TryParse(split[0], out iconID))
                 {
                     Debug.LogWarning("[GalreviaResources] Icon " + obj.name + " did not have an id as the first part of its name. Skipping it.");
                     continue;
                 }
 
-                if (_icons.ContainsKey(modelID))
+                if (_icons.ContainsKey(iconID))
                 {
-                    Debug.LogWarning(string.Format("[GalreviaResources] Icon {0} tried to take id {1} but it was already in use by {2}. Skipping it.", obj.name, modelID, _icons[modelID].name));
+                    Debug.LogWarning(string.Format("[GalreviaResources] Icon {0} tried to take id {1} but it was already in use by {2}. Skipping it.", obj.name, iconID, _icons[iconID].name));
                     continue;
                 }
-                _icons.Add(modelID, obj);
+                _icons.Add(iconID, obj);
             }
             Debug.Log(string.Format("Loaded {0} icons.", _icons.Count));
 

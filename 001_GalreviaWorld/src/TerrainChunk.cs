@@ -168,12 +168,12 @@ namespace Galrevia.World
             Data.Heightmap[index] = heights;
         }
 
-        public void WriteToWalkmap(Vector2Int worldTileCoords, byte walkability)
+        public void WriteToWalkmap(Vector2Int tileLocalCoords, byte walkability)
         {
-            WriteToWalkmap(worldTileCoords.x, worldTileCoords.y, walkability);
+            WriteToWalkmap(tileLocalCoords.x, tileLocalCoords.y, walkability);
         }
 
-        public void WriteToWalkmap(int x, int y, byte tileId)
+        public void WriteToWalkmap(int x, int y, byte walkability)
         {
             int indexY = y * Size;
             int index = indexY + x;
@@ -183,12 +183,12 @@ namespace Galrevia.World
                 return;
             }
 
-            Data.Walkmap[index] = tileId;
+            Data.Walkmap[index] = walkability;
         }
 
-        public void WriteToPaintmap(Vector2Int worldTileCoords, byte tileId)
+        public void WriteToPaintmap(Vector2Int tileLocalCoords, byte tileId)
         {
-            WriteToPaintmap(worldTileCoords.x, worldTileCoords.y, tileId);
+            WriteToPaintmap(tileLocalCoords.x, tileLocalCoords.y, tileId);
         }
 
         public void WriteToPaintmap(int x, int y, byte tileId)

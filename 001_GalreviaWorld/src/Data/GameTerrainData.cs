@@ -1,5 +1,5 @@
 /*
- * Holds a whole terrain map and converts it to and from a binary layout of little-endian-style
+ * Holds a whole terrain map and converts it to and from a binary layout of big-endian
  * fixed-width fields, counts and strings through BincodeWriter and BincodeReader. The constructor
  * builds a Size × Size grid of default chunks, with an empty entity list and a new ZoneData.
  * Serialize writes the header, every chunk in row order, the entities taken from live
@@ -235,9 +235,9 @@ namespace Galrevia.World.Data
                 ulong zoneId = reader.ReadUInt64();
             
                 List<TileHeightData> heightmap = new List<TileHeightData>();
-                // Despite the name vertCount, this counts tiles: four bytes are read per entry.
-                ulong vertCount = reader.ReadUInt64();
-                for (ulong j = 0; j < vertCount; j++)
+                // Four bytes are read per tile.
+                ulong tileCount = reader.ReadUInt64();
+                for (ulong j = 0; j < tileCount; j++)
                 {
                     heightmap.Add(new TileHeightData
                     {

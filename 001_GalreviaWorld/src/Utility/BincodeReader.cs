@@ -106,7 +106,7 @@ namespace Galrevia.World.Utility {
         public bool ReadBool() {
             var value = Buffer[Offset];
             Offset += 1;
-            return value != 0 ? true : false;
+            return value != 0;
         }
     }
 }

@@ -108,13 +108,13 @@ namespace Galrevia.World.Utility
             vertices.Add(tl);
             vertices.Add(tr);
             
-            // Despite its name, blBrDist is the height difference across the br–tl diagonal, and
-            // blTrDist is the difference across the bl–tr diagonal. The quad is split along the
-            // diagonal whose ends differ less in height, and a tie goes to br–tl. Example: bl.y 0,
-            // tr.y 2, br.y 1, tl.y 1 gives 2 ≥ 0, so the split runs along br–tl.
-            float blBrDist = Mathf.Abs(br.y - tl.y);
+            // brTlDist is the height difference across the br–tl diagonal, and blTrDist is the
+            // difference across the bl–tr diagonal. The quad is split along the diagonal whose
+            // ends differ less in height, and a tie goes to br–tl. Example: bl.y 0, tr.y 2, br.y 1,
+            // tl.y 1 gives 2 ≥ 0, so the split runs along br–tl.
+            float brTlDist = Mathf.Abs(br.y - tl.y);
             float blTrDist = Mathf.Abs(bl.y - tr.y);
-            if (blTrDist >= blBrDist)
+            if (blTrDist >= brTlDist)
             {
                 // Triangles bl-tl-br and tl-tr-br share the br–tl edge.
                 triangles.Add(startVertIndex + 0);
