@@ -20,7 +20,7 @@ namespace Galrevia.World
 
 
         public Vector2Int Coords => _coords;
-        public Vector2 WorldCoords => new Vector3(_coords.x * Size * 3f, _coords.y * Size * 3f);
+        public Vector2 WorldCoords => new Vector3(_coords.x * Size * TerrainTile.Size, _coords.y * Size * TerrainTile.Size);
 
 
         public Mesh TileMesh => TileMeshFilter.sharedMesh;
@@ -305,8 +305,8 @@ namespace Galrevia.World
 
         private void GenerateTileMesh(TerrainTile tile)
         {
-            float intervalX = 3f;
-            float heightInterval = 1.5f;
+            float intervalX = TerrainTile.Size;
+            float heightInterval = TerrainTile.HeightStep;
 
             float x = tile.localCoords.x * intervalX;
             float z = tile.localCoords.y * intervalX;
@@ -339,8 +339,8 @@ namespace Galrevia.World
             {
                 if (up.bl < tile.tl || up.br < tile.tr)
                 {
-                    Vector3 botRight = tile.LocalTopRight + Vector3.up * (up.br - tile.tr) * 1.5f;
-                    Vector3 botLeft = tile.LocalTopLeft + Vector3.up * (up.bl - tile.tl) * 1.5f;
+                    Vector3 botRight = tile.LocalTopRight + Vector3.up * (up.br - tile.tr) * TerrainTile.HeightStep;
+                    Vector3 botLeft = tile.LocalTopLeft + Vector3.up * (up.bl - tile.tl) * TerrainTile.HeightStep;
 
                     AddTileSide(tile, botRight, botLeft, tile.LocalTopRight, tile.LocalTopLeft);
 
@@ -351,8 +351,8 @@ namespace Galrevia.World
             {
                 if (down.tl < tile.bl || down.tr < tile.br)
                 {
-                    Vector3 topLeft = tile.LocalBottomLeft + Vector3.up * (down.tl - tile.bl) * 1.5f;
-                    Vector3 topRight = tile.LocalBottomRight + Vector3.up * (down.tr - tile.br) * 1.5f;
+                    Vector3 topLeft = tile.LocalBottomLeft + Vector3.up * (down.tl - tile.bl) * TerrainTile.HeightStep;
+                    Vector3 topRight = tile.LocalBottomRight + Vector3.up * (down.tr - tile.br) * TerrainTile.HeightStep;
 
                     AddTileSide(tile, topLeft, topRight, tile.LocalBottomLeft, tile.LocalBottomRight);
                 }
@@ -362,8 +362,8 @@ namespace Galrevia.World
             {
                 if (right.bl < tile.br || right.tl < tile.tr)
                 {
-                    Vector3 botLeft = tile.LocalBottomRight + Vector3.up * (right.bl - tile.br) * 1.5f;
-                    Vector3 topLeft = tile.LocalTopRight + Vector3.up * (right.tl - tile.tr) * 1.5f;
+                    Vector3 botLeft = tile.LocalBottomRight + Vector3.up * (right.bl - tile.br) * TerrainTile.HeightStep;
+                    Vector3 topLeft = tile.LocalTopRight + Vector3.up * (right.tl - tile.tr) * TerrainTile.HeightStep;
 
                     AddTileSide(tile, botLeft, topLeft, tile.LocalBottomRight, tile.LocalTopRight);
 
@@ -374,8 +374,8 @@ namespace Galrevia.World
             {
                 if (left.tr < tile.tl || left.br < tile.bl)
                 {
-                    Vector3 topRight = tile.LocalTopLeft + Vector3.up * (left.tr - tile.tl) * 1.5f;
-                    Vector3 botRight = tile.LocalBottomLeft + Vector3.up * (left.br - tile.bl) * 1.5f;
+                    Vector3 topRight = tile.LocalTopLeft + Vector3.up * (left.tr - tile.tl) * TerrainTile.HeightStep;
+                    Vector3 botRight = tile.LocalBottomLeft + Vector3.up * (left.br - tile.bl) * TerrainTile.HeightStep;
 
                     AddTileSide(tile, topRight, botRight, tile.LocalTopLeft, tile.LocalBottomLeft);
 
@@ -391,7 +391,7 @@ namespace Galrevia.World
             float min = Mathf.Min(bottomLeft.y, bottomRight.y);
             float max = Mathf.Max(topLeft.y, topRight.y);
 
-            float sideHeightVertices = (max - min) / 1.5f;
+            float sideHeightVertices = (max - min) / TerrainTile.HeightStep;
 
             float uvWidth = Terrain.TileSideSpriteWidth / Terrain.TileSpritesheetWidth;
 
@@ -407,23 +407,23 @@ namespace Galrevia.World
             Vector2 uvBL, uvBR, uvTL, uvTR;
             if (topLeft.y < topRight.y)
             {
-                float heightDifference = (topRight.y - topLeft.y) / 1.5f;
+                float heightDifference = (topRight.y - topLeft.y) / TerrainTile.HeightStep;
                 verticalStart2Adjustment -= heightDifference;
             }
             else if (topRight.y < topLeft.y)
             {
-                float heightDifference = (topLeft.y - topRight.y) / 1.5f;
+                float heightDifference = (topLeft.y - topRight.y) / TerrainTile.HeightStep;
                 verticalEnd2Adjustment -= heightDifference;
             }
 
             if (bottomLeft.y < bottomRight.y)
             {
-                float heightDifference = (bottomRight.y - bottomLeft.y) / 1.5f;
+                float heightDifference = (bottomRight.y - bottomLeft.y) / TerrainTile.HeightStep;
                 verticalEndAdjustment += heightDifference;
             }
             else if (bottomRight.y < bottomLeft.y)
             {
-                float heightDifference = (bottomLeft.y - bottomRight.y) / 1.5f;
+                float heightDifference = (bottomLeft.y - bottomRight.y) / TerrainTile.HeightStep;
                 verticalStartAdjustment += heightDifference;
 
             }

@@ -189,8 +189,8 @@ namespace Galrevia.World {
         }
 
         public Vector2Int WorldPositionToChunkCoords(Vector3 pos) {
-            var chunkX = Mathf.FloorToInt(pos.x / 3.0f / 16.0f);
-            var chunkY = Mathf.FloorToInt(pos.z / 3.0f / 16.0f);
+            var chunkX = Mathf.FloorToInt(pos.x / TerrainTile.Size / TerrainChunk.Size);
+            var chunkY = Mathf.FloorToInt(pos.z / TerrainTile.Size / TerrainChunk.Size);
             return new Vector2Int(chunkX, chunkY);
         }
 
@@ -200,22 +200,22 @@ namespace Galrevia.World {
         /// <param name="pos">Tile position, e.g. (Vector3.position / 3.0f)</param>
         /// <returns></returns>
         public Vector2Int WorldPositionToTileCoords(Vector3 pos) {
-            var tileX = Mathf.FloorToInt(pos.x / 3.0f);
-            var tileY = Mathf.FloorToInt(pos.z / 3.0f);
+            var tileX = Mathf.FloorToInt(pos.x / TerrainTile.Size);
+            var tileY = Mathf.FloorToInt(pos.z / TerrainTile.Size);
             return new Vector2Int(tileX, tileY);
         }
 
         public Vector2Int TileCoordsToChunkCoords(Vector2Int tileCoords) {
-            var chunkX = Mathf.FloorToInt(tileCoords.x / 16.0f);
-            var chunkY = Mathf.FloorToInt(tileCoords.y / 16.0f);
+            var chunkX = Mathf.FloorToInt(tileCoords.x / (float)TerrainChunk.Size);
+            var chunkY = Mathf.FloorToInt(tileCoords.y / (float)TerrainChunk.Size);
             return new Vector2Int(chunkX, chunkY);
         }
 
         /// <param name="worldTileCoords">Global, world-position tile coords</param>
         /// <param name="walkability"></param>
         public void WriteToWalkmap(Vector2Int worldTileCoords, byte walkability) {
-            var chunkX = Mathf.FloorToInt(worldTileCoords.x / 16.0f);
-            var chunkY = Mathf.FloorToInt(worldTileCoords.y / 16.0f);
+            var chunkX = Mathf.FloorToInt(worldTileCoords.x / (float)TerrainChunk.Size);
+            var chunkY = Mathf.FloorToInt(worldTileCoords.y / (float)TerrainChunk.Size);
             var chunkCoords = new Vector2Int(chunkX, chunkY);
             var chunk = GetChunk(chunkCoords);
             if (chunk == null) {
@@ -223,16 +223,16 @@ namespace Galrevia.World {
                 return;
             }
 
-            var localX = worldTileCoords.x % 16;
-            var localY = worldTileCoords.y % 16;
+            var localX = worldTileCoords.x % TerrainChunk.Size;
+            var localY = worldTileCoords.y % TerrainChunk.Size;
             chunk.WriteToWalkmap(localX, localY, walkability);
         }
 
         /// <param name="worldTileCoords">Global, world-position tile coords</param>
         /// <param name="tileId"></param>
         public void WriteToPaintmap(Vector2Int worldTileCoords, byte tileId) {
-            var chunkX = Mathf.FloorToInt(worldTileCoords.x / 16.0f);
-            var chunkY = Mathf.FloorToInt(worldTileCoords.y / 16.0f);
+            var chunkX = Mathf.FloorToInt(worldTileCoords.x / (float)TerrainChunk.Size);
+            var chunkY = Mathf.FloorToInt(worldTileCoords.y / (float)TerrainChunk.Size);
             var chunkCoords = new Vector2Int(chunkX, chunkY);
             var chunk = GetChunk(chunkCoords);
             if (chunk == null) {
@@ -240,24 +240,24 @@ namespace Galrevia.World {
                 return;
             }
 
-            var localX = worldTileCoords.x % 16;
-            var localY = worldTileCoords.y % 16;
+            var localX = worldTileCoords.x % TerrainChunk.Size;
+            var localY = worldTileCoords.y % TerrainChunk.Size;
             chunk.WriteToPaintmap(localX, localY, tileId);
         }
 
         /// <param name="tileCoords">Global world coords</param>
         /// <returns></returns>
         public TerrainTile GetTile(Vector2Int tileCoords) {
-            var chunkX = Mathf.FloorToInt(tileCoords.x / 16.0f);
-            var chunkY = Mathf.FloorToInt(tileCoords.y / 16.0f);
+            var chunkX = Mathf.FloorToInt(tileCoords.x / (float)TerrainChunk.Size);
+            var chunkY = Mathf.FloorToInt(tileCoords.y / (float)TerrainChunk.Size);
             var chunkCoords = new Vector2Int(chunkX, chunkY);
             var chunk = GetChunk(chunkCoords);
             if (chunk == null) {
                 return null;
             }
 
-            var localX = tileCoords.x % 16;
-            var localY = tileCoords.y % 16;
+            var localX = tileCoords.x % TerrainChunk.Size;
+            var localY = tileCoords.y % TerrainChunk.Size;
             return chunk.GetTile(new Vector2Int(localX, localY));
         }
 
@@ -415,8 +415,8 @@ namespace Galrevia.World {
         /// <param name="tileWorldCoords"></param>
         /// <param name="height"></param>
         public void SetTileHeight(Vector2Int tileWorldCoords, int height) {
-            var chunkX = Mathf.FloorToInt(tileWorldCoords.x / 16.0f);
-            var chunkY = Mathf.FloorToInt(tileWorldCoords.y / 16.0f);
+            var chunkX = Mathf.FloorToInt(tileWorldCoords.x / (float)TerrainChunk.Size);
+            var chunkY = Mathf.FloorToInt(tileWorldCoords.y / (float)TerrainChunk.Size);
             var chunkCoords = new Vector2Int(chunkX, chunkY);
             var chunk = GetChunk(chunkCoords);
             if (chunk == null) {
@@ -424,14 +424,14 @@ namespace Galrevia.World {
                 return;
             }
 
-            var localX = tileWorldCoords.x % 16;
-            var localY = tileWorldCoords.y % 16;
+            var localX = tileWorldCoords.x % TerrainChunk.Size;
+            var localY = tileWorldCoords.y % TerrainChunk.Size;
             chunk.SetTileHeight(new Vector2Int(localX, localY), height);
         }
 
         public void AddTileHeight(Vector2Int tileWorldCoords, TileSelectionArea area, int amount) {
-            var chunkX = Mathf.FloorToInt(tileWorldCoords.x / 16.0f);
-            var chunkY = Mathf.FloorToInt(tileWorldCoords.y / 16.0f);
+            var chunkX = Mathf.FloorToInt(tileWorldCoords.x / (float)TerrainChunk.Size);
+            var chunkY = Mathf.FloorToInt(tileWorldCoords.y / (float)TerrainChunk.Size);
             var chunkCoords = new Vector2Int(chunkX, chunkY);
             var chunk = GetChunk(chunkCoords);
             if (chunk == null) {
@@ -439,8 +439,8 @@ namespace Galrevia.World {
                 return;
             }
 
-            var localX = tileWorldCoords.x % 16;
-            var localY = tileWorldCoords.y % 16;
+            var localX = tileWorldCoords.x % TerrainChunk.Size;
+            var localY = tileWorldCoords.y % TerrainChunk.Size;
             chunk.AddTileHeight(new Vector2Int(localX, localY), area, amount);
         }
 
@@ -448,7 +448,7 @@ namespace Galrevia.World {
             SeaLevel = newSeaLevel;
             var waterPlaneYOffset = 0.75f;
             var waterPlaneTargetPosition =
-                new Vector3(0, (newSeaLevel * 1.5f) + waterPlaneYOffset, 0);
+                new Vector3(0, (newSeaLevel * TerrainTile.HeightStep) + waterPlaneYOffset, 0);
             _waterPlane.transform.position = waterPlaneTargetPosition;
             if (shouldRegenerateWalkmap) {
                 GenerateWalkmap();
