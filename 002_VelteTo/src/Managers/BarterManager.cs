@@ -1,3 +1,4 @@
+using System;
 using VelteTo.Attributes;
 using VelteTo.Events;
 using VelteTo.Network.Packets;
@@ -26,7 +27,7 @@ namespace VelteTo.Managers
         {
             var p = (BarterClosePacket)pckt;
             
-            Debug.Log("[BarterManager] Handling BarterClosePacket with status " + BarterCloseStatus.GetName(typeof(BarterCloseStatus), p.Status));
+            Debug.Log("[BarterManager] Handling BarterClosePacket with status " + Enum.GetName(typeof(BarterCloseStatus), p.Status));
             
             _barterUi.HandleBarterClosePacket(p);
         }
@@ -35,9 +36,9 @@ namespace VelteTo.Managers
         {
             var p = (BarterMoveItemPacket)pckt;
             _barterUi.UpdateCoinOffers(p.NewShopperCoinOffer, p.NewShopCoinOffer);
-            foreach (var (dstIdx, slot, quantity) in p.Moved)
+            foreach (var (srcIndex, tgtIndex, quantity) in p.Moved)
             {
-                _barterUi.MoveItem(p.SrcArea, dstIdx, slot, quantity);
+                _barterUi.MoveItem(p.SrcArea, srcIndex, tgtIndex, quantity);
             }
         }
 

@@ -40,7 +40,6 @@ namespace VelteTo.Managers
 
         public void HandleDialogEndPacket(NetworkPacket pckt)
         {
-            _ = (DialogEndPacket)pckt;
             UnitySingleton<UIManager>.Instance.CloseWindow(_dialogUi);
             _worldManager.LocalPlayerController.SetCameraToNormalMode();
         }

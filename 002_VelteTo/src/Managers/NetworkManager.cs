@@ -359,7 +359,7 @@ namespace VelteTo.Managers
             try
             {
                 Socket s = (Socket)ar.AsyncState;
-                int sent = s.EndSend(ar);
+                s.EndSend(ar);
             }
             catch (Exception e)
             {
@@ -454,13 +454,13 @@ namespace VelteTo.Managers
         }
         private NetworkPacket DeserializePacket(NetworkBuffer buffer)
         {
-            if (buffer.Offset < 3) // this means whatever we've recieved so far contains fewer bytes than the header
+            if (buffer.Offset < NetworkPacket.PacketHeaderSize) // this means whatever we've recieved so far contains fewer bytes than the header
             {
                 return null; // nothing to handle yet
             }
             NetworkBufferReader reader = new NetworkBufferReader(buffer);
             ushort payloadSize = reader.ReadUInt16(); // payload size (size of header not counted)
-            int frameSize = 3 + payloadSize; // including our 3 byte header
+            int frameSize = NetworkPacket.PacketHeaderSize + payloadSize; // including our 3 byte header
             if (buffer.Offset < frameSize)
             {
                 return null; // nothing to handle yet, haven't received enough bytes to complete the full payload

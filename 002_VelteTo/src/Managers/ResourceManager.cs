@@ -250,10 +250,10 @@ namespace VelteTo.Managers
                     {
                         long itemId = kv.Key;
                         
-                        byte[] tileBytes = File.ReadAllBytes(CachedItemIconDirPath + $"/{itemId}.png");
+                        byte[] iconBytes = File.ReadAllBytes(CachedItemIconDirPath + $"/{itemId}.png");
                         Texture2D image = new Texture2D(ItemIconRendererComponent.ItemIconImageWidth, ItemIconRendererComponent.ItemIconImageWidth, TextureFormat.RGBA32, false);
                         image.filterMode = FilterMode.Point;
-                        image.LoadImage(tileBytes);
+                        image.LoadImage(iconBytes);
                         StoreItemIconTexture(itemId, image);
                     }
                     
