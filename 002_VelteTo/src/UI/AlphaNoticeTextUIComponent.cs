@@ -7,7 +7,7 @@ namespace VelteTo.UI
     {
         void Start()
         {
-            gameObject.GetComponent<TMPro.TextMeshProUGUI>().text = $"GALREVIA ALPHA (Build {Application.version}, Protocol {(ushort)12})";
+            gameObject.GetComponent<TMPro.TextMeshProUGUI>().text = $"GALREVIA ALPHA (Build {Application.version}, Protocol {NetworkManager.ProtocolVersion})";
         }
 
     }

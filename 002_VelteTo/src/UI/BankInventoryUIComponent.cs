@@ -74,8 +74,8 @@ namespace VelteTo.UI
                     TargetSlotUi = null
                 });
             }
-            Vector2 nightBankPosition = new Vector2(630f, -190);
-            _inventoryUi.LockWindowAndOpen(nightBankPosition, InventoryLockType.Bank);
+            Vector2 inventoryPosition = new Vector2(630f, -190);
+            _inventoryUi.LockWindowAndOpen(inventoryPosition, InventoryLockType.Bank);
             _inventoryUi.SetOnClickDepositAll(OnClickDepositAll);
         }
 

@@ -94,7 +94,7 @@ namespace VelteTo.UI
 
             // Generate new grid slots
             _shopperInventoryItemSlots = new List<InventoryItemUIComponent>();
-            for (byte i = 0; i < 16; i++)
+            for (byte i = 0; i < InventoryUIComponent.MaxInventoryItems; i++)
             {
                 BarterInventoryItemArea area = BarterInventoryItemArea.ShopperInventory;
                 InventoryItemUIComponent uiShopInventoryItem = CreateBarterInventoryItemCell(_shopperInventoryContentRect, i, area);
@@ -108,7 +108,7 @@ namespace VelteTo.UI
         private void RefreshShopperInventorySubWindow(List<(byte slot, uint value)> shopperInventoryValues)
         {
             // clear shopper inventory slots
-            for (byte i = 0; i < 16; i++)
+            for (byte i = 0; i < InventoryUIComponent.MaxInventoryItems; i++)
             {
                 _shopperInventoryItemSlots[i].Clear();
             }       
@@ -129,9 +129,9 @@ namespace VelteTo.UI
                 }
 
                 // update item slot
-                uint amount = itemValue.value;
+                uint barterValue = itemValue.value;
                 InventoryItem item = _cachedInventory[slot];
-                _shopperInventoryItemSlots[slot].SetItem(item, amount);
+                _shopperInventoryItemSlots[slot].SetItem(item, barterValue);
             }
         }
         

@@ -57,8 +57,8 @@ namespace VelteTo.UI
         private List<InventoryItemUIComponent> _ingredientItemSlots = new List<InventoryItemUIComponent>();
         private Dictionary<InventoryItemUIComponent, byte> _bagSlotMap = new Dictionary<InventoryItemUIComponent, byte>();
 
-        private bool[] _lockedBagSlots = new bool[16];
-        private bool[] _lockedIngredientBagSlots = new bool[16];
+        private bool[] _lockedBagSlots = new bool[InventoryUIComponent.MaxInventoryItems];
+        private bool[] _lockedIngredientBagSlots = new bool[InventoryUIComponent.MaxInventoryItems];
 
         private void RefreshTitle()
         {

@@ -170,11 +170,11 @@ namespace VelteTo.UI
                     reqQuantity = _selectedRecipe.InputItemQuantities[idx];
                     
                 {                    
-                    RecipeMaterialCellUIComponent recipeCell = AddRecipeMaterialCell();
-                    recipeCell.Initialize(resId, reqQuantity);
+                    RecipeMaterialCellUIComponent materialCell = AddRecipeMaterialCell();
+                    materialCell.Initialize(resId, reqQuantity);
 
                     long materialCountInInventory = _inventoryUi.GetTotalCountOfSpecificItem(resId);
-                    recipeCell.IsItemInInventory = materialCountInInventory >= reqQuantity;
+                    materialCell.IsItemInInventory = materialCountInInventory >= reqQuantity;
                 }
             }
 

@@ -207,7 +207,7 @@ namespace VelteTo.UI
         public void UpdateContent(DialogPacket packet)
         {
             bool wasAlreadyPlaying = _updateContentSequence != null && _updateContentSequence.IsPlaying();
-            bool isFirst = _activeNpcDialogLines.Count == 0 ? true : false;
+            bool isFirst = _activeNpcDialogLines.Count == 0;
 
             Sequence seq = DOTween.Sequence().Pause();
 

@@ -269,8 +269,8 @@ namespace VelteTo.UI
                 // On a locked item, interactions that require it to be unlocked are skipped. The
                 // cell at index i stays hidden, which keeps cells aligned with
                 // SupportedInteractions.
-                var hasUnlockedByRequirement = itemUi.IsLocked && itemInteraction.IsItemUnlockedRequired();
-                if (hasUnlockedByRequirement)
+                var isBlockedByLock = itemUi.IsLocked && itemInteraction.IsItemUnlockedRequired();
+                if (isBlockedByLock)
                     continue;
 
                 // The amount offered defaults to this stack. In a bank-locked inventory, a bank

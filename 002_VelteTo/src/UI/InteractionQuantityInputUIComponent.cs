@@ -292,8 +292,8 @@ namespace VelteTo.UI
             // menu x 900, menu width 200 and panel width 180 give 1280; with a limit of 1100 the
             // panel goes to 900 - 180 = 720.
             var additionalDistance = HostMenu.RectTransform.sizeDelta.x;
-            var maxMenuWith = HostMenu.RectTransform.anchoredPosition.x + additionalDistance + RectTransform.sizeDelta.x;
-            if (maxMenuWith > canvasX)
+            var panelRightEdge = HostMenu.RectTransform.anchoredPosition.x + additionalDistance + RectTransform.sizeDelta.x;
+            if (panelRightEdge > canvasX)
             {
                 additionalDistance = -RectTransform.sizeDelta.x;
             }
@@ -338,11 +338,11 @@ namespace VelteTo.UI
         {
             // uint.Parse throws on empty text, non-digits, negative values or values above
             // 4,294,967,295. The field is then reset to "0" and stays open.
-            var maxQuantity = 0u;
+            var quantity = 0u;
 
             try
             {
-                maxQuantity = uint.Parse(_inputField.text);
+                quantity = uint.Parse(_inputField.text);
             }
             catch (System.Exception)
             {
@@ -352,7 +352,7 @@ namespace VelteTo.UI
 
             // Zero is ignored and the field stays open, so the "0" written after bad input needs a
             // new entry.
-            if (maxQuantity == 0)
+            if (quantity == 0)
                 return;
 
             // Turns chat back on and drops UI focus, then hides both subpanels and clears the text
@@ -364,7 +364,7 @@ namespace VelteTo.UI
             _inputFieldPanel.gameObject.SetActive(false);
             _inputField.text = string.Empty;
 
-            OnClickMenuItem(maxQuantity);
+            OnClickMenuItem(quantity);
         }
 
         /// <summary>

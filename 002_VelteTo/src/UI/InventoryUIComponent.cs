@@ -125,13 +125,13 @@ namespace VelteTo.UI
             Debug.Log($"Restoring {items.Count} inventory items");
             var resourceManager = Utility.UnitySingleton<ResourceManager>.Instance;
             Items = new Dictionary<byte, InventoryItem>();
-            foreach (var server in items)
+            foreach (var serverItem in items)
             {
-                var json = string.IsNullOrWhiteSpace(server.PropertyBagJson) ? "{}" : server.PropertyBagJson;
+                var json = string.IsNullOrWhiteSpace(serverItem.PropertyBagJson) ? "{}" : serverItem.PropertyBagJson;
                 var properties = JsonUtility.FromJson<ItemPropertyBag>(json);
-                var resource = resourceManager.GetItem(server.ResourceId);
-                var invItem = new InventoryItem() { Resource = resource, Quantity = server.Quantity, PropertyBag = properties };
-                Items.Add(server.Index, invItem);
+                var resource = resourceManager.GetItem(serverItem.ResourceId);
+                var invItem = new InventoryItem() { Resource = resource, Quantity = serverItem.Quantity, PropertyBag = properties };
+                Items.Add(serverItem.Index, invItem);
             }
             Refresh();
         }
@@ -206,7 +206,7 @@ namespace VelteTo.UI
             long total = 0;
             foreach (var invItem in Items.Values)
                 if (invItem.Resource.Id == itemId)
-                    total += (long)invItem.Quantity;
+                    total += invItem.Quantity;
             return total;
         }
 
@@ -273,10 +273,10 @@ namespace VelteTo.UI
 
         // Used mainly for the Barter UI. This prevents anything else from
         // modifying the position or closing the window
-        public void LockWindowAndOpen(Vector2 screenPosition, InventoryLockType lockType)
+        public void LockWindowAndOpen(Vector2 anchoredPosition, InventoryLockType lockType)
         {
             _beforeLockWindowPosition = RectTransform.anchoredPosition;
-            RectTransform.anchoredPosition = screenPosition;
+            RectTransform.anchoredPosition = anchoredPosition;
             WindowLockType = lockType;
             _closeButton.gameObject.SetActive(false);
             _isDraggingEnabled = false;

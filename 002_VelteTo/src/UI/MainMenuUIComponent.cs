@@ -64,7 +64,6 @@ namespace VelteTo.UI
 
         public const string DefaultServerAddress = "game.example:7667";
 
-        private const ushort ProtocolVersion = 12;
 
         private ConnectionState? _lastConnectionState = null;
         private ConnectionState _connectionState;
@@ -87,15 +86,15 @@ namespace VelteTo.UI
         private void OnEnable()
         {
             EventManager eventManager = UnitySingleton<EventManager>.Instance;
-            _loggedInEventListenerGuid = eventManager.AddEventListener(new System.Action<LoggedInEvent>(OnLoggedIn));
-            _worldResourceLoadedEventListenerGuid = eventManager.AddEventListener(new System.Action<WorldResourceLoadedEvent>(OnWorldResourceLoaded));
-            _itemCacheLoadedEventListenerGuid = eventManager.AddEventListener(new System.Action<ItemCacheLoadedEvent>(OnItemCacheLoaded));
-            _mapTileFinishedRenderingEventListenerGuid = eventManager.AddEventListener(new System.Action<MapTileFinishedRenderingEvent>(OnMapTileFinishedRenderingEvent));
-            _allMapTilesFinishedRenderingEventListenerGuid = eventManager.AddEventListener(new System.Action<AllMapTilesFinishedRenderingEvent>(OnAllMapTilesFinishedRendering));
-            _itemIconFinishedRenderingEventListenerGuid = eventManager.AddEventListener(new System.Action<ItemIconFinishedRenderingEvent>(OnItemIconFinishedRendering));
-            _allItemIconsFinishedRenderingEventListenerGuid = eventManager.AddEventListener(new System.Action<AllItemIconsFinishedRenderingEvent>(OnAllItemIconsFinishedRendering));
-            _disconnectedEventListenerGuid = eventManager.AddEventListener(new System.Action<DisconnectedEvent>(OnDisconnected));
-            _downloadDoneEventListenerGuid = eventManager.AddEventListener(new System.Action<DownloadDoneEvent>(OnDownloadDone));
+            _loggedInEventListenerGuid = eventManager.AddEventListener<LoggedInEvent>(OnLoggedIn);
+            _worldResourceLoadedEventListenerGuid = eventManager.AddEventListener<WorldResourceLoadedEvent>(OnWorldResourceLoaded);
+            _itemCacheLoadedEventListenerGuid = eventManager.AddEventListener<ItemCacheLoadedEvent>(OnItemCacheLoaded);
+            _mapTileFinishedRenderingEventListenerGuid = eventManager.AddEventListener<MapTileFinishedRenderingEvent>(OnMapTileFinishedRenderingEvent);
+            _allMapTilesFinishedRenderingEventListenerGuid = eventManager.AddEventListener<AllMapTilesFinishedRenderingEvent>(OnAllMapTilesFinishedRendering);
+            _itemIconFinishedRenderingEventListenerGuid = eventManager.AddEventListener<ItemIconFinishedRenderingEvent>(OnItemIconFinishedRendering);
+            _allItemIconsFinishedRenderingEventListenerGuid = eventManager.AddEventListener<AllItemIconsFinishedRenderingEvent>(OnAllItemIconsFinishedRendering);
+            _disconnectedEventListenerGuid = eventManager.AddEventListener<DisconnectedEvent>(OnDisconnected);
+            _downloadDoneEventListenerGuid = eventManager.AddEventListener<DownloadDoneEvent>(OnDownloadDone);
         }
 
         private void OnDisable()
@@ -424,7 +423,7 @@ namespace VelteTo.UI
                 enchantmentVersionText = $"Enchantment Cache <b>{resourceManager.EnchantmentCache.Version}</b>";
             }
 
-            string protocolVersionText = $"Protocol <b>{ProtocolVersion}</b>";
+            string protocolVersionText = $"Protocol <b>{NetworkManager.ProtocolVersion}</b>";
 
             string buildVersionText = "Build <b>" + Application.version + "</b>";
             string serverAddressText = string.Empty;

@@ -17,8 +17,7 @@ namespace VelteTo.UI
 
         private void Start()
         {
-            ushort protocolVersion = 12;
-            _versionText.text = $"Client v{Application.version}\nProtocol v{protocolVersion}";
+            _versionText.text = $"Client v{Application.version}\nProtocol v{NetworkManager.ProtocolVersion}";
         }
 
     }

@@ -93,10 +93,10 @@ namespace VelteTo.UI
 
             for (var i = 0; i < skillCount; i++)
             {
-                var skill = (Skill)(byte)(i);
+                var skill = (Skill)i;
                 Sprite skillIcon = UnitySingleton<ResourceManager>.Instance.GetSkillIcon(skill);
-                GameObject skillCellPrototype = Instantiate(_skillCellPrototype, _skillCellRect, false);
-                var cell = skillCellPrototype.GetComponent<SkillCellUIComponent>();
+                GameObject skillCellObject = Instantiate(_skillCellPrototype, _skillCellRect, false);
+                var cell = skillCellObject.GetComponent<SkillCellUIComponent>();
 
                 if (cell == null)
                 {
@@ -114,7 +114,7 @@ namespace VelteTo.UI
                 cell.IconSprite = skillIcon;
                 cell.Level = 1;
                 _uiSkillCells.Add(cell);
-                skillCellPrototype.SetActive(true);
+                skillCellObject.SetActive(true);
             }
 
             _isConstructed = true;
@@ -132,7 +132,7 @@ namespace VelteTo.UI
 
             for (var i = 0; i < skillCount; i++)
             {
-                var skill = (Skill)(byte)(i);
+                var skill = (Skill)i;
                 uint skillLevel = UnitySingleton<WorldManager>.Instance.LocalPlayer.GetSkillLevel(skill);
                 _uiSkillCells[i].Level = skillLevel;
                 _uiSkillCells[i].IsInteractable = true;
