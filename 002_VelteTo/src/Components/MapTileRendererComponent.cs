@@ -172,11 +172,11 @@ namespace VelteTo.Components
         public void RenderMapBlipsIntoMapImage(TerrainComponent terrain,
             Texture2D mapImage)
         {
-            var chunkSizeWorldUnits = Mathf.RoundToInt(48f);
+            var chunkSizeWorldUnits = 48;
             var worldSizeWorldUnits = terrain.Size * chunkSizeWorldUnits;
 
             // Map image width in pixels
-            var mapTexScale = MapTileImageWidth * terrain.Size;
+            var mapTextureWidth = MapTileImageWidth * terrain.Size;
 
             foreach (var chunk in terrain.Chunks)
             {
@@ -186,10 +186,10 @@ namespace VelteTo.Components
 
                     var xOffset =
                         Mathf.RoundToInt(blip.PositionX / worldSizeWorldUnits *
-                                         mapTexScale) - icon.width / 2;
+                                         mapTextureWidth) - icon.width / 2;
                     var yOffset =
                         Mathf.RoundToInt(blip.PositionZ / worldSizeWorldUnits *
-                                         mapTexScale) - icon.height / 2;
+                                         mapTextureWidth) - icon.height / 2;
 
                     var iconPixels = icon.GetPixels();
                     for (var y = 0; y < icon.height; ++y)
@@ -228,6 +228,6 @@ namespace VelteTo.Components
         public static int MapTileImageWidth = 256;
 
         public static int MapPixelsPerWorldUnit =
-            Mathf.RoundToInt(256 / 48f);
+            Mathf.RoundToInt(MapTileImageWidth / 48f);
     }
 }

@@ -247,13 +247,13 @@ namespace VelteTo.Components
             bool isMouseHoveredOverUi = EventSystem.current.IsPointerOverGameObject();
             // True when this frame's click was used by an interaction, the interaction menu or a
             // walk order.
-            bool doInputStuff = HandleMouseFocusInput(isMouseHoveredOverUi);
+            bool didUseClick = HandleMouseFocusInput(isMouseHoveredOverUi);
 
             bool didCancelTarget = isMouseHoveredOverUi && Input.GetMouseButtonDown(1);
 
             // Either kind of click ends a pending item combination or target selection. No target
             // is attached, so a combination is cancelled without sending anything.
-            if (doInputStuff || didCancelTarget)
+            if (didUseClick || didCancelTarget)
             {
                 // cancel item combo
                 if (CurrentItemComboSourceSlot != null)
@@ -279,7 +279,7 @@ namespace VelteTo.Components
             {
                 // Right-button orbiting starts only when the world did not use this frame's click;
                 // right-clicking an interactable opens its menu instead.
-                if (Input.GetMouseButton(1) && !doInputStuff)
+                if (Input.GetMouseButton(1) && !didUseClick)
                 {
                     // Initiated a right click, set all the stuff for the mouse orbital.
                     if (_wasRightClickingLastFrame)
@@ -384,7 +384,7 @@ namespace VelteTo.Components
                         // Other entities whose colliders overlap a 2 by 2 by 2 box centred on the
                         // hit object are gathered too, skipping the primary entity, the local
                         // player and duplicates, so the interaction menu can list them all.
-                        Collider[] overlappingColliders = Physics.OverlapBox(hit.transform.position, new Vector3(1f, 1f, 1f), Quaternion.identity, _focusLayerMask, QueryTriggerInteraction.Ignore);
+                        Collider[] overlappingColliders = Physics.OverlapBox(hit.transform.position, Vector3.one, Quaternion.identity, _focusLayerMask, QueryTriggerInteraction.Ignore);
 
                         for (int i = 0; i < overlappingColliders.Length; i++)
                         {
@@ -511,13 +511,13 @@ namespace VelteTo.Components
             {
                 if (!_isInitialized)
                 {
-                    EventManager _eventManager = UnitySingleton<EventManager>.Instance;
-                    _itemComboInputBeginEventListenerGuid = _eventManager.AddEventListener<ItemComboInputBeginEvent>(OnItemComboInputBegin);
-                    _itemComboInputHoverEventListenerGuid = _eventManager.AddEventListener<ItemComboInputHoverEvent>(OnItemComboInputHover);
-                    _itemComboInputCompleteEventListenerGuid = _eventManager.AddEventListener<ItemComboInputCompleteEvent>(OnItemComboInputComplete);
+                    EventManager eventManager = UnitySingleton<EventManager>.Instance;
+                    _itemComboInputBeginEventListenerGuid = eventManager.AddEventListener<ItemComboInputBeginEvent>(OnItemComboInputBegin);
+                    _itemComboInputHoverEventListenerGuid = eventManager.AddEventListener<ItemComboInputHoverEvent>(OnItemComboInputHover);
+                    _itemComboInputCompleteEventListenerGuid = eventManager.AddEventListener<ItemComboInputCompleteEvent>(OnItemComboInputComplete);
 
-                    _targetInputBeginEventListenerGuid = _eventManager.AddEventListener<TargetInputBeginEvent>(OnTargetInputBegin);
-                    _targetInputCompleteEventListenerGuid = _eventManager.AddEventListener<TargetInputCompleteEvent>(OnTargetInputComplete);
+                    _targetInputBeginEventListenerGuid = eventManager.AddEventListener<TargetInputBeginEvent>(OnTargetInputBegin);
+                    _targetInputCompleteEventListenerGuid = eventManager.AddEventListener<TargetInputCompleteEvent>(OnTargetInputComplete);
                 }
             }
 
