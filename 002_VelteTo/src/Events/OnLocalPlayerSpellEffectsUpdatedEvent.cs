@@ -7,6 +7,6 @@ namespace VelteTo.Events
     {
         // new spell effects, we can just use a tuple for this we don't need to have a seperate struct for what is basically 
         // just a dto
-        public List<(long spellEffectId, string spellEffectName, string spellEffectDescription, long spellId, uint duration, uint startMs, bool isPositive)> SpellEffects { get; set; }
+        public List<(long spellEffectId, string spellEffectName, string spellEffectDescription, long iconId, uint duration, uint levelRequirement, bool isPositive)> SpellEffects { get; set; }
     }
 }

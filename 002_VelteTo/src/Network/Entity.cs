@@ -12,14 +12,14 @@ namespace VelteTo.Network {
             uint stateType = reader.ReadUInt32();
             EntityState state = null;
             switch (stateType) {
-                case 0: {
+                case InfoState.Id: {
                     state = new InfoState {
                         Name = reader.ReadString(),
                         ModelId = reader.ReadUInt16(),
                     };
                     break;
                 }
-                case 1: {
+                case TransformState.Id: {
                     state = new TransformState {
                         PositionX = reader.ReadFloat(),
                         PositionZ = reader.ReadFloat(),
@@ -32,7 +32,7 @@ namespace VelteTo.Network {
                     };
                     break;
                 }
-                case 2: {
+                case MovementState.Id: {
                     ulong pathCount = reader.ReadUInt64();
                     var destinations = new List<(float x, float z)>();
                     for (ulong i = 0; i < pathCount; ++i) {
@@ -48,21 +48,21 @@ namespace VelteTo.Network {
                     };
                     break;
                 }
-                case 3: {
+                case HealthState.Id: {
                     state = new HealthState {
                         Hp = reader.ReadUInt32(),
                         MaxHp = reader.ReadUInt32(),
                     };
                     break;
                 }
-                case 4: {
+                case ItemState.Id: {
                     state = new ItemState {
                         Quantity = reader.ReadUInt32(),
                         DroppingEntNetId = reader.ReadUInt64(),
                     };
                     break;
                 }
-                case 5: {
+                case InteractableState.Id: {
                     ulong interactionCount = reader.ReadUInt64();
                     var interactions = new List<InteractionType>();
                     for (ulong i = 0; i < interactionCount; ++i) {
@@ -75,13 +75,13 @@ namespace VelteTo.Network {
                     };
                     break;
                 }
-                case 6: {
+                case PlayerState.Id: {
                     state = new PlayerState {
                         PlayerId = reader.ReadUInt64(),
                     };
                     break;
                 }
-                case 7: {
+                case EquipmentState.Id: {
                     byte hair = reader.ReadUInt8();
                     byte facialHair = reader.ReadUInt8();
                     byte hairColor = reader.ReadUInt8();
@@ -123,11 +123,11 @@ namespace VelteTo.Network {
                     };
                     break;
                 }
-                case 8: {
+                case NPCState.Id: {
                     state = new NPCState();
                     break;
                 }
-                case 9: {
+                case FisherState.Id: {
                     state = new FisherState {
                         IsFishing = reader.ReadBool(),
                         FishNodeEntNetId = reader.ReadUInt64(),
@@ -136,26 +136,26 @@ namespace VelteTo.Network {
                     };
                     break;
                 }
-                case 10: {
+                case ClassState.Id: {
                     state = new ClassState {
                         ClassStats = ClassStats.Deserialize(reader),
                     };
                     break;
                 }
-                case 11: {
+                case QuestGiverState.Id: {
                     state = new QuestGiverState {
                         QuestId = reader.ReadInt64(),
                     };
                     break;
                 }
-                case 12: {
+                case MinerState.Id: {
                     state = new MinerState {
                         IsInProgress = reader.ReadBool(),
                         NodeEntNetId = reader.ReadUInt64(),
                     };
                     break;
                 }
-                case 13: {
+                case AnimatorState.Id: {
                     long animationControllerId = reader.ReadInt64();
                     ulong count = reader.ReadUInt64();
                     var bools = new List<(string id, bool val)>();

@@ -11,7 +11,7 @@ namespace VelteTo.Network.Packets {
         }
 
         public static BankInventoryOpenPacket Deserialize(NetworkBufferReader reader) {
-            // [packetId:1][bankItemsCount:8]{InventoryIndex:1,ResId:8,Quantity:4,BagLen:8,BagData:N}[bankRows:1]
+            // [packetId:1][bankItemsCount:8]{BankIndex:1,ResId:8,Quantity:4,BagLen:8,BagData:N}[bankSize:1]
             ulong bankCount = reader.ReadUInt64();
             var items = new List<(byte bankIndex, long resourceId, uint quantity, string otherItemPropertyBag)>();
             for (ulong i = 0; i < bankCount; ++i) {

@@ -6,7 +6,7 @@ namespace VelteTo.Network.Packets
     {
         public override byte PacketId => 43;
 
-        public List<(byte slot, uint qty)> InventoryValues { get; private set; }
+        public List<(byte slot, uint value)> InventoryValues { get; private set; }
         public List<(long itemResId, uint price, uint qty)> ShopItems { get; private set; }
         public bool BuysItems { get; private set; }
         public bool SellsItems { get; private set; }
@@ -23,9 +23,8 @@ namespace VelteTo.Network.Packets
             for (ulong i = 0; i < numItems; i++)
             {
                 var slot = reader.ReadUInt8();
-                var qty = reader.ReadUInt32();
-                var itemTuple = (slot, qty);
-                inventoryValues.Add(itemTuple);
+                var value = reader.ReadUInt32();
+                inventoryValues.Add((slot, value));
             }
 
             List<(long, uint, uint)> shopItems = new List<(long, uint, uint)>();
@@ -35,8 +34,7 @@ namespace VelteTo.Network.Packets
                 var resId = reader.ReadInt64();
                 var price = reader.ReadUInt32();
                 var qty = reader.ReadUInt32();
-                var itemTuple = (resId, price, qty);
-                shopItems.Add(itemTuple);
+                shopItems.Add((resId, price, qty));
             }
 
             var buysItems = reader.ReadBool();

@@ -11,7 +11,7 @@ namespace VelteTo.Network.Packets
         {
         }
 
-        public new static CharacterCreationClassInfoResponsePacket Deserialize(NetworkBufferReader reader)
+        public static CharacterCreationClassInfoResponsePacket Deserialize(NetworkBufferReader reader)
         {
             return new CharacterCreationClassInfoResponsePacket
             {

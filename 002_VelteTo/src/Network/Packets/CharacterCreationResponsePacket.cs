@@ -10,7 +10,7 @@ namespace VelteTo.Network.Packets
         {
         }
 
-        public new static CharacterCreationResponsePacket Deserialize(NetworkBufferReader reader)
+        public static CharacterCreationResponsePacket Deserialize(NetworkBufferReader reader)
         {
             return new CharacterCreationResponsePacket
             {

@@ -10,7 +10,7 @@ namespace VelteTo.Network.Packets
         {
         }
 
-        public new static CharacterCreationStatInfoResponsePacket Deserialize(NetworkBufferReader reader)
+        public static CharacterCreationStatInfoResponsePacket Deserialize(NetworkBufferReader reader)
         {
             return new CharacterCreationStatInfoResponsePacket
             {

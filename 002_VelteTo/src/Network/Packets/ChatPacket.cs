@@ -13,7 +13,7 @@ namespace VelteTo.Network.Packets
         {
         }
 
-        public new static ChatPacket Deserialize(NetworkBufferReader reader)
+        public static ChatPacket Deserialize(NetworkBufferReader reader)
         {
             return new ChatPacket
             {

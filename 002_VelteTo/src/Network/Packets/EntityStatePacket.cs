@@ -11,7 +11,7 @@ namespace VelteTo.Network.Packets
         {
         }
 
-        public static new EntityStatePacket Deserialize(NetworkBufferReader reader)
+        public static EntityStatePacket Deserialize(NetworkBufferReader reader)
         {
             return new EntityStatePacket
             {

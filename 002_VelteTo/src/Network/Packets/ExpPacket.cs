@@ -12,7 +12,7 @@ namespace VelteTo.Network.Packets
         {
         }
 
-        public static new ExpPacket Deserialize(NetworkBufferReader reader)
+        public static ExpPacket Deserialize(NetworkBufferReader reader)
         {
             var id = reader.ReadUInt64();
             var skill = reader.ReadUInt8();

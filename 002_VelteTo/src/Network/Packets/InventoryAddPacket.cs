@@ -4,7 +4,7 @@ public class InventoryAddPacket : NetworkPacket
 {
     public override byte PacketId => 20;
 
-    // Item index, resource id, quantity, custom name of 1
+    // Item index, resource id, quantity, property bag JSON of 1
     public (byte, long, uint, string) Item { get; set; }
     public override void Serialize(NetworkBufferWriter writer)
     {

@@ -6,7 +6,7 @@ public class InventoryPacket : NetworkPacket
 {
     public override byte PacketId => 19;
 
-    /// Item index, resId, quantity, custom name
+    /// Item index, resId, quantity, property bag JSON
     public List<(byte, long, uint, string)> Items { get; set; }
 
     public override void Serialize(NetworkBufferWriter writer)
@@ -24,9 +24,9 @@ public class InventoryPacket : NetworkPacket
             byte idx = reader.ReadUInt8();
             long resId = reader.ReadInt64();
             uint quantity = reader.ReadUInt32();
-            string customName = reader.ReadString();
+            string propertyBagJson = reader.ReadString();
 
-            items.Add((idx, resId, quantity, customName));
+            items.Add((idx, resId, quantity, propertyBagJson));
         }
         
         return new InventoryPacket

@@ -82,8 +82,7 @@ public class WorldEntitiesPacket : NetworkPacket
 
         for (ulong i = 0; i < listLen; i++)
         {
-            var ch = EntityData.Deserialize(reader);
-            tData.Add(ch);
+            tData.Add(EntityData.Deserialize(reader));
         }
 
         listLen = reader.ReadUInt64();
@@ -91,8 +90,7 @@ public class WorldEntitiesPacket : NetworkPacket
         
         for (ulong i = 0; i < listLen; i++)
         {
-            var i2 = reader.ReadUInt64();
-            rData.Add(i2);
+            rData.Add(reader.ReadUInt64());
         }
 
         bool isFullSync = reader.ReadBool();
