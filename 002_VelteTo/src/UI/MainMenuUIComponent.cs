@@ -64,7 +64,6 @@ namespace VelteTo.UI
 
         public const string DefaultServerAddress = "game.example:7667";
 
-
         private ConnectionState? _lastConnectionState = null;
         private ConnectionState _connectionState;
         private MainMenuState _menuState = MainMenuState.Connect;
