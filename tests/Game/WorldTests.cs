@@ -76,7 +76,7 @@ namespace Tests.Game
             // The quest log opened before the server's quests arrive lists them when opened again.
             Connect();
             LogIn("ada@example.com", "lighthouse");
-            WaitFor(() => World?.LocalPlayerController != null);
+            WaitFor(() => World?.LocalPlayer != null);
             Do("key Q");
             Assert.True(UIManager.Instance.QuestLogUI.IsOpen);
             WaitFor(() => UIManager.Instance.InventoryUI.Items.Count == Ada.Inventory.Count);
